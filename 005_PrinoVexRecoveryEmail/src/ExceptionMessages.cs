@@ -1,4 +1,3 @@
-using PrinoVex.Recovery;
 namespace PrinoVex.Recovery.Email
 {
 	/// <summary>

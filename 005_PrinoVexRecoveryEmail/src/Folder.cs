@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using TORTEZA.SysMessagingItems;
-using TORTEZA;
 
 
 namespace PrinoVex.Recovery.Email
@@ -864,8 +863,8 @@ namespace PrinoVex.Recovery.Email
                         }
                         else
                         {
-                            EmailItem p_EmailIObj = null;
-                            p_EmailIObj = new EmailItem(p_MessageLeafNode.Id, dataRow, dataAttachTbl, dataRecipTbl);
+                            Mail p_EmailIObj = null;
+                            p_EmailIObj = new Mail(p_MessageLeafNode.Id, dataRow, dataAttachTbl, dataRecipTbl);
                             p_GenericObj = p_EmailIObj;
                         }
                         break;
@@ -1185,8 +1184,8 @@ namespace PrinoVex.Recovery.Email
                         }
                         else
                         {
-                            EmailItem p_EmailIObj = null;
-                            p_EmailIObj = new EmailItem(p_MessageLeafNode.Id, dataRow, dataAttachTbl, dataRecipTbl);
+                            Mail p_EmailIObj = null;
+                            p_EmailIObj = new Mail(p_MessageLeafNode.Id, dataRow, dataAttachTbl, dataRecipTbl);
                             p_GenericObj = p_EmailIObj;
                         }
                         break;

@@ -1,6 +1,7 @@
 using System;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.MailExaminerCommon;
+using TORTEZA.SysReader2Helper;
 
 namespace PrinoVex.Recovery.Email
 {
@@ -62,7 +63,7 @@ namespace PrinoVex.Recovery.Email
         internal String m_strAttachID;
         internal TORTEZA.SysMessagingItems.Attachment m_objAttachToReturn;
         internal GenericItemID m_objGenericID;
-        internal EmailItem m_objEmailItem;
+        internal Mail m_objEmailItem;
         internal bool m_bCreateEML;
         internal GetParams m_objGetParams;
         internal object  m_objID;
@@ -108,7 +109,7 @@ namespace PrinoVex.Recovery.Email
         }
         internal string m_strAttachmentID;
         internal GenericItemID m_objGenericID;
-        internal EmailItem m_objEmailItem;
+        internal Mail m_objEmailItem;
         internal bool m_bRaiseEvents;
         internal Mail m_objDestEmail;
         internal int m_iAttchIndexOrID;

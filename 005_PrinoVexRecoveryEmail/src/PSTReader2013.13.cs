@@ -4,17 +4,15 @@ using TORTEZA.SysMessagingItems;
 using System.IO;
 using System.Data;
 using System.Data.OleDb;
-using SysMessagingHelper;
 using log4net;
 using log4net.Config;
 using System.Security.Cryptography;
-using SysReader2Helper;
 using System.Runtime.CompilerServices;
 
 namespace PrinoVex.Recovery.Email
 {
     [Serializable]
-    public class PSTReader2013 : PSTReaderManager
+    public partial class PSTReader2013 : PSTReaderManager
     {
         #region Get Attachment ( file and all)
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -127,7 +125,7 @@ namespace PrinoVex.Recovery.Email
                     MessageItem objAttachmentData = null;
                     if (null != objListMsg.SLNodes)
                     {
-                        foreach (var objSLNode in objListMsg.SLNodes)
+                        foreach (SubnodeLeafEntry objSLNode in objListMsg.SLNodes)
                         {
                             iIdLocation = 0;
                             // The low five bits of an ID give the node type. 4 is handled as an

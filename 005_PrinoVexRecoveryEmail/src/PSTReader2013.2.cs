@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Data;
 using System.Data.OleDb;
 using System;
-using DuplicateRemovalCommon;
 #endregion
 
 namespace PrinoVex.Recovery.Email

@@ -4,11 +4,8 @@ using System.Text;
 using System.Collections;
 using System.IO;
 using log4net;
-using PrinoVex.EmailRecovery.Utils;
 using System.Runtime.CompilerServices;
 using System.Data;
-using OutlookStorage.Message;
-using PrinoVex.Recovery.Message;
 
 namespace PrinoVex.Recovery.Email
 {

@@ -5,11 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using PrinoVex;
-using PrinoVex.EWF;
-using PrinoVex.DDStreamReader;
 using System.Runtime.CompilerServices;
-using PrinoVex.MailExaminerCommon;
 using Microsoft.VisualBasic;
 
 namespace PrinoVex.Recovery.Email

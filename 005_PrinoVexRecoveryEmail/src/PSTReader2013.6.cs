@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Runtime.CompilerServices;
-using PrinoVex.MessagingHelper.Mapi;
 
 namespace PrinoVex.Recovery.Email
 {

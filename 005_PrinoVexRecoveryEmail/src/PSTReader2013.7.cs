@@ -3,8 +3,6 @@ using System.Text;
 using System.Linq;
 using System.IO;
 using System.Collections;
-using PrinoVex.Recovery.Email.ItemsCommon;
-using PrinoVex.Recovery.Email.Helpers;
 using System.Runtime.CompilerServices;
 
 namespace PrinoVex.Recovery.Email

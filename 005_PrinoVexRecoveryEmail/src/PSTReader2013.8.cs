@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.IO;
-using PrinoVex.Recovery.Email;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
@@ -14,8 +13,7 @@ namespace PrinoVex.Recovery.Email
     /// so serializing an instance also needs PSTReaderManager and anything it holds to be
     /// serializable.
     /// </summary>
-    [Serializable]
-    public class PSTReader2013 : PSTReaderManager
+    public partial class PSTReader2013 : PSTReaderManager
     {
         /// <summary>
         /// Puts a readable name for one property number into p_strRet and returns whether the

@@ -6,8 +6,7 @@ using System.Text;
 
 namespace PrinoVex.Recovery.Email
 {
-    [Serializable]
-    public class PSTReader2013 : PSTReaderManager
+    public partial class PSTReader2013 : PSTReaderManager
     {
         #region - Declaration part -
 

@@ -4,11 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Threading;
-using PrinoVex;
-using PrinoVex.Recovery.Common;
-using PrinoVex.Recovery;
-using PrinoVex.Recovery.Data;
-using PrinoVex.Recovery.Email.ByteHandlers;
 
 namespace PrinoVex.Recovery.Email
 {
@@ -312,7 +307,7 @@ namespace PrinoVex.Recovery.Email
                         // choice fixes the start and step for every later chunk.
                         if (i64CurPos == 0)
                         {
-                            if (PSTReader32Bit.IsByteDeletionCase32bit(bytTempRd))
+                            if (IsByteDeletionCase32bit(bytTempRd))
                             {
                                 // With deleted bytes, markers can sit at any offset, so every byte
                                 // is tested.
@@ -460,7 +455,7 @@ namespace PrinoVex.Recovery.Email
                         // chunk at offset 0 and then kept.
                         if (i64CurPos == 0)
                         {
-                            if (PSTReader32Bit.IsByteDeletionCase32bit(bytTempRd))
+                            if (IsByteDeletionCase32bit(bytTempRd))
                             {
                                 iStart = 0;
                                 iIncreament = 1;

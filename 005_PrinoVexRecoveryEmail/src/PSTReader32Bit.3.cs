@@ -6,8 +6,7 @@ namespace PrinoVex.Recovery.Email
     using System.Collections;
     using System.Collections.Generic;
 
-    [Serializable()]
-    public class PSTReader32Bit : PSTReaderManager
+    public partial class PSTReader32Bit : PSTReaderManager
     {
         #region Private API's
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Security.Cryptography;
-using MessagingHelper; 
 
 namespace PrinoVex.Recovery.Email
 {

@@ -5,13 +5,7 @@ using System.IO;
 using System.Drawing;
 using System.Threading;
 using System.Runtime.CompilerServices;
-using PrinoVex.Reader;
-using PrinoVex.MailExaminer.Reader;
-using PrinoVex.DataExchange;
-using PrinoVex.MailExaminer.Reader.Structures;
-using PrinoVex.MailExaminer.Reader.Structures.StructuresHelper;
 using log4net;
-using PrinoVex.MessagingHelper;
 
 namespace PrinoVex.Recovery.Email
 {

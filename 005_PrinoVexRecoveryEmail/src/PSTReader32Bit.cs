@@ -4,10 +4,8 @@ using System.IO;
 using System.Text;
 using System.IO.Compression;
 using System.Collections.Generic;
-using Reader2Helper;
 using log4net;
 using TORTEZA.MailExaminerCommon;
-using PrinoVex.Helper.Item;
 
 namespace PrinoVex.Recovery.Email
 {

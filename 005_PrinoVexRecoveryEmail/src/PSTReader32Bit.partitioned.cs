@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Data;
-using PrinoVex.Recovery.Database;
 using TORTEZA.MailExaminerCommon;
 
 namespace PrinoVex.Recovery.Email

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections;
-using PrinoVex.Recovery.Email;
 using System.Runtime.CompilerServices;
 
 namespace PrinoVex.Recovery.Email

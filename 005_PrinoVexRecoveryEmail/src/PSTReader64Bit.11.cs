@@ -1,4 +1,3 @@
-using PrinoVex.Recovery.Email;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -12,9 +12,6 @@ using log4net.Repository.Hierarchy;
 using log4net.Core;
 using log4net.Appender;
 
-using SysMessagingItems.PstLogParser;
-using DDStreamReader;
-using SysReader2Helper;
 using System.Data;
 using System.Runtime.CompilerServices;
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using PrinoVex.CorruptPSTreader;
 
 namespace PrinoVex.Recovery.Email
 {

@@ -10,10 +10,6 @@ namespace PrinoVex.Recovery.Email
     using System.IO;
 	using System.Collections.Generic;
 
-    using PrinoVex.Recovery.FileSystem;
-    using PrinoVex.Recovery.Email.EmailMessage;
-    using PrinoVex.Recovery.Email.EmailMessage.OutlookDataTypes;
-    using PrinoVex.Recovery.Email.Common;
 	#endregion
 	/// <summary>
 	/// Summary description for PSTReader64Bit.

@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Collections.Generic;
-using PrinoVex.MailParser;
 
 namespace PrinoVex.Recovery.Email
 {

@@ -18,6 +18,8 @@ namespace PrinoVex.Recovery.Email
     {
         //Internal Variables
 
+        private bool m_bNameToIDSuccess;
+
         private short m_iThreadProgressBar;
         /// <summary>
         /// Running count of bytes read by the worker thread, kept next to the progress value.

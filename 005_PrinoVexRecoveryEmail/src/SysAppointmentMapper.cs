@@ -1,10 +1,8 @@
 using System;
 using System.Data;
-using TORTEZA;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysReader2Helper;
 using log4net;
-using PrinoVex;
 
 namespace PrinoVex.Recovery.Email
 {

@@ -219,7 +219,7 @@ namespace PrinoVex.Recovery.Email
 
                             case "Embedded":
                                 //"Embedded":
-                                p_objAttach.IsEmbeded = ((bool)p_attach[col] ? true : false);
+                                p_objAttach.IsEmbedded = ((bool)p_attach[col] ? true : false);
                                 break;
 
                             case "EmbeddedMessageType":
@@ -368,7 +368,7 @@ namespace PrinoVex.Recovery.Email
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void initialize(Attachment p_objAttach)
         {
-            p_objAttach.IsEmbeded = false;
+            p_objAttach.IsEmbedded = false;
             p_objAttach.EmbeddedMessage = null;
             p_objAttach.FileSize = 0;
             p_objAttach.Position = 0;

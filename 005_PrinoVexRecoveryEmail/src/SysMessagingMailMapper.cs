@@ -2,13 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using TORTEZA.MessagingHelper;
 using TORTEZA.SysMessagingItems;
 using TORTEZA.SysMessagingHelper;
-using TORTEZA.SysMessagingHelper.SysMessagingReaderUtils;
 using System.Data;
-using TORTEZA.SysMessagingHelper.SysMessagingHelper;
-using TORTEZA.SysMessagingHelper.SysInboxItems;
 
 
 namespace PrinoVex.Recovery.Email
@@ -211,8 +207,8 @@ namespace PrinoVex.Recovery.Email
                                 // example, a raw 0x0F keeps just those bits and drops the rest.
                                 int flagstatus = ConvertToInt(p_objDataRow, dcType);
                                 int intFlagStatus = 0;
-                                intFlagStatus = ((flagstatus) & (int)AppointmentItem.FlagStatus.olFlagComplete) == (int)AppointmentItem.FlagStatus.olFlagComplete ? intFlagStatus | (int)AppointmentItem.FlagStatus.olFlagComplete : intFlagStatus | 0;
-                                intFlagStatus = ((flagstatus) & (int)AppointmentItem.FlagStatus.olFlagMarked) == (int)AppointmentItem.FlagStatus.olFlagMarked ? intFlagStatus | (int)AppointmentItem.FlagStatus.olFlagMarked : intFlagStatus | 0;
+                                intFlagStatus = ((flagstatus) & (int)olFlagStatus.olFlagComplete) == (int)olFlagStatus.olFlagComplete ? intFlagStatus | (int)olFlagStatus.olFlagComplete : intFlagStatus | 0;
+                                intFlagStatus = ((flagstatus) & (int)olFlagStatus.olFlagMarked) == (int)olFlagStatus.olFlagMarked ? intFlagStatus | (int)olFlagStatus.olFlagMarked : intFlagStatus | 0;
                                 intFlagStatus = ((flagstatus) & 8) == 8 ? intFlagStatus | 8 : intFlagStatus | 0;
                                 p_objMail.FlagStatus = intFlagStatus;
                             }
@@ -604,7 +600,7 @@ namespace PrinoVex.Recovery.Email
             p_objMail.FlagDueBy = DateTime.MinValue;
             p_objMail.FlagIcon = 0;
             p_objMail.FlagRequest = null;
-            p_objMail.FlagStatus = (int)AppointmentItem.FlagStatus.olNoFlag;
+            p_objMail.FlagStatus = (int)olFlagStatus.olNoFlag;
             p_objMail.HidePaperClip = false;
             p_objMail.HTMLBody = null;
             p_objMail.Importance = (int)Mail.Importance_Level_Enum.olImportanceNormal;

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using TORTEZA.SysReader2;
 using TORTEZA.SysMessagingItems;
 using System.Text;
 

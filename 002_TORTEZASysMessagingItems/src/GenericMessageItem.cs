@@ -3,7 +3,7 @@ using System.Data;
 using System.Collections;
 using System.Text;
 using TORTEZA.SysMessagingItems;
-namespace PrinoVex.Recovery.Email
+namespace TORTEZA.SysMessagingItems
 {
 	[Serializable()]
 	public abstract class GenericMessageItem
@@ -140,6 +140,10 @@ namespace PrinoVex.Recovery.Email
 			{
 				return this.m_IsDeleted;
 			}
+			set
+			{
+				this.m_IsDeleted = value;
+			}
 		}
 		public ArrayList Attachments
 		{
@@ -147,7 +151,23 @@ namespace PrinoVex.Recovery.Email
 			{
 				return this.m_Attachments;
 			}
+			set
+			{
+				this.m_Attachments = value;
+			}
 		}
+		public ArrayList Recipients
+		{
+			get
+			{
+				return this.m_Recipients;
+			}
+			set
+			{
+				this.m_Recipients = value;
+			}
+		}
+		public IPMClassType m_objIPMClassType;
 		/// <summary>
 		/// Adds only attachments that carry data or an embedded message. Returns false for a null
 		/// or empty table and leaves m_Attachments unchanged; otherwise m_Attachments is created on
@@ -293,6 +313,9 @@ namespace PrinoVex.Recovery.Email
 			get
 			{
 				return this.m_attachmentNo;
+			}	set
+			{
+				this.m_attachmentNo = value;
 			}
 		}
 		public int MIMESeq
@@ -300,6 +323,9 @@ namespace PrinoVex.Recovery.Email
 			get
 			{
 				return this.m_MIMESeq;
+			}	set
+			{
+				this.m_MIMESeq = value;
 			}
 		}
 		public string MIMEEncoding
@@ -307,6 +333,9 @@ namespace PrinoVex.Recovery.Email
 			get
 			{
 				return this.m_MIMEEncoding;
+			}	set
+			{
+				this.m_MIMEEncoding = value;
 			}
 		}
 		public string AsText
@@ -590,6 +619,11 @@ namespace PrinoVex.Recovery.Email
 		/// the listed forms allow. A value that fails to parse or cast is skipped for that column
 		/// only.
 		/// </summary>
+		public AttachmentID Attachment_ID { get; set; }
+		public Attachment()
+		{
+			initialize();
+		}
 		internal Attachment(System.Data.DataRow p_attach)
 		{
 			initialize();
@@ -787,7 +821,7 @@ namespace PrinoVex.Recovery.Email
 					case 4:
 						// This cast runs before the Contains check, so a missing column throws
 						// rather than being skipped.
-						EmailItem item = (EmailItem) p_attach[tblKey];
+						Mail item = (Mail) p_attach[tblKey];
 						if (p_attach.Table.Columns.Contains(tblKey))
 						{
 							if (!string.IsNullOrEmpty(item.Subject))
