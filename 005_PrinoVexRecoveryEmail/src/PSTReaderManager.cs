@@ -10,14 +10,9 @@ using TORTEZA.Reader.Reader2;
 namespace PrinoVex.Recovery.Email
 {
     [Serializable]
-    public abstract class PSTReaderManager : TORTEZA.Reader.Reader2.IReader2
+    public abstract partial class PSTReaderManager : TORTEZA.Reader.Reader2.IReader2
     {
-        public delegate void OnItemFound(object p_objParams);
-        internal delegate void OnProgress(int p_iPercentage, long p_lBytesRead);
         public abstract event OnItemFound ItemFound;
-        internal OnProgress aa;
-        internal OnProgress ab;
-        internal OnProgress ac;
         public override void DeSerialize(string p_strFilePath) { throw new NotImplementedException(); }
         internal abstract BTreeIndexLeafNodeBase GetMatchingIndexNodeRec(long p_lId, int itemCnt, byte[] p_bytArrNode);
         internal abstract bool SearchRecord(long p_lngRecordId, BLKREF p_brefBTree);
@@ -35,16 +30,11 @@ namespace PrinoVex.Recovery.Email
         internal abstract void searchObjectsMarkerThread(object param);
         public abstract bool GetFolderObject(out Folder p_FolderObj, string p_strFolderID);
         internal void Add(long p0, object p1) { throw new NotImplementedException(); }
-        internal void addDefaultFolderObject(long p0, ref DataTable p1) { throw new NotImplementedException(); }
-        internal void addMissingParentFolders() { throw new NotImplementedException(); }
-        internal void addMissingRootFolder() { throw new NotImplementedException(); }
         internal bool AddRowToDescTab(long p0, long p1, short p2) { throw new NotImplementedException(); }
         internal void AddRowToIndexTab(long p0, long p1, long p2, short p3) { throw new NotImplementedException(); }
         internal void AddToIndexDict(long p0, BTreeIndexLeafNodeBase p1) { throw new NotImplementedException(); }
         internal long calAllocatedBlockSize(int p0, long p1, long p2) { throw new NotImplementedException(); }
         internal long calAllocatedBlockSize2013(int p0, int p1) { throw new NotImplementedException(); }
-        public static bool CheckFileFormat(string p0, out PSTReaderManager p1, bool p2, string p3, string p4, TORTEZA.Reader.Reader2.CreateParam p5) { throw new NotImplementedException(); }
-        internal bool checkFilter(object p0, DataRow p1) { throw new NotImplementedException(); }
         internal void ClearVars() { throw new NotImplementedException(); }
         internal ushort ComputeBlkSig(long p0, long p1) { throw new NotImplementedException(); }
         internal bool DecryptCompressibleBlk(ref byte[] p0, int p1) { throw new NotImplementedException(); }
@@ -53,16 +43,10 @@ namespace PrinoVex.Recovery.Email
         internal bool getBuffer(long p0, int p1, out byte[] p2) { throw new NotImplementedException(); }
         internal void getDataBuffer(FileStream p0, long p1, int p2, ref byte[] p3) { throw new NotImplementedException(); }
         internal bool getEncryptionType_Buffer(ref byte[] p0, ref int p1, ref BTreeIndexLeafNode p2) { throw new NotImplementedException(); }
-        internal string GetFileExtension(string p0) { throw new NotImplementedException(); }
-        internal void getMailItemType(ref int p0, ref MessageItem p1, ref MessageItem.listdata p2) { throw new NotImplementedException(); }
         internal bool GetNode(ref BTreeIndexLeafNodeBase p0, long p1) { throw new NotImplementedException(); }
-        internal bool getPathUsingParent(Folder p0, out string p1, Folder[] p2) { throw new NotImplementedException(); }
         internal bool getScanBuffer(FileStream p0, long p1, int p2, out byte[] p3) { throw new NotImplementedException(); }
         internal bool getStreamOnBufBoundary(long p0, short p1, out MemoryStream p2, out BinaryReader p3, out byte[] p4) { throw new NotImplementedException(); }
-        internal void initEmailListByFolders() { throw new NotImplementedException(); }
         internal void InitVars() { throw new NotImplementedException(); }
-        internal bool isEventRegistered(int p0) { throw new NotImplementedException(); }
-        internal bool IsSysFolder(string p0) { throw new NotImplementedException(); }
         internal List<long> m_allFolderIDList;
         internal List<long> m_allMessageList;
         public static byte[] m_arrCompressibleEncryption;
@@ -108,7 +92,6 @@ namespace PrinoVex.Recovery.Email
         internal Dictionary<long, BTreeDescLeafNode> m_uniqueDescDictList;
         internal Dictionary<long, List<BTreeDescLeafNodeBase>> m_uniqueFoldersDictList;
         internal Dictionary<long, BTreeIndexLeafNodeBase> m_uniqueIndexDictList;
-        internal object MapObjectByItemType(BTreeDescLeafNode p0, DataTable p1, DataTable p2, DataRow p3, int p4, ref object p5) { throw new NotImplementedException(); }
         internal int NDB_COMPRESS;
         internal int NDB_COMPRESS_CRYPT;
         internal int NDB_NORMAL;
@@ -117,14 +100,10 @@ namespace PrinoVex.Recovery.Email
         internal int NDB_STRONG_CRYPT;
         internal int NO_ID;
         internal void openFile(string p0) { throw new NotImplementedException(); }
-        internal void raiseAllFolderEvents(bool p0, bool p1) { throw new NotImplementedException(); }
-        internal void RaiseMailBoxFoundEvent() { throw new NotImplementedException(); }
         internal void readDescTabByAscId(FileStream p0) { throw new NotImplementedException(); }
-        internal void RemoveDid(long p0) { throw new NotImplementedException(); }
         internal void startScan(string p0) { throw new NotImplementedException(); }
         internal bool TryGetValue(long p0, out BTreeIndexLeafNodeBase p1) { throw new NotImplementedException(); }
         internal bool TryGetValue(long p0, out BTreeDescLeafNode p1) { throw new NotImplementedException(); }
-        internal void updateReaderPercentage(int p0) { throw new NotImplementedException(); }
         internal int XBLOCK;
         internal int XXBLOCK;
     }
