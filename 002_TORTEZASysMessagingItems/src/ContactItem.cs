@@ -4,23 +4,19 @@ using System.Data;
 
 namespace TORTEZA.SysMessagingItems
 {
+    /// <summary>
+    /// A contact (IPM.Contact).
+    /// </summary>
     [Serializable]
     public class ContactItem : GenericMessageItem
     {
         public ContactItem() { }
-        public ContactItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) { }
-        public int _Reserved4;
-        public int _Reserved5;
+        public ContactItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public string AddressCountryCode { get; set; }
-        public bool AlternateRecipientAllowed { get; set; }
         public DateTime Anniversary { get; set; }
         public string AssistantName { get; set; }
         public string AssistantTelephoneNumber { get; set; }
-        public bool AutoForwarded { get; set; }
-        public string BCC { get; set; }
-        public string BillingInformation { get; set; }
         public DateTime Birthday { get; set; }
-        public string Body { get; set; }
         public int BodyFormat { get; set; }
         public string Business2TelephoneNumber { get; set; }
         public string BusinessAddress { get; set; }
@@ -35,11 +31,8 @@ namespace TORTEZA.SysMessagingItems
         public string BusinessTelephoneNumber { get; set; }
         public string CallbackTelephoneNumber { get; set; }
         public string CarTelephoneNumber { get; set; }
-        public string Categories { get; set; }
-        public string CC { get; set; }
         public string Children { get; set; }
-        public string Companies { get; set; }
-        public object CompanyAndFullName { get; set; }
+        public string CompanyAndFullName { get; set; }
         public string CompanyLastFirstNoSpace { get; set; }
         public string CompanyLastFirstSpaceOnly { get; set; }
         public string CompanyMainTelephoneNumber { get; set; }
@@ -50,29 +43,20 @@ namespace TORTEZA.SysMessagingItems
         public string ContactAccount { get; set; }
         public long ContactCharSet { get; set; }
         public string ContactItemData { get; set; }
-        public string Contacts { get; set; }
-        public string ConversationIndex { get; set; }
-        public string ConversationTopic { get; set; }
-        public DateTime CreationTime { get; set; }
         public string CustomerID { get; set; }
-        public DateTime DeferredDeliveryTime { get; set; }
-        public bool DeleteAfterSubmit { get; set; }
         public string Department { get; set; }
-        public bool DownloadPictures { get; set; }
         public string Email1Address { get; set; }
         public string Email1AddressType { get; set; }
         public string Email1DisplayName { get; set; }
-        public object Email1EntryID { get; set; }
+        public string Email1EntryID { get; set; }
         public string Email2Address { get; set; }
         public string Email2AddressType { get; set; }
         public string Email2DisplayName { get; set; }
-        public object Email2EntryID { get; set; }
+        public string Email2EntryID { get; set; }
         public string Email3Address { get; set; }
         public string Email3AddressType { get; set; }
         public string Email3DisplayName { get; set; }
-        public object Email3EntryID { get; set; }
-        public object EntryID { get; set; }
-        public DateTime ExpiryTime { get; set; }
+        public string Email3EntryID { get; set; }
         public string Fax1AddrType { get; set; }
         public string Fax1EmailAddress { get; set; }
         public string Fax1OriginalDisplayName { get; set; }
@@ -85,10 +69,6 @@ namespace TORTEZA.SysMessagingItems
         public string FileAs { get; set; }
         public long FileUnderId { get; set; }
         public string FirstName { get; set; }
-        public DateTime FlagDueBy { get; set; }
-        public int FlagIcon { get; set; }
-        public string FlagRequest { get; set; }
-        public int Flags { get; set; }
         public int FlagStatus { get; set; }
         public string FTPSite { get; set; }
         public string FullName { get; set; }
@@ -96,7 +76,6 @@ namespace TORTEZA.SysMessagingItems
         public int Gender { get; set; }
         public string GovernmentIDNumber { get; set; }
         public bool HasPicture { get; set; }
-        public bool HidePaperClip { get; set; }
         public string Hobby { get; set; }
         public string Home2TelephoneNumber { get; set; }
         public string HomeAddress { get; set; }
@@ -109,11 +88,9 @@ namespace TORTEZA.SysMessagingItems
         public string HomeAddressStreet { get; set; }
         public string HomeFaxNumber { get; set; }
         public string HomeTelephoneNumber { get; set; }
-        public string HTMLBody { get; set; }
         public string IMAddress { get; set; }
         public int Importance { get; set; }
         public string Initials { get; set; }
-        public int InternetCodepage { get; set; }
         public string InternetFreeBusyAddress { get; set; }
         public string ISDNNumber { get; set; }
         public string JobTitle { get; set; }
@@ -121,13 +98,12 @@ namespace TORTEZA.SysMessagingItems
         public string Language { get; set; }
         public string LastFirstAndSuffix { get; set; }
         public string LastFirstNoSpace { get; set; }
-        public object LastFirstNoSpaceAndSuffix { get; set; }
+        public string LastFirstNoSpaceAndSuffix { get; set; }
         public string LastFirstNoSpaceCompany { get; set; }
         public string LastFirstSpaceOnly { get; set; }
-        public object LastFirstSpaceOnlyCompany { get; set; }
-        public DateTime LastModificationTime { get; set; }
+        public string LastFirstSpaceOnlyCompany { get; set; }
         public string LastName { get; set; }
-        public object LastNameAndFirstName { get; set; }
+        public string LastNameAndFirstName { get; set; }
         public string Location { get; set; }
         public string MailingAddress { get; set; }
         public string MailingAddressCity { get; set; }
@@ -138,16 +114,12 @@ namespace TORTEZA.SysMessagingItems
         public string MailingAddressStreet { get; set; }
         public string ManagerName { get; set; }
         public string MiddleName { get; set; }
-        public string Mileage { get; set; }
         public string MobileTelephoneNumber { get; set; }
-        public bool Modified { get; set; }
         public string NetMeetingAlias { get; set; }
         public string NetMeetingServer { get; set; }
         public string NickName { get; set; }
-        public bool NoAging { get; set; }
         public string OfficeLocation { get; set; }
         public string OrganizationalIDNumber { get; set; }
-        public bool OriginatorDeliveryReportRequested { get; set; }
         public string OtherAddress { get; set; }
         public string OtherAddressCity { get; set; }
         public string OtherAddressCountry { get; set; }
@@ -158,63 +130,32 @@ namespace TORTEZA.SysMessagingItems
         public string OtherAddressStreet { get; set; }
         public string OtherFaxNumber { get; set; }
         public string OtherTelephoneNumber { get; set; }
-        public int OutlookInternalVersion { get; set; }
-        public string OutlookVersion { get; set; }
         public string PagerNumber { get; set; }
         public string PersonalHomePage { get; set; }
         public string PrimaryTelephoneNumber { get; set; }
         public string Profession { get; set; }
         public string RadioTelephoneNumber { get; set; }
-        public bool ReadReceiptRequested { get; set; }
-        public object ReceivedByEntryID { get; set; }
-        public object ReceivedByName { get; set; }
-        public object ReceivedOnBehalfOfEntryID { get; set; }
-        public object ReceivedOnBehalfOfName { get; set; }
         public DateTime ReceivedTime { get; set; }
-        public bool RecipientReassignmentProhibited { get; set; }
         public string ReferredBy { get; set; }
         public string ReferredBy2 { get; set; }
         public long ReminderMinutesBeforeStart { get; set; }
-        public bool ReminderOverrideDefault { get; set; }
-        public bool ReminderPlaySound { get; set; }
-        public bool ReminderSet { get; set; }
-        public object ReminderSoundFile { get; set; }
-        public DateTime ReminderTime { get; set; }
-        public object ReplyRecipientNames { get; set; }
         public bool ReplyRequested { get; set; }
         public bool ResponseRequested { get; set; }
-        public string RTFBody { get; set; }
         public int SelectedMailingAddress { get; set; }
-        public string SenderEmailAddress { get; set; }
-        public string SenderEmailType { get; set; }
-        public string SenderEntryID { get; set; }
-        public string SenderName { get; set; }
         public int Sensitivity { get; set; }
         public bool Sent { get; set; }
-        public DateTime SentOn { get; set; }
-        public string SentOnBehalfOfEmailAddress { get; set; }
-        public string SentOnBehalfOfEmailType { get; set; }
-        public string SentOnBehalfOfEntryID { get; set; }
-        public string SentOnBehalfOfName { get; set; }
-        public int Size { get; set; }
         public string Spouse { get; set; }
-        public string Subject { get; set; }
-        public bool Submitted { get; set; }
         public string Suffix { get; set; }
         public long TaskMode { get; set; }
         public string TelexNumber { get; set; }
         public string Title { get; set; }
-        public string To { get; set; }
         public string TTYTDDTelephoneNumber { get; set; }
-        public bool UnRead { get; set; }
         public string User1 { get; set; }
         public string User2 { get; set; }
         public string User3 { get; set; }
         public string User4 { get; set; }
         public string UserCertificate { get; set; }
         public ArrayList UserProperties { get; set; }
-        public object VotingOptions { get; set; }
-        public object VotingResponse { get; set; }
         public string WebPage { get; set; }
         public string WorkAddressCountryCode { get; set; }
         public string YomiCompanyName { get; set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Collections;
+using System.Linq;
 using System.Text;
 using TORTEZA.SysMessagingItems;
 namespace TORTEZA.SysMessagingItems
@@ -168,6 +169,92 @@ namespace TORTEZA.SysMessagingItems
 			}
 		}
 		public IPMClassType m_objIPMClassType;
+		public int _Reserved4;
+		public int _Reserved5;
+		public bool AlternateRecipientAllowed { get; set; }
+		public bool AutoForwarded { get; set; }
+		public string BCC { get; set; }
+		public string BillingInformation { get; set; }
+		public string Body { get; set; }
+		public string Categories { get; set; }
+		public string CC { get; set; }
+		public string Companies { get; set; }
+		public string Contacts { get; set; }
+		public string ConversationIndex { get; set; }
+		public string ConversationTopic { get; set; }
+		public DateTime CreationTime { get; set; }
+		public DateTime DeferredDeliveryTime { get; set; }
+		public bool DeleteAfterSubmit { get; set; }
+		public bool DownloadPictures { get; set; }
+		public string EntryID { get; set; }
+		public DateTime ExpiryTime { get; set; }
+		public DateTime FlagDueBy { get; set; }
+		public int FlagIcon { get; set; }
+		public string FlagRequest { get; set; }
+		public int Flags { get; set; }
+		public bool HidePaperClip { get; set; }
+		public string HTMLBody { get; set; }
+		public int InternetCodepage { get; set; }
+		public DateTime LastModificationTime { get; set; }
+		public string Mileage { get; set; }
+		public bool Modified { get; set; }
+		public bool NoAging { get; set; }
+		public bool OriginatorDeliveryReportRequested { get; set; }
+		public int OutlookInternalVersion { get; set; }
+		public string OutlookVersion { get; set; }
+		public bool ReadReceiptRequested { get; set; }
+		public string ReceivedByEntryID { get; set; }
+		public string ReceivedByName { get; set; }
+		public string ReceivedOnBehalfOfEntryID { get; set; }
+		public string ReceivedOnBehalfOfName { get; set; }
+		public bool RecipientReassignmentProhibited { get; set; }
+		public bool ReminderOverrideDefault { get; set; }
+		public bool ReminderPlaySound { get; set; }
+		public bool ReminderSet { get; set; }
+		public string ReminderSoundFile { get; set; }
+		public DateTime ReminderTime { get; set; }
+		public string ReplyRecipientNames { get; set; }
+		public string RTFBody { get; set; }
+		public string SenderEmailAddress { get; set; }
+		public string SenderEmailType { get; set; }
+		public string SenderEntryID { get; set; }
+		public string SenderName { get; set; }
+		public DateTime SentOn { get; set; }
+		public string SentOnBehalfOfEmailAddress { get; set; }
+		public string SentOnBehalfOfEmailType { get; set; }
+		public string SentOnBehalfOfEntryID { get; set; }
+		public string SentOnBehalfOfName { get; set; }
+		public int Size { get; set; }
+		public string Subject { get; set; }
+		/// <summary>
+		/// Null on a mail, whose mapper leaves it unknown.
+		/// </summary>
+		public bool? Submitted { get; set; }
+		public string To { get; set; }
+		public bool UnRead { get; set; }
+		public string VotingOptions { get; set; }
+		public string VotingResponse { get; set; }
+		protected GenericMessageItem()
+		{
+		}
+		/// <summary>
+		/// Builds the item straight from a recovered row, for readers not made by the factory: the
+		/// node id, the class and subject from the row's "IPM Class" and "Email Subject" columns
+		/// (leading control characters of the subject dropped, as the mappers do), and the
+		/// attachments and recipients from their tables. Everything else is left to the mappers.
+		/// </summary>
+		protected GenericMessageItem(long p_lMsgID, DataRow p_objRow, DataTable p_Attachments, DataTable p_Recipients)
+		{
+			m_msgID = p_lMsgID;
+			m_msgAttachments = p_Attachments;
+			m_msgRecipients = p_Recipients;
+			if (p_objRow.Table.Columns.Contains("IPM Class"))
+				m_IPMClass = p_objRow["IPM Class"] as string;
+			if (p_objRow.Table.Columns.Contains("Email Subject") && p_objRow["Email Subject"] is string)
+				Subject = string.Concat(((string) p_objRow["Email Subject"]).SkipWhile(char.IsControl));
+			readAttachments(p_Attachments);
+			readRecipients(p_Recipients);
+		}
 		/// <summary>
 		/// Adds only attachments that carry data or an embedded message. Returns false for a null
 		/// or empty table and leaves m_Attachments unchanged; otherwise m_Attachments is created on
@@ -313,7 +400,8 @@ namespace TORTEZA.SysMessagingItems
 			get
 			{
 				return this.m_attachmentNo;
-			}	set
+			}
+			set
 			{
 				this.m_attachmentNo = value;
 			}
@@ -323,7 +411,8 @@ namespace TORTEZA.SysMessagingItems
 			get
 			{
 				return this.m_MIMESeq;
-			}	set
+			}
+			set
 			{
 				this.m_MIMESeq = value;
 			}
@@ -333,7 +422,8 @@ namespace TORTEZA.SysMessagingItems
 			get
 			{
 				return this.m_MIMEEncoding;
-			}	set
+			}
+			set
 			{
 				this.m_MIMEEncoding = value;
 			}
@@ -614,16 +704,16 @@ namespace TORTEZA.SysMessagingItems
 				m_Flags = value;
 			}
 		}
-		/// <summary>
-		/// Column names are "tag,type". Tags are matched by hex text, in both letter cases where
-		/// the listed forms allow. A value that fails to parse or cast is skipped for that column
-		/// only.
-		/// </summary>
 		public AttachmentID Attachment_ID { get; set; }
 		public Attachment()
 		{
 			initialize();
 		}
+		/// <summary>
+		/// Column names are "tag,type". Tags are matched by hex text, in both letter cases where
+		/// the listed forms allow. A value that fails to parse or cast is skipped for that column
+		/// only.
+		/// </summary>
 		internal Attachment(System.Data.DataRow p_attach)
 		{
 			initialize();
@@ -945,4 +1035,4 @@ namespace TORTEZA.SysMessagingItems
 			this.m_ExceptionStartTime = DateTime.Parse("1/1/4500 12:00:00 AM");
 		}
 	} //Attachment
-} //PrinoVex.Recovery.Email
+} //TORTEZA.SysMessagingItems

@@ -2,12 +2,20 @@ using System;
 
 namespace TORTEZA.SysMessagingItems
 {
+    /// <summary>
+    /// The id of an attachment within its message: the subnode key from the attachment row's "ID"
+    /// column.
+    /// </summary>
     [Serializable]
     public class AttachmentID
     {
         public string m_strAttachmentID;
     }
 
+    /// <summary>
+    /// A recipient or a distribution-list member: display name, address type, address, entry id and
+    /// the recipient flags, all as text.
+    /// </summary>
     [Serializable]
     public class DistListEntry
     {
@@ -23,6 +31,9 @@ namespace TORTEZA.SysMessagingItems
     {
     }
 
+    /// <summary>
+    /// A user-defined contact property as a name/value pair.
+    /// </summary>
     [Serializable]
     public class UDefProp
     {
@@ -42,47 +53,65 @@ namespace TORTEZA.SysMessagingItems
         Task,
     }
 
+    /// <summary>
+    /// PR_IMPORTANCE values.
+    /// </summary>
     [Serializable]
     public enum ImportanceLevel
     {
+        IMPORTANCE_LOW = 0,
         IMPORTANCE_NORMAL = 1,
         IMPORTANCE_HIGH = 2,
-        IMPORTANCE_LOW = 0,
     }
 
+    /// <summary>
+    /// PR_MESSAGE_FLAGS bits (MSGFLAG_*).
+    /// </summary>
     [Serializable]
     public enum MessageFlag
     {
         MSGFLAG_READ = 1,
     }
 
+    /// <summary>
+    /// PR_SENSITIVITY values, under the contact mapper's names and under the other mappers' names.
+    /// </summary>
     [Serializable]
     public enum Sensitivity
     {
         SENSITIVITY_NONE = 0,
-        SENSITIVITY_CONFIDENTIAL = 3,
         SENSITIVITY_PERSONAL = 1,
         SENSITIVITY_PRIVATE = 2,
+        SENSITIVITY_CONFIDENTIAL = 3,
         NORMAL = 0,
         PERSONAL = 1,
         PRIVATE = 2,
         CONFIDENTIAL = 3,
     }
 
+    /// <summary>
+    /// The contact's selected mailing address (PidLidPostalAddressId); 0 is none.
+    /// </summary>
     [Serializable]
     public enum ContactMailingAddressType
     {
-        NONE,
+        NONE = 0,
     }
 
+    /// <summary>
+    /// PR_MESSAGE_FLAGS bits (MSGFLAG_*).
+    /// </summary>
     [Serializable]
     public enum PR_MESSAGE_FLAGS
     {
-        MSGFLAG_READ = 1,
         MSGFLAG_NONE = 0,
+        MSGFLAG_READ = 1,
         MSGFLAG_UNSENT = 8,
     }
 
+    /// <summary>
+    /// Outlook body formats: unspecified 0, plain 1, HTML 2, rich text 3.
+    /// </summary>
     [Serializable]
     public enum OlBodyFormat
     {
@@ -95,12 +124,22 @@ namespace TORTEZA.SysMessagingItems
         olFormatUnspecified = 0,
     }
 
+    /// <summary>
+    /// Free/busy values as stored in the appointment's busy status (PidLidBusyStatus).
+    /// </summary>
     [Serializable]
     public enum olBusyStatus
     {
         olFree = 0,
+        olTentative = 1,
+        olBusy = 2,
+        olOutOfOffice = 3,
+        olWorkingElsewhere = 4,
     }
 
+    /// <summary>
+    /// Follow-up flag status bits (PR_FLAG_STATUS): 1 complete, 2 marked.
+    /// </summary>
     [Serializable]
     public enum olFlagStatus
     {
@@ -109,10 +148,15 @@ namespace TORTEZA.SysMessagingItems
         olFlagMarked = 2,
     }
 
+    /// <summary>
+    /// PR_IMPORTANCE values.
+    /// </summary>
     [Serializable]
     public enum olImportance
     {
+        olImportanceLow = 0,
         olImportanceNormal = 1,
+        olImportanceHigh = 2,
     }
 
     [Serializable]
@@ -121,22 +165,44 @@ namespace TORTEZA.SysMessagingItems
         olNetMeeting = 0,
     }
 
+    /// <summary>
+    /// Outlook recurrence types; a daily pattern is also what a non-recurring item reports.
+    /// </summary>
     [Serializable]
     public enum olRecurrenceType
     {
         olRecursDaily = 0,
+        olRecursWeekly = 1,
+        olRecursMonthly = 2,
+        olRecursMonthNth = 3,
+        olRecursYearly = 5,
+        olRecursYearNth = 6,
     }
 
+    /// <summary>
+    /// Meeting response status as stored in PidLidResponseStatus.
+    /// </summary>
     [Serializable]
     public enum olResponseStatus
     {
         olResponseNone = 0,
+        olResponseOrganized = 1,
+        olResponseTentative = 2,
+        olResponseAccepted = 3,
+        olResponseDeclined = 4,
+        olResponseNotResponded = 5,
     }
 
+    /// <summary>
+    /// PR_SENSITIVITY values.
+    /// </summary>
     [Serializable]
     public enum olSensitivity
     {
         olNormal = 0,
+        olPersonal = 1,
+        olPrivate = 2,
+        olConfidential = 3,
     }
 
     [Serializable]
@@ -149,23 +215,36 @@ namespace TORTEZA.SysMessagingItems
     {
     }
 
+    /// <summary>
+    /// Appointment state bits (PidLidAppointmentStateFlags): 1 meeting, 2 received, 4 cancelled.
+    /// </summary>
     [Serializable]
     public enum MeetingStatus
     {
         olNonMeeting = 0,
+        olMeeting = 1,
+        olMeetingReceived = 3,
+        olMeetingCanceled = 5,
+        olMeetingReceivedAndCanceled = 7,
     }
 
     public static class DataMigration
     {
+        /// <summary>
+        /// PR_IMPORTANCE values.
+        /// </summary>
         [Serializable]
         public enum Importance
         {
-            IMPORTANCE_NORMAL = 1,
             IMPORTANCE_LOW = 0,
+            IMPORTANCE_NORMAL = 1,
             IMPORTANCE_HIGH = 2,
         }
     }
 
+    /// <summary>
+    /// PR_MESSAGE_FLAGS bits (MSGFLAG_*).
+    /// </summary>
     [Serializable]
     public enum STATUS_FLAGS
     {
@@ -173,6 +252,9 @@ namespace TORTEZA.SysMessagingItems
         MSGFLAG_UNSENT = 8,
     }
 
+    /// <summary>
+    /// Task status as stored in PidLidTaskStatus.
+    /// </summary>
     [Serializable]
     public enum Status
     {
