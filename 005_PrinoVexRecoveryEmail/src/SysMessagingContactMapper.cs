@@ -344,8 +344,8 @@ namespace PrinoVex.Recovery.Email
                             p_oContact.Business2TelephoneNumber = p_objDataRow[objColum].ToString();
                             break;
                         case "Business Address":
-                            // A business address also fills MailingAddress. The "Business Address
-                            // ..." part columns below fill the mailing address parts separately.
+                            // A business address also fills MailingAddress. The "Business ..."
+                            // part columns below fill the mailing address parts separately.
                             p_oContact.BusinessAddress = p_objDataRow[objColum].ToString();
                             p_oContact.MailingAddress = p_objDataRow[objColum].ToString();
                             break;
@@ -659,10 +659,10 @@ namespace PrinoVex.Recovery.Email
                         case "Surname":
                             p_oContact.LastName = p_objDataRow[objColum].ToString();
                             break;
-                        case "Business Address City":
+                        case "Business City":
                             p_oContact.MailingAddressCity = p_objDataRow[objColum].ToString();
                             break;
-                        case "Business Address Country":
+                        case "Business Country":
                             p_oContact.MailingAddressCountry = p_objDataRow[objColum].ToString();
                             break;
                         case "Business Postal Code":
@@ -671,10 +671,10 @@ namespace PrinoVex.Recovery.Email
                         case "Business PO Box":
                             p_oContact.MailingAddressPostOfficeBox = p_objDataRow[objColum].ToString() ;
                             break;
-                        case "Business Address State":
+                        case "Business State":
                             p_oContact.MailingAddressState = p_objDataRow[objColum].ToString();
                             break;
-                        case "Business Address Street":
+                        case "Business Street":
                             p_oContact.MailingAddressStreet = p_objDataRow[objColum].ToString();
                             break;
                         case "Manager Name":
