@@ -4,14 +4,15 @@ using System.Data;
 namespace TORTEZA.SysMessagingItems
 {
     /// <summary>
-    /// A calendar item (IPM.Appointment); its recurrence and time zone are decoded from RecurrenceState and TimeZone after the row is read.
+    /// A calendar item (IPM.Appointment); its recurrence and time zone are decoded from
+    /// RecurrenceState and TimeZone after the row is read.
     /// </summary>
     [Serializable]
     public class AppointmentItem : GenericMessageItem
     {
         public AppointmentItem() { }
-        public olFlagStatus FlagStatus { get; set; }
-        public AppointmentItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments, DataTable p_objRecipients) : base(p_lMsgID, p_objRow, p_objAttachments, p_objRecipients) { }
+        public AppointmentItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments, DataTable p_objRecipients)
+            : base(p_lMsgID, p_objRow, p_objAttachments, p_objRecipients) { }
         public bool AllDayEvent { get; set; }
         public bool AllowNewTimeProposal { get; set; }
         public int AppointmentSequenceNumber { get; set; }
@@ -36,6 +37,7 @@ namespace TORTEZA.SysMessagingItems
         public DateTime EndUTC { get; set; }
         public bool ForceUpdateToAllAttendees { get; set; }
         public string GlobalAppointmentID { get; set; }
+        public olFlagStatus FlagStatus { get; set; }
         public olImportance Importance { get; set; }
         public olBusyStatus IntendedBusyStatus { get; set; }
         public bool IsOnlineMeeting { get; set; }

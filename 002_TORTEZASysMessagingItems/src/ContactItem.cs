@@ -11,7 +11,8 @@ namespace TORTEZA.SysMessagingItems
     public class ContactItem : GenericMessageItem
     {
         public ContactItem() { }
-        public ContactItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
+        public ContactItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments)
+            : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public string AddressCountryCode { get; set; }
         public DateTime Anniversary { get; set; }
         public string AssistantName { get; set; }

@@ -11,7 +11,8 @@ namespace TORTEZA.SysMessagingItems
     public class DistListItem : GenericMessageItem
     {
         public DistListItem() { }
-        public DistListItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
+        public DistListItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments)
+            : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public int ABPArrayType { get; set; }
         public string AddressCountryCode { get; set; }
         public int BodyFormat { get; set; }

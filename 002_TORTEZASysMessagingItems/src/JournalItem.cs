@@ -10,7 +10,8 @@ namespace TORTEZA.SysMessagingItems
     public class JournalItem : GenericMessageItem
     {
         public JournalItem() { }
-        public JournalItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
+        public JournalItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments)
+            : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public int BodyFormat { get; set; }
         public DateTime CommonEnd { get; set; }
         public DateTime CommonStart { get; set; }

@@ -10,7 +10,8 @@ namespace TORTEZA.SysMessagingItems
     public class Mail : GenericMessageItem
     {
         public Mail() { }
-        public Mail(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments, DataTable p_objRecipients) : base(p_lMsgID, p_objRow, p_objAttachments, p_objRecipients) { }
+        public Mail(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments, DataTable p_objRecipients)
+            : base(p_lMsgID, p_objRow, p_objAttachments, p_objRecipients) { }
         public int BodyFormat { get; set; }
         public string BodyPrefix { get; set; }
         public byte[] ByteArrHtmlBody { get; set; }

@@ -10,7 +10,8 @@ namespace TORTEZA.SysMessagingItems
     public class NoteItem : GenericMessageItem
     {
         public NoteItem() { }
-        public NoteItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
+        public NoteItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments)
+            : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public int BodyFormat { get; set; }
         public int Color { get; set; }
         public int FlagStatus { get; set; }

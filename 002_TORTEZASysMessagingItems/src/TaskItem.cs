@@ -10,7 +10,8 @@ namespace TORTEZA.SysMessagingItems
     public class TaskItem : GenericMessageItem
     {
         public TaskItem() { }
-        public TaskItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments) : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
+        public TaskItem(long p_lMsgID, DataRow p_objRow, DataTable p_objAttachments)
+            : base(p_lMsgID, p_objRow, p_objAttachments, null) { }
         public int ActualWork { get; set; }
         public int BodyFormat { get; set; }
         public string CardData { get; set; }
