@@ -2,11 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
-using System.Threading;
 
 namespace PrinoVex.Recovery.Email
 {
+    /// <summary>
+    /// A node's data as the readers decode it: its blocks and pages, the heap and table
+    /// structures found in them, and the property values, recipients and attachments.
+    /// </summary>
     [Serializable]
     public class MessageItem
     {
@@ -87,24 +89,31 @@ namespace PrinoVex.Recovery.Email
             public byte Signature;
             public int unknown_Or_HidIndex;
         }
+        /// <summary>
+        /// Kinds of item, with the item type numbers Folder uses.
+        /// </summary>
         [Serializable]
         public enum MessageItemType
         {
-            enMIT_Mail,
-            enMIT_Appointment,
-            enMIT_Contact,
-            enMIT_JournalEntry,
-            enMIT_Note,
-            enMIT_Task,
-            enMIT_DistList,
+            enMIT_Mail = 4,
+            enMIT_Appointment = 2,
+            enMIT_Contact = 1,
+            enMIT_JournalEntry = 13,
+            enMIT_Note = 5,
+            enMIT_Task = 6,
+            enMIT_DistList = 3,
         }
+        /// <summary>
+        /// Property types of the values a folder row keeps: 8-bit string, Unicode string, 32-bit
+        /// integer and boolean.
+        /// </summary>
         [Serializable]
         public enum cReference
         {
-            rald,
-            rsld,
-            r32d,
-            rbd,
+            rald = 0x001E,
+            rsld = 0x001F,
+            r32d = 0x0003,
+            rbd = 0x000B,
         }
         [Serializable]
         public struct B5Header

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using PrinoVex.Recovery.Email;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The reader engine's scan, block encodings and signature on enron.pst (ORACLE.md section 4).</summary>
+    public class EngineTests
+    {
+        private static PSTReader64Bit scanEnron()
+        {
+            PSTReader64Bit objReader = new PSTReader64Bit();
+            string strPath = Samples.Get("enron.pst");
+            objReader.openFile(strPath);
+            objReader.InitVars();
+            objReader.startScan(strPath);
+            return objReader;
+        }
+
+        [Fact]
+        public void ScanFindsTheNodesAndTheirBlocks()
+        {
+            PSTReader64Bit objReader = scanEnron();
+
+            // The normal folders (SPAM Search Folder 2 is a search folder), and the items of each.
+            Assert.Equal(new long[] { 0x122, 0x8022, 0x8042, 0x8062, 0x8082, 0x80A2, 0x80C2, 0x80E2, 0x8102, 0x8122 }, objReader.m_allFolderIDList);
+            Dictionary<long, int> objItems = new Dictionary<long, int>();
+            foreach (long lId in objReader.m_allMessageList)
+            {
+                BTreeDescLeafNode objNode;
+                BTreeIndexLeafNodeBase objBlock;
+                Assert.True(objReader.TryGetValue(lId, out objNode));
+                Assert.True(objReader.TryGetValue(objNode.DescID, out objBlock));
+                objItems[objNode.ParentID] = objItems.GetValueOrDefault(objNode.ParentID) + 1;
+            }
+            Assert.Equal(new Dictionary<long, int> { { 0x80A2, 1 }, { 0x80C2, 14 }, { 0x80E2, 7 }, { 0x8102, 2 }, { 0x8122, 47 } }, objItems);
+            objReader.Close();
+        }
+
+        [Fact]
+        public void PermutedBlockDecodesToItsHeap()
+        {
+            PSTReader64Bit objReader = scanEnron();
+            BTreeDescLeafNode objStore;
+            BTreeIndexLeafNodeBase objFound;
+            Assert.True(objReader.TryGetValue(0x21L, out objStore));
+            Assert.True(objReader.TryGetValue(objStore.DescID, out objFound));
+            BTreeIndexLeafNode objBlock = new BTreeIndexLeafNode(objFound, objStore.DescID);
+
+            byte[] bytBlock;
+            int iEncryption = -1;
+            Assert.True(objReader.getBuffer(objBlock.Offset, objBlock.Size, out bytBlock));
+            Assert.True(objReader.getEncryptionType_Buffer(ref bytBlock, ref iEncryption, ref objBlock));
+            Assert.Equal(EmailConstants.NDB_CRYPT_PERMUTE, iEncryption);
+
+            // The message store's property context: a heap (0xEC) of type 0xBC holding "Personal folders".
+            Assert.True(objReader.DecryptCompressibleBlk(ref bytBlock, objBlock.Size));
+            Assert.Equal(new byte[] { 0xEC, 0xBC }, bytBlock.Skip(2).Take(2));
+            Assert.True(bytBlock.AsSpan().IndexOf(Encoding.Unicode.GetBytes("Personal folders")) > 0);
+            objReader.Close();
+        }
+
+        [Fact]
+        public void PageTrailerCarriesTheComputedSignature()
+        {
+            PSTReader64Bit objReader = new PSTReader64Bit();
+            objReader.openFile(Samples.Get("enron.pst"));
+
+            // The node b-tree root page, bid 0x5A1A at 0xD45A00: trailer ptype, ptypeRepeat, wSig, dwCRC, bid.
+            byte[] bytTrailer;
+            Assert.True(objReader.getBuffer(0xD45A00 + 496, 16, out bytTrailer));
+            Assert.Equal(0x5A1AL, BitConverter.ToInt64(bytTrailer, 8));
+            Assert.Equal(BitConverter.ToUInt16(bytTrailer, 2), objReader.ComputeBlkSig(0xD45A00, 0x5A1A));
+            Assert.NotEqual(BitConverter.ToUInt16(bytTrailer, 2), objReader.ComputeBlkSig(0xD45A00 + 512, 0x5A1A));
+            objReader.Close();
+        }
+    }
+}
