@@ -37,6 +37,13 @@ namespace Tests
                 objItems[objNode.ParentID] = objItems.GetValueOrDefault(objNode.ParentID) + 1;
             }
             Assert.Equal(new Dictionary<long, int> { { 0x80A2, 1 }, { 0x80C2, 14 }, { 0x80E2, 7 }, { 0x8102, 2 }, { 0x8122, 47 } }, objItems);
+
+            // Versions of a node from freed copies of its page come after the current one; a new
+            // version gets a new data block, whose id is higher.
+            BTreeDescLeafNode objPersonal;
+            Assert.True(objReader.TryGetValue(0x8122L, out objPersonal));
+            Assert.NotEmpty(objPersonal.ChildNodes);
+            Assert.All(objPersonal.ChildNodes.Cast<BTreeDescLeafNode>(), objOld => Assert.True(objOld.DescID < objPersonal.DescID));
             objReader.Close();
         }
 

@@ -16,7 +16,7 @@ namespace PrinoVex.Recovery.Email
     /// that fills them.
     /// </summary>
     [Serializable]
-    public abstract partial class PSTReaderManager : TORTEZA.Reader.Reader2.IReader2
+    public abstract partial class PSTReaderManager : IReader2
     {
         public abstract event OnItemFound ItemFound;
         public override void DeSerialize(string p_strFilePath) { throw new NotImplementedException(); }
