@@ -537,6 +537,9 @@ namespace PrinoVex.Recovery.Email
             }
         }
 
+        /// <summary>
+        /// Whether two entries of a node are the same version: same blocks and parent.
+        /// </summary>
         private static bool isSameNode(BTreeDescLeafNode p_objNode, BTreeDescLeafNode p_objOther)
         {
             return p_objNode.DescID == p_objOther.DescID && p_objNode.ListID == p_objOther.ListID && p_objNode.ParentID == p_objOther.ParentID;
@@ -577,12 +580,18 @@ namespace PrinoVex.Recovery.Email
             Add(p_lId, p_objNode);
         }
 
+        /// <summary>
+        /// The location of a block, from the block dictionary.
+        /// </summary>
         internal bool TryGetValue(long p_lId, out BTreeIndexLeafNodeBase p_objNode)
         {
             lock (m_objBBTDictLock)
                 return m_uniqueIndexDictList.TryGetValue(p_lId, out p_objNode);
         }
 
+        /// <summary>
+        /// A node of the node b-tree, from the node dictionary.
+        /// </summary>
         internal bool TryGetValue(long p_lId, out BTreeDescLeafNode p_objNode)
         {
             return m_uniqueDescDictList.TryGetValue(p_lId, out p_objNode);
@@ -704,6 +713,9 @@ namespace PrinoVex.Recovery.Email
             m_allMessageList.Sort();
         }
 
+        /// <summary>
+        /// Reads one kept node page and hands its entries to the reader's readDescLeafNode.
+        /// </summary>
         private void readDescTabRow(FileStream p_objStream, DataRow p_objRow, int p_iPageSize)
         {
             BtreeDescNode objNode = new BtreeDescNode();
