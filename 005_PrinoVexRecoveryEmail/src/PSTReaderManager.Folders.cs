@@ -417,13 +417,13 @@ namespace PrinoVex.Recovery.Email
 
         /// <summary>
         /// Tells whether a recovered row passes the host's object filter (GetParams.ObjectFilter),
-        /// a DataTable filter expression over the row's columns. No filter passes every row; a
-        /// filter the row cannot be tested against (a column it lacks) passes none.
+        /// a DataTable filter expression over the row's columns. No filter expression passes every
+        /// row; a filter the row cannot be tested against (a column it lacks) passes none.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool checkFilter(object p_objFilter, DataRow p_dataRowObj)
         {
-            string strFilter = Convert.ToString(p_objFilter);
+            string strFilter = p_objFilter as string;
             if (string.IsNullOrEmpty(strFilter))
                 return true;
 
