@@ -274,8 +274,10 @@ namespace PrinoVex.Recovery.Email
 
         /// <summary>
         /// Gives each folder the messages whose parent it is (m_uniqueFoldersDictList, taken by
-        /// Folder.MapEmailListFromDict), in ascending node id order. An older version of a message
-        /// found under another folder is listed there too, as Folder.GetEmailList does.
+        /// Folder.MapEmailListFromDict), in ascending node id order. A message is listed while the
+        /// allocation map holds its data block; when deleted items are asked for
+        /// (m_bRecoverDeletedItems), also a deleted message, whose block is freed or gone, and the
+        /// older versions of a message, each under the folder it names.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void initEmailListByFolders()
@@ -284,19 +286,23 @@ namespace PrinoVex.Recovery.Email
                 m_uniqueFoldersDictList = new Dictionary<long, List<BTreeDescLeafNodeBase>>();
 
             BTreeDescLeafNode objNode;
+            BTreeIndexLeafNodeBase objBlock;
             foreach (long lId in m_allMessageList)
             {
                 if (!TryGetValue(lId, out objNode))
                     continue;
 
+                if (!m_bRecoverDeletedItems)
+                {
+                    if (TryGetValue(objNode.DescID, out objBlock) && !isItemDeletedPermanently(objBlock.Offset, objBlock.Size))
+                        addToFolderList(objNode.ParentID, objNode);
+                    continue;
+                }
                 addToFolderList(objNode.ParentID, objNode);
                 if (null == objNode.ChildNodes)
                     continue;
                 foreach (BTreeDescLeafNode objChild in objNode.ChildNodes)
-                {
-                    if (objChild.ParentID != objNode.ParentID)
-                        addToFolderList(objChild.ParentID, objChild);
-                }
+                    addToFolderList(objChild.ParentID, objChild);
             }
         }
 

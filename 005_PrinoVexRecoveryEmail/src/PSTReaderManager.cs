@@ -676,28 +676,33 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Reads the node b-tree leaf pages kept by AddRowToDescTab, by ascending first node id,
-        /// into the node dictionary through the reader's readDescLeafNode; then lists the folder
-        /// and message nodes. Pages the allocation map still holds are read first, so the current
-        /// version of a node is the one kept; pages freed since (older versions, deleted nodes)
-        /// after them.
+        /// Reads the node b-tree leaf pages kept by AddRowToDescTab into the node dictionary
+        /// through the reader's readDescLeafNode; then lists the folder and message nodes. A page
+        /// is written anew, with the next page id (bidNextP) in its trailer, whenever a node in it
+        /// changes, and an OST's allocation map still holds pages replaced so; so the pages are
+        /// read from the highest page id down, and the version of a node kept first is the one
+        /// written last; older versions (and deleted nodes) come after it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void readDescTabByAscId(FileStream p_objStream)
         {
             int iPageSize = getPageSize();
-            List<DataRow> objFreedPages = new List<DataRow>();
+            List<KeyValuePair<long, BtreeDescNode>> arrPages = new List<KeyValuePair<long, BtreeDescNode>>();
             foreach (DataRow objRow in m_dTblDescTab.Select("", "Id ASC, Offset ASC"))
+            {
+                BtreeDescNode objNode = new BtreeDescNode();
+                objNode.FileOffset = (long)objRow["Offset"];
+                objNode.ItemCount = (short)objRow["Items"];
+                if (getScanBuffer(p_objStream, objNode.FileOffset, iPageSize, out objNode.Data) && objNode.Data.Length == iPageSize)
+                    arrPages.Add(new KeyValuePair<long, BtreeDescNode>(getPageBid(objNode.Data), objNode));
+            }
+            arrPages.Sort((a, b) => b.Key.CompareTo(a.Key));
+            foreach (KeyValuePair<long, BtreeDescNode> objPage in arrPages)
             {
                 if (m_StopFlag)
                     return;
-                if (isItemDeletedPermanently((long)objRow["Offset"], iPageSize))
-                    objFreedPages.Add(objRow);
-                else
-                    readDescTabRow(p_objStream, objRow, iPageSize);
+                readDescLeafNode(objPage.Value, objPage.Value.ItemCount);
             }
-            foreach (DataRow objRow in objFreedPages)
-                readDescTabRow(p_objStream, objRow, iPageSize);
 
             // The low 5 bits of a node id are its type: 2 a folder, 4 a message.
             m_allFolderIDList = new List<long>();
@@ -714,15 +719,15 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Reads one kept node page and hands its entries to the reader's readDescLeafNode.
+        /// The page id in a page's trailer ([MS-PST] 2.2.2.7.1): its last 8 bytes in a Unicode PST
+        /// (the last 16 in a 4K-page OST, whose trailer is 24 bytes), 4 bytes at the same place
+        /// in an ANSI PST.
         /// </summary>
-        private void readDescTabRow(FileStream p_objStream, DataRow p_objRow, int p_iPageSize)
+        private long getPageBid(byte[] p_bytPage)
         {
-            BtreeDescNode objNode = new BtreeDescNode();
-            objNode.FileOffset = (long)p_objRow["Offset"];
-            objNode.ItemCount = (short)p_objRow["Items"];
-            if (getScanBuffer(p_objStream, objNode.FileOffset, p_iPageSize, out objNode.Data))
-                readDescLeafNode(objNode, objNode.ItemCount);
+            if (FileFormat._32BitFormat.ToString() == m_StrFileFormat)
+                return BitConverter.ToUInt32(p_bytPage, p_bytPage.Length - 8);
+            return BitConverter.ToInt64(p_bytPage, p_bytPage.Length - (4096 == p_bytPage.Length ? 16 : 8));
         }
 
         #endregion
