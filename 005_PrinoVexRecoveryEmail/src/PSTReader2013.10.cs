@@ -493,39 +493,9 @@ namespace PrinoVex.Recovery.Email
                                         {
                                             objNode = new BTreeIndexLeafNodeBase();
                                             objNode.Offset = getId + 24 - sizeVal;
-                                            // 65536 does not fit in UInt16, so it is capped at
-                                            // 65535 before being stored as Size.
-                                            if (65536 == sizeVal)
-                                                sizeVal = 65535;
-
-                                            short readhdr = 0;
-                                            if (tmpByteOffset - objNode.Offset > 0)
-                                            {
-                                                brTmp.BaseStream.Position = objNode.Offset;
-                                                readhdr = brTmp.ReadInt16();
-                                            }
-                                            else
-                                            {
-                                                // m_fileStream is shared by every pool thread.
-                                                // Position and read must happen together under the
-                                                // lock, or another chunk can move the position
-                                                // between them.
-                                                lock (this.m_fileStream)
-                                                {
-                                                    this.m_fileStream.Position = objNode.Offset;
-                                                    readhdr = m_BinaryReader.ReadInt16();
-                                                }
-                                            }
-
-                                            // When the block begins with this two-byte header, the
-                                            // size from the trailer is kept. Otherwise the
-                                            // allocated size is used.
-                                            if ((readhdr & 0xFFFF) == 0x9C78)
-                                            {
-                                                objNode.Size = wSizeVal;
-                                            }
-                                            else
-                                                objNode.Size = (UInt16)sizeVal;   // calculated allocated block size                                     
+                                            // The size in the trailer is the block's data size,
+                                            // whether the data is deflated or not.
+                                            objNode.Size = wSizeVal;
                                             // The dictionary is shared across chunks. The first
                                             // node found for a key wins, and later duplicates are
                                             // ignored.
@@ -804,52 +774,9 @@ namespace PrinoVex.Recovery.Email
                                         {
                                             objNode = new BTreeIndexLeafNodeBase();
                                             objNode.Offset = getId + 24 - sizeVal;
-                                            if (65536 == sizeVal)
-                                                sizeVal = 65535;
-
-                                            short readhdr = 0;
-
-                                            // block header is needed to determine the block size
-                                            if (tmpByteOffset - objNode.Offset > 0)
-                                            {
-                                                brTmp.BaseStream.Position = objNode.Offset;
-                                                readhdr = brTmp.ReadInt16();
-                                            }
-                                            else
-                                            {
-                                                if (this.m_fileStream != null && !string.IsNullOrEmpty(m_StrFileName) && (m_StrFileName.EndsWith(".pst", StringComparison.OrdinalIgnoreCase) || m_StrFileName.EndsWith(".ost", StringComparison.OrdinalIgnoreCase)))
-                                                {
-                                                    lock (this.m_fileStream)
-                                                    {
-                                                        this.m_fileStream.Position = objNode.Offset;
-                                                        readhdr = m_BinaryReader.ReadInt16();
-                                                    }
-                                                }
-                                                else if (!string.IsNullOrEmpty(m_StrFileName) && m_StrFileName.EndsWith("001"))
-                                                {
-                                                    byte[] bytTmp = new byte[2];
-                                                    bool bytread = false;
-                                                    bytread = getScanBuffer(null, objNode.Offset, 2, out bytTmp);
-                                                    if (bytread)
-                                                        readhdr = BitConverter.ToInt16(bytTmp, 0);
-                                                }
-                                                else if (!string.IsNullOrEmpty(m_StrFileName) && m_StrFileName.EndsWith("e01", StringComparison.OrdinalIgnoreCase))
-                                                {
-                                                    byte[] bytTmp = new byte[2];
-                                                    bool bytread = false;
-                                                    bytread = getScanBuffer(null, objNode.Offset, 2, out bytTmp);
-                                                    if (bytread)
-                                                        readhdr = BitConverter.ToInt16(bytTmp, 0);
-                                                }
-      
-                                            }
-
-                                            if ((readhdr & 0xFFFF) == 0x9C78)
-                                            {
-                                                objNode.Size = wSizeVal;
-                                            }
-                                            else
-                                                objNode.Size = (UInt16)sizeVal;   // calculated allocated block size                                     
+                                            // The size in the trailer is the block's data size,
+                                            // whether the data is deflated or not.
+                                            objNode.Size = wSizeVal;
                                             lock (m_uniqueBBTList)
                                             {
                                                 if (!m_uniqueBBTList.ContainsKey(tmpOffsetVal))

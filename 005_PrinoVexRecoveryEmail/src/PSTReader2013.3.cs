@@ -626,9 +626,9 @@ namespace PrinoVex.Recovery.Email
                 l_dStrm.BaseStream.Position += 2;
 
                 p_btData = new byte[(int)l_DataLength];
-                // A single Read may return fewer bytes than requested. Any part of p_btData left
-                // unfilled stays zero.
-                l_dStrm.Read(p_btData, 0, p_btData.Length);
+                // A Read of a DeflateStream may return fewer bytes than asked for, so it is read
+                // until p_btData is full or the data ends.
+                l_dStrm.ReadAtLeast(p_btData, p_btData.Length, false);
 
                 l_bRetValue = true;
             }

@@ -40,6 +40,15 @@ namespace PrinoVex.Recovery.Email
 
         public static log4net.ILog m_objLogFile = log4net.LogManager.GetLogger("PSTReaderManager");
 
+        /// <summary>
+        /// The code pages text in a mailbox is decoded with (Windows-1252 and the others an item
+        /// names) are not all built into .NET: they are registered once for the process.
+        /// </summary>
+        static PSTReaderManager()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>The file being read, its size (fileSize and m_lFileSize hold the same) and format.</summary>
         internal string m_StrFileName;
         internal long fileSize;
