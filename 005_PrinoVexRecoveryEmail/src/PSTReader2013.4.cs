@@ -70,6 +70,9 @@ namespace PrinoVex.Recovery.Email
                         }
                     }
                 }
+                // The block parsed below is the one the current reader reads: ValidateListBlock
+                // replaces a deflated block with its inflated bytes.
+                buffer = memStream.ToArray();
 
                 // Block header layout: a 2-byte type code, then a 2-byte entry count, then a
                 // 4-byte level. The masks keep the 16-bit values non-negative.

@@ -623,12 +623,17 @@ namespace PrinoVex.Recovery.Email
                             dataString = null;
 
                             // Flag bit 0x8000 means UTF-16 text from byte 24, and bit 0x0001 means
-                            // ASCII text from byte 24. With neither bit set, UTF-16 is read from
-                            // byte 45. A record shorter than its start byte throws and is skipped.
+                            // ASCII text from byte 24. With neither bit set, the record is a wrapped
+                            // entry ID, its type in the low 4 bits of byte 20: a wrapped one-off
+                            // (type 0) has UTF-16 text from byte 45; one of a contact or list holds
+                            // no text (its name and address are in the one-off members) and is
+                            // skipped. A record shorter than its start byte throws and is skipped.
                             if ((flag & 0x8000) == 0x8000)
                                 dataString = Encoding.Unicode.GetString(tempByteArray, 24, tempByteArray.Length - 24);
                             else if ((flag & 0x0001) == 0x0001)
                                 dataString = Encoding.ASCII.GetString(tempByteArray, 24, tempByteArray.Length - 24);
+                            else if ((nextOffset & 0x0F) != 0)
+                                continue;
                             else
                             {
                                 dataString = Encoding.Unicode.GetString(tempByteArray, 0x2d, tempByteArray.Length - 0x2d);
