@@ -148,11 +148,16 @@ namespace PrinoVex.Recovery.Email
 
         /// <summary>
         /// Puts in the folder list the folders that folders or messages name as their parent but
-        /// that the scan found no node for, so that what hangs from them keeps a folder.
+        /// that the scan found no node for, so that what hangs from them keeps a folder. Unless
+        /// deleted items are asked for (m_bRecoverDeletedItems), a deleted folder is first left
+        /// out of the list, and deleted folders and messages name no parent.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void addMissingParentFolders()
         {
+            if (!m_bRecoverDeletedItems)
+                m_allFolderIDList.RemoveAll(lId => ROOT_FOLDER_ID != lId && TryGetValue(lId, out BTreeDescLeafNode objFolder) && isNodeDeleted(objFolder));
+
             List<long> arrMissing = new List<long>();
             List<long> arrIds = new List<long>(m_allFolderIDList);
             if (null != m_allMessageList)
@@ -162,12 +167,22 @@ namespace PrinoVex.Recovery.Email
             foreach (long lId in arrIds)
             {
                 // Only a normal folder node id (type 2 in its low 5 bits) can be a parent.
-                if (TryGetValue(lId, out objNode) && 2 == (objNode.ParentID & 0x1F)
+                if (TryGetValue(lId, out objNode) && 2 == (objNode.ParentID & 0x1F) && (m_bRecoverDeletedItems || !isNodeDeleted(objNode))
                     && !m_allFolderIDList.Contains(objNode.ParentID) && !arrMissing.Contains(objNode.ParentID))
                     arrMissing.Add(objNode.ParentID);
             }
 
             m_allFolderIDList.AddRange(arrMissing);
+        }
+
+        /// <summary>
+        /// Tells whether a node is deleted: the scan found no data block for it, or the allocation
+        /// map does not hold the block's space (isItemDeletedPermanently).
+        /// </summary>
+        internal bool isNodeDeleted(BTreeDescLeafNode p_objNode)
+        {
+            BTreeIndexLeafNodeBase objBlock;
+            return !TryGetValue(p_objNode.DescID, out objBlock) || isItemDeletedPermanently(objBlock.Offset, objBlock.Size);
         }
 
         /// <summary>
@@ -274,10 +289,9 @@ namespace PrinoVex.Recovery.Email
 
         /// <summary>
         /// Gives each folder the messages whose parent it is (m_uniqueFoldersDictList, taken by
-        /// Folder.MapEmailListFromDict), in ascending node id order. A message is listed while the
-        /// allocation map holds its data block; when deleted items are asked for
-        /// (m_bRecoverDeletedItems), also a deleted message, whose block is freed or gone, and the
-        /// older versions of a message, each under the folder it names.
+        /// Folder.MapEmailListFromDict), in ascending node id order: the messages not deleted
+        /// (isNodeDeleted); when deleted items are asked for (m_bRecoverDeletedItems), every
+        /// message and the older versions of each, each under the folder it names.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void initEmailListByFolders()
@@ -286,7 +300,6 @@ namespace PrinoVex.Recovery.Email
                 m_uniqueFoldersDictList = new Dictionary<long, List<BTreeDescLeafNodeBase>>();
 
             BTreeDescLeafNode objNode;
-            BTreeIndexLeafNodeBase objBlock;
             foreach (long lId in m_allMessageList)
             {
                 if (!TryGetValue(lId, out objNode))
@@ -294,7 +307,7 @@ namespace PrinoVex.Recovery.Email
 
                 if (!m_bRecoverDeletedItems)
                 {
-                    if (TryGetValue(objNode.DescID, out objBlock) && !isItemDeletedPermanently(objBlock.Offset, objBlock.Size))
+                    if (!isNodeDeleted(objNode))
                         addToFolderList(objNode.ParentID, objNode);
                     continue;
                 }
