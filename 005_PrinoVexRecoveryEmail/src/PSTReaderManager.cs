@@ -696,21 +696,15 @@ namespace PrinoVex.Recovery.Email
         internal void readDescTabByAscId(FileStream p_objStream)
         {
             int iPageSize = getPageSize();
-            List<KeyValuePair<long, BtreeDescNode>> arrPages = new List<KeyValuePair<long, BtreeDescNode>>();
+            List<KeyValuePair<long, DataRow>> arrPages = new List<KeyValuePair<long, DataRow>>();
             foreach (DataRow objRow in m_dTblDescTab.Select("", "Id ASC, Offset ASC"))
-            {
-                BtreeDescNode objNode = new BtreeDescNode();
-                objNode.FileOffset = (long)objRow["Offset"];
-                objNode.ItemCount = (short)objRow["Items"];
-                if (getScanBuffer(p_objStream, objNode.FileOffset, iPageSize, out objNode.Data) && objNode.Data.Length == iPageSize)
-                    arrPages.Add(new KeyValuePair<long, BtreeDescNode>(getPageBid(objNode.Data), objNode));
-            }
+                arrPages.Add(new KeyValuePair<long, DataRow>(getPageBid(p_objStream, (long)objRow["Offset"], iPageSize), objRow));
             arrPages.Sort((a, b) => b.Key.CompareTo(a.Key));
-            foreach (KeyValuePair<long, BtreeDescNode> objPage in arrPages)
+            foreach (KeyValuePair<long, DataRow> objPage in arrPages)
             {
                 if (m_StopFlag)
                     return;
-                readDescLeafNode(objPage.Value, objPage.Value.ItemCount);
+                readDescTabRow(p_objStream, objPage.Value, iPageSize);
             }
 
             // The low 5 bits of a node id are its type: 2 a folder, 4 a message.
@@ -728,15 +722,29 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// The page id in a page's trailer ([MS-PST] 2.2.2.7.1): its last 8 bytes in a Unicode PST
-        /// (the last 16 in a 4K-page OST, whose trailer is 24 bytes), 4 bytes at the same place
-        /// in an ANSI PST.
+        /// Reads one kept node page and hands its entries to the reader's readDescLeafNode.
         /// </summary>
-        private long getPageBid(byte[] p_bytPage)
+        private void readDescTabRow(FileStream p_objStream, DataRow p_objRow, int p_iPageSize)
         {
-            if (FileFormat._32BitFormat.ToString() == m_StrFileFormat)
-                return BitConverter.ToUInt32(p_bytPage, p_bytPage.Length - 8);
-            return BitConverter.ToInt64(p_bytPage, p_bytPage.Length - (4096 == p_bytPage.Length ? 16 : 8));
+            BtreeDescNode objNode = new BtreeDescNode();
+            objNode.FileOffset = (long)p_objRow["Offset"];
+            objNode.ItemCount = (short)p_objRow["Items"];
+            if (getScanBuffer(p_objStream, objNode.FileOffset, p_iPageSize, out objNode.Data))
+                readDescLeafNode(objNode, objNode.ItemCount);
+        }
+
+        /// <summary>
+        /// The page id in the trailer of the page at p_lOffset ([MS-PST] 2.2.2.7.1): the page's
+        /// last 8 bytes in a Unicode PST (the 8 before its last 8 in a 4K-page OST, whose trailer
+        /// is 24 bytes), 4 bytes at the same place in an ANSI PST; 0 when it cannot be read.
+        /// </summary>
+        private long getPageBid(FileStream p_objStream, long p_lOffset, int p_iPageSize)
+        {
+            bool bAnsi = FileFormat._32BitFormat.ToString() == m_StrFileFormat;
+            byte[] bytBid;
+            if (!getScanBuffer(p_objStream, p_lOffset + p_iPageSize - (4096 == p_iPageSize ? 16 : 8), bAnsi ? 4 : 8, out bytBid) || bytBid.Length < (bAnsi ? 4 : 8))
+                return 0;
+            return bAnsi ? BitConverter.ToUInt32(bytBid, 0) : BitConverter.ToInt64(bytBid, 0);
         }
 
         #endregion
