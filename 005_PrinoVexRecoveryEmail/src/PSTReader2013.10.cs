@@ -25,10 +25,10 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 long p_iId = 0; //store id for given index  2013
-                // All 169 slots are read whatever ItemCount says. Each slot is 24 bytes (8 id, 8
-                // offset, 2 size, 6 skipped), so the reader always ends at the same place after a
-                // full page. Unused or garbage slots are dropped by the filters below.
-                for (int cnt = 0; cnt < 169; cnt++)
+                // Only the ItemCount slots in use are read: the slots after them hold stale
+                // entries (older locations of blocks). Each slot is 24 bytes (8 id, 8 offset, 2
+                // size, 6 skipped). Garbage slots are dropped by the filters below.
+                for (int cnt = 0; cnt < p_INode.ItemCount; cnt++)
                 {
                     BTreeIndexLeafNodeBase objNode = new BTreeIndexLeafNodeBase();
 

@@ -302,14 +302,13 @@ namespace PrinoVex.Recovery.Email
                     {
                         lock (m_objBBTDictLock)
                         {
-                            // Checks the signature again inside the lock, so the clear and reload
-                            // only happen for an index leaf page.
+                            // Checks the signature again inside the lock, so the load only
+                            // happens for an index leaf page.
                             if (nBlockSignature == 0x8080)
                             {
-                                // Reaching an index leaf replaces the whole cache with this page's
-                                // entries. The result is true if readIndexLeafNode succeeds, even
-                                // when the requested id is not on this page.
-                                m_uniqueIndexDictList.Clear();
+                                // Reaching an index leaf adds this page's entries to the cache. The
+                                // result is true if readIndexLeafNode succeeds, even when the
+                                // requested id is not on this page.
 
                                 memStream.Position = 4056;
                                 Int16 iSize = objBinaryReader.ReadInt16();

@@ -627,8 +627,8 @@ namespace PrinoVex.Recovery.Email
         internal override bool readDescLeafNode(BtreeDescNode p_DNode, BinaryReader p_binReader)
         {
             BTreeDescLeafNode descLeafNode = new BTreeDescLeafNode();
-            // ItemCount is only range-checked here. The loop always reads 126 entries of 32 bytes,
-            // which is 4032 bytes in total.
+            // At most 126 entries of 32 bytes (4032 bytes) fit in a page; only the ItemCount in
+            // use are read, the slots after them hold stale entries.
             if ((null == p_binReader) || (p_DNode.ItemCount < 0) || (p_DNode.ItemCount > 126))
             {
                 m_objLogFile.Fatal("readDescLeafNode : Some objects are uninitialized");
@@ -639,7 +639,7 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     int iIndex = 0;
-                    while (iIndex < 126)
+                    while (iIndex < p_DNode.ItemCount)
                     {
                         BTreeDescLeafNode descLeafNodeTemp = new BTreeDescLeafNode();
 

@@ -79,13 +79,11 @@ namespace PrinoVex.Recovery.Email
                     #region leaf_index_node
                     lock (m_objBBTDictLock)
                     {
-                        // Only a leaf page with this signature is loaded. The dictionary is
-                        // cleared first, so it holds only the entries from the last leaf read, not
-                        // an accumulated cache.
+                        // Only a leaf page with this signature is loaded. Its entries are added
+                        // to those of earlier lookups, so the blocks an item needs stay found
+                        // together.
                         if (0x8080 == wSig)
                         {
-                            m_uniqueIndexDictList.Clear();
-
                             memoryStream.Position = 496L;
                             ushort wItemNo = binStrRdr.ReadByte();
                             BTreeIndexNode NodeBTreeVar = new BTreeIndexNode();

@@ -1011,11 +1011,9 @@ namespace PrinoVex.Recovery.Email
                         // Only a page whose 2-byte value at 496 is 0x8080 is read as a leaf.
                         if (entireData == 0x8080)
                         {
-                            // The shared dictionary holds only the entries of the most recently
-                            // read leaf, so entries from earlier lookups are dropped here. The
-                            // lock is held across clear and fill so no reader sees a partial
-                            // table.
-                            m_uniqueIndexDictList.Clear();
+                            // The leaf's entries are added to those of earlier lookups, so the
+                            // blocks an item needs stay found together. The lock is held across
+                            // the fill so no reader sees a partial table.
                             m_Buffer.Position = 488;//move pointer to 488
                             byte itemcount = m_binBuffer.ReadByte(); //+2
                             BTreeIndexNode m_objBTreeIndexNodeNew = new BTreeIndexNode();
@@ -1117,8 +1115,7 @@ namespace PrinoVex.Recovery.Email
             {
                 {
                     // The list node key is looked up only after the descriptor key succeeds. Its
-                    // own result does not change the return value, and it can replace the leaf
-                    // entries loaded for the descriptor.
+                    // own result does not change the return value.
                     if (p_i64DescSearchKey > 0 && SearchRecord(p_i64DescSearchKey, m_BrefBlockBTreeRootNode))
                     {
                         if (p_i64ListNodeSearchKey > 0)

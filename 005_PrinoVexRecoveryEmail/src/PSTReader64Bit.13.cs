@@ -96,7 +96,7 @@ namespace PrinoVex.Recovery.Email
                 if (0 == objNBTNode.Level)
                 {
                     long i64StartBlock;
-                    if (0x8101 == type)
+                    if (0x8181 == type)
                     {
                         i64StartBlock = p_brefNBT.iBlockOffset + lpageOffset + 8;
                         // Step back over the two marker bytes just read so validateDescPage starts
