@@ -45,7 +45,7 @@ namespace PrinoVex.Recovery.Email
         internal Folder[] m_allSubFolderObj;
         internal Folder m_ParentFolderObj;
 
-        internal PSTReaderManager m_PSTReaderGenericObj;
+        [NonSerialized] internal PSTReaderManager m_PSTReaderGenericObj;
 
         public int TotalRecoverableEmails
         {

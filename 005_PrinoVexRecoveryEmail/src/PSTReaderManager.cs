@@ -19,7 +19,6 @@ namespace PrinoVex.Recovery.Email
     public abstract partial class PSTReaderManager : IReader2
     {
         public abstract event OnItemFound ItemFound;
-        public override void DeSerialize(string p_strFilePath) { throw new NotImplementedException(); }
         internal abstract BTreeIndexLeafNodeBase GetMatchingIndexNodeRec(long p_lId, int itemCnt, byte[] p_bytArrNode);
         internal abstract bool SearchRecord(long p_lngRecordId, BLKREF p_brefBTree);
         internal abstract bool getItemNameFrmItemType(int p_iItemID, ref string p_strRet);
