@@ -357,7 +357,7 @@ namespace PrinoVex.Recovery.Email
                         bValue += (byte)(lKey >> 8);
                         bValue = m_mpbbCrypt[bValue + 256];
                         bValue -= (byte)(lKey >> 8);
-                        bValue = m_mpbbCrypt[bValue + 4096];
+                        bValue = m_mpbbCrypt[bValue + 512];
                         bValue -= (byte)lKey;
 
                         p_byteBuffer[indexTemp++] = bValue;
