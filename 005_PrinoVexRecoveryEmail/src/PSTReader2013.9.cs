@@ -349,7 +349,7 @@ namespace PrinoVex.Recovery.Email
                     while ((iSizeTemp = iSizeTemp - 1) >= 0)
                     {
                         // Each byte goes through three table substitutions, at table offsets 0,
-                        // 256 and 4096, with the low and high key bytes added before and
+                        // 256 and 512, with the low and high key bytes added before and
                         // subtracted after. The additions wrap around within a byte.
                         bValue = p_byteBuffer[indexTemp];
                         bValue += (byte)lKey;
