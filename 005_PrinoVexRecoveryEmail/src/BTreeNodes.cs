@@ -96,7 +96,7 @@ namespace PrinoVex.Recovery.Email
     }
 
     [Serializable]
-    public class SubnodeLeafEntry
+    public struct SubnodeLeafEntry
     {
         public long DescID;
         public long FileOffset;

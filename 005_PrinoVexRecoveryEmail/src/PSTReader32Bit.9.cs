@@ -431,7 +431,7 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsByteDeletionCase32bit(byte[] p_byteBuffer)
         {
-            // 0x45F4 is where the 0x845C signature is expected to sit in the buffer when the
+            // 0x45F4 is where the 0x8484 signature (the first allocation map page's trailer) is expected to sit in the buffer when the
             // buffer starts at a known point in the file.
             long loc = 0x45F4;
             bool isDeletionCase = false;
@@ -448,7 +448,7 @@ namespace PrinoVex.Recovery.Email
 
                 // With the signature at the expected spot, no bytes are taken to be missing and
                 // m_lngStart is left unchanged.
-                if (temp == 0x0000845C)
+                if (temp == 0x00008484)
                 {
                     //Data Exists, So No NEED to check Deletion Case..
                     isDeletionCase = false;
@@ -474,7 +474,7 @@ namespace PrinoVex.Recovery.Email
 
                         temp2 = memreader.ReadUInt16();
 
-                        if (temp2 == 0x845C)
+                        if (temp2 == 0x8484)
                         {
                             long actValue = memstream.Position - 2;
 
@@ -564,7 +564,7 @@ namespace PrinoVex.Recovery.Email
 
                                 temp2 = memreader.ReadUInt16();
 
-                                if (temp2 == 0x845C)
+                                if (temp2 == 0x8484)
                                 {
                                     long currentPos = memstream.Position;
                                     memstream.Position = memstream.Position - loc - 2;
