@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using log4net.Config;
+using PrinoVex.Recovery.Email;
+using TORTEZA.SysMessagingItems;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The ANSI reader on a file written by AnsiPstWriter.</summary>
+    public class AnsiTests
+    {
+        /// <summary>
+        /// A reader-instance PSTReader32Bit, made behind the key check: what the keyed constructor
+        /// PSTReader32Bit(bool, string, string) does after it, then a fast-scan Open.
+        /// </summary>
+        static PSTReader32Bit open(string p_strPath)
+        {
+            PSTReader32Bit reader = (PSTReader32Bit)RuntimeHelpers.GetUninitializedObject(typeof(PSTReader32Bit));
+            XmlConfigurator.Configure();
+            reader.Close();
+            reader.m_FolderObj = null;
+            reader.m_StopFlag = false;
+            reader.m_IsReadersInstance = true;
+            reader.m_StrFileFormat = FileFormat._32BitFormat.ToString();
+            reader.m_strTempFolderPath = Path.GetTempPath();
+            reader.m_objInstanceGuid = Guid.NewGuid();
+            reader.m_strReaderID = Convert.ToString(reader.m_objInstanceGuid);
+            Assert.True(reader.Open(p_strPath, false, false));
+            return reader;
+        }
+
+        /// <summary>The items of a folder that GetItem returns, and the number it fails on.</summary>
+        static (object[] items, int failed) items(Folder p_folder)
+        {
+            object[] found = Enumerable.Range(0, p_folder.TotalRecoverableEmails).Select(i =>
+            {
+                int iType = 0;
+                return p_folder.GetItem(i, out object obj, ref iType, null) ? obj : null;
+            }).ToArray();
+            return (found.Where(o => o != null).ToArray(), found.Count(o => o == null));
+        }
+
+        [Fact]
+        public void FastScanReadsTreeAndItems()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");
+            AnsiPstWriter.Write(strPath);
+            try
+            {
+                Folder[] folders = open(strPath).GetAllFolders();
+                Assert.Equal(new[] { "IPMRoot\\Top of Personal Folders\\Contacts", "IPMRoot\\Top of Personal Folders\\Inbox" },
+                    folders.Where(f => f.FolderID > 0x122).Select(f => f.AbsolutePath).OrderBy(s => s));
+                Folder inbox = folders.Single(f => f.FolderID == AnsiPstWriter.NID_INBOX);
+                Assert.Equal("Inbox", inbox.Name);
+                Assert.Equal(AnsiPstWriter.NID_INBOX, inbox.m_ParentFolderObj.m_allSubFolderObj.Single(f => f.Name == "Inbox").FolderID);
+
+                (object[] mails, int failed) = items(inbox);
+                Assert.Equal(0, failed);
+                Mail first = mails.Cast<Mail>().Single(m => m.Subject == "Quarterly report");
+                Assert.Equal("Alice Sender", first.SenderName);
+                Assert.Equal("alice@example.com", first.SenderEmailAddress);
+                Assert.Equal("The figures are in.", first.Body);
+                Assert.Equal(AnsiPstWriter.Sent, first.SentOn.ToUniversalTime());
+                Assert.Equal(AnsiPstWriter.Received, first.ReceivedDateTime.ToUniversalTime());
+
+                Mail second = mails.Cast<Mail>().Single(m => m.Subject == "Minutes attached");
+                DistListEntry recip = Assert.IsType<DistListEntry>(Assert.Single(second.Recipients));
+                Assert.Equal("Bob Receiver", recip.Name);
+                Assert.Equal("bob@example.com", recip.EmailID);
+                Attachment attach = Assert.IsType<Attachment>(Assert.Single(second.Attachments));
+                Assert.Equal("minutes.txt", attach.FileName);
+                Assert.Equal(AnsiPstWriter.AttachData, attach.AsArray);
+
+                (object[] contacts, _) = items(folders.Single(f => f.FolderID == AnsiPstWriter.NID_CONTACTS));
+                ContactItem contact = Assert.IsType<ContactItem>(Assert.Single(contacts));
+                Assert.Equal("Carol Contact", contact.FullName);
+                Assert.Equal("Carol", contact.FirstName);
+                Assert.Equal("Contact", contact.LastName);
+                Assert.Equal("Example Ltd", contact.CompanyName);
+                Assert.Equal("+1 555 0100", contact.BusinessTelephoneNumber);
+                Assert.Equal("carol@example.com", contact.Email1Address);
+                Assert.Equal("Friends", contact.Categories);
+            }
+            finally
+            {
+                File.Delete(strPath);
+            }
+        }
+
+        [Fact]
+        public void DamagedBlockIsSkippedAndTheOtherItemsRead()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");
+            long lOffset = AnsiPstWriter.Write(strPath)[AnsiPstWriter.NID_MAIL2];
+            try
+            {
+                using (FileStream fs = new FileStream(strPath, FileMode.Open))
+                {
+                    fs.Position = lOffset;
+                    fs.Write(Enumerable.Repeat((byte)0xA5, 64).ToArray());
+                }
+                Folder[] folders = open(strPath).GetAllFolders();
+                (object[] mails, int failed) = items(folders.Single(f => f.FolderID == AnsiPstWriter.NID_INBOX));
+                Assert.Equal(1, failed);
+                Assert.Equal("Quarterly report", Assert.IsType<Mail>(Assert.Single(mails)).Subject);
+                (object[] contacts, _) = items(folders.Single(f => f.FolderID == AnsiPstWriter.NID_CONTACTS));
+                Assert.Equal("Carol Contact", Assert.IsType<ContactItem>(Assert.Single(contacts)).FullName);
+            }
+            finally
+            {
+                File.Delete(strPath);
+            }
+        }
+    }
+}
