@@ -51,17 +51,20 @@ namespace Tests
             try
             {
                 Folder[] folders = open(strPath).GetAllFolders();
-                Assert.Equal(new[] { "IPMRoot\\Top of Personal Folders\\Contacts", "IPMRoot\\Top of Personal Folders\\Inbox" },
-                    folders.Where(f => f.FolderID > 0x122).Select(f => f.AbsolutePath).OrderBy(s => s));
+                Assert.Equal(new[] { "IPMRoot", "IPMRoot\\Top of Personal Folders", "IPMRoot\\Top of Personal Folders\\Contacts",
+                    "IPMRoot\\Top of Personal Folders\\Inbox" }, folders.Select(f => f.AbsolutePath).OrderBy(s => s));
                 Folder inbox = folders.Single(f => f.FolderID == AnsiPstWriter.NID_INBOX);
                 Assert.Equal("Inbox", inbox.Name);
-                Assert.Equal(AnsiPstWriter.NID_INBOX, inbox.m_ParentFolderObj.m_allSubFolderObj.Single(f => f.Name == "Inbox").FolderID);
+                Assert.True(inbox.GetParentFolder(out Folder top));
+                Assert.Equal("Top of Personal Folders", top.Name);
+                Assert.Equal(new[] { "Contacts", "Inbox" }, Enumerable.Range(0, top.TotalRecoverableSubfolders)
+                    .Select(i => top.GetFolder(i, out Folder sub) ? sub.Name : null).OrderBy(s => s));
 
                 (object[] mails, int failed) = items(inbox);
                 Assert.Equal(0, failed);
                 Mail first = mails.Cast<Mail>().Single(m => m.Subject == "Quarterly report");
                 Assert.Equal("Alice Sender", first.SenderName);
-                Assert.Equal("alice@example.com", first.SenderEmailAddress);
+                Assert.Equal("Alice Sender <alice@example.com>", first.SenderEmailAddress);
                 Assert.Equal("The figures are in.", first.Body);
                 Assert.Equal(AnsiPstWriter.Sent, first.SentOn.ToUniversalTime());
                 Assert.Equal(AnsiPstWriter.Received, first.ReceivedDateTime.ToUniversalTime());
@@ -74,7 +77,9 @@ namespace Tests
                 Assert.Equal("minutes.txt", attach.FileName);
                 Assert.Equal(AnsiPstWriter.AttachData, attach.AsArray);
 
-                (object[] contacts, _) = items(folders.Single(f => f.FolderID == AnsiPstWriter.NID_CONTACTS));
+                Folder contactsFolder = folders.Single(f => f.FolderID == AnsiPstWriter.NID_CONTACTS);
+                Assert.Equal("IPF.Contact", contactsFolder.DefaultFolderType);
+                (object[] contacts, _) = items(contactsFolder);
                 ContactItem contact = Assert.IsType<ContactItem>(Assert.Single(contacts));
                 Assert.Equal("Carol Contact", contact.FullName);
                 Assert.Equal("Carol", contact.FirstName);
