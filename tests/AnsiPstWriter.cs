@@ -13,7 +13,7 @@ namespace Tests
     /// the second with a recipient and an attachment) and "Contacts" (one contact). One leaf page
     /// each for the node and block B-trees, the first AMap and PMap, then the blocks.
     /// </summary>
-    internal static class AnsiPstWriter
+    internal sealed class AnsiPstWriter
     {
         internal const uint NID_INBOX = 0x8042, NID_CONTACTS = 0x8062;
         internal const uint NID_MAIL1 = 0x200024, NID_MAIL2 = 0x200044, NID_CONTACT = 0x200064;
@@ -40,9 +40,9 @@ namespace Tests
             return c;
         }).ToArray();
 
-        static readonly List<(uint bid, byte[] data)> m_blocks = new List<(uint, byte[])>();
-        static readonly List<uint[]> m_nodes = new List<uint[]>();
-        static uint m_bidNext;
+        readonly List<(uint bid, byte[] data)> m_blocks = new List<(uint, byte[])>();
+        readonly List<uint[]> m_nodes = new List<uint[]>();
+        uint m_bidNext = 4;
 
         /// <summary>
         /// Writes the file and returns the file offset of each top-level node's data block, so that
@@ -50,16 +50,13 @@ namespace Tests
         /// </summary>
         internal static Dictionary<uint, long> Write(string p_strPath)
         {
-            lock (m_blocks)
-            {
-                m_blocks.Clear(); m_nodes.Clear(); m_bidNext = 4;
-                addContents();
-                return writeFile(p_strPath);
-            }
+            AnsiPstWriter objWriter = new AnsiPstWriter();
+            objWriter.addContents();
+            return objWriter.writeFile(p_strPath);
         }
 
         /// <summary>The store, the name map, the folders with their three tables, and the messages.</summary>
-        static void addContents()
+        void addContents()
         {
             byte[] uid = Guid.Parse("3a1f5c2e-8b7d-4e6f-9a0b-1c2d3e4f5a6b").ToByteArray();
             node(0x21, 0, pc((0x0FF90102, uid), (0x3001001E, "Personal Folders"),
@@ -98,7 +95,7 @@ namespace Tests
         }
 
         /// <summary>A folder: its PC and its hierarchy, contents and FAI contents tables.</summary>
-        static void folder(uint p_nid, uint p_parent, string p_strName, string p_strClass, int p_iCount,
+        void folder(uint p_nid, uint p_parent, string p_strName, string p_strClass, int p_iCount,
             params (uint nid, string name, int count, bool subs)[] p_subFolders)
         {
             node(p_nid, p_parent, pc((0x3001001E, p_strName), (0x36020003, p_iCount), (0x36030003, 0),
@@ -130,20 +127,20 @@ namespace Tests
         }
 
         /// <summary>Adds a node whose data block holds p_data, and whose subnode block, if any, p_sub.</summary>
-        static void node(uint p_nid, uint p_parent, byte[] p_data, byte[] p_sub = null)
+        void node(uint p_nid, uint p_parent, byte[] p_data, byte[] p_sub = null)
         {
             m_nodes.Add(new[] { p_nid, block(p_data, false), p_sub == null ? 0 : block(p_sub, true), p_parent });
         }
 
         /// <summary>An SLBLOCK (btype 2, level 0) over one data block per subnode.</summary>
-        static byte[] sub(params (uint nid, byte[] data)[] p_subs)
+        byte[] sub(params (uint nid, byte[] data)[] p_subs)
         {
             IEnumerable<uint> entries = p_subs.OrderBy(s => s.nid).SelectMany(s => new[] { s.nid, block(s.data, false), 0u });
             return new byte[] { 2, 0 }.Concat(BitConverter.GetBytes((ushort)p_subs.Length)).Concat(u32(entries.ToArray())).ToArray();
         }
 
         /// <summary>Assigns the next block id; data blocks are permutation-encoded, internal ones are not.</summary>
-        static uint block(byte[] p_data, bool p_bInternal)
+        uint block(byte[] p_data, bool p_bInternal)
         {
             uint bid = m_bidNext | (p_bInternal ? 2u : 0u);
             m_bidNext += 4;
@@ -272,7 +269,7 @@ namespace Tests
         /// Lays the blocks out from 0x4C00 on 64-byte boundaries and writes the header, the AMap
         /// and PMap, the NBT and BBT leaf pages and the blocks with their trailers.
         /// </summary>
-        static Dictionary<uint, long> writeFile(string p_strPath)
+        Dictionary<uint, long> writeFile(string p_strPath)
         {
             Dictionary<uint, uint> offsets = new Dictionary<uint, uint>();
             uint ib = DATA;
