@@ -431,8 +431,8 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsByteDeletionCase32bit(byte[] p_byteBuffer)
         {
-            // 0x45F4 is where the 0x8484 signature (the first allocation map page's trailer) is expected to sit in the buffer when the
-            // buffer starts at a known point in the file.
+            // 0x45F4 is where the 0x8484 signature (the first allocation map page's trailer) is
+            // expected to sit in the buffer when the buffer starts at a known point in the file.
             long loc = 0x45F4;
             bool isDeletionCase = false;
             uint temp;
