@@ -176,12 +176,15 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Tells whether a node is deleted: the scan found no data block for it, or the allocation
-        /// map does not hold the block's space (isItemDeletedPermanently).
+        /// Tells whether a node the scan found is deleted: the scan found no data block for it, or
+        /// the allocation map does not hold the block's space (isItemDeletedPermanently). The nodes
+        /// QuickOpen reads (scan type 1) come from the live node b-tree, and none is deleted.
         /// </summary>
         internal bool isNodeDeleted(BTreeDescLeafNode p_objNode)
         {
             BTreeIndexLeafNodeBase objBlock;
+            if (1 == m_iScanType)
+                return false;
             return !TryGetValue(p_objNode.DescID, out objBlock) || isItemDeletedPermanently(objBlock.Offset, objBlock.Size);
         }
 
