@@ -687,9 +687,9 @@ namespace PrinoVex.Recovery.Email
         /// Reads the node b-tree leaf pages kept by AddRowToDescTab into the node dictionary
         /// through the reader's readDescLeafNode; then lists the folder and message nodes. A page
         /// is written anew, with the next page id (bidNextP) in its trailer, whenever a node in it
-        /// changes, and an OST's allocation map still holds pages replaced so; so the pages are
-        /// read from the highest page id down, and the version of a node kept first is the one
-        /// written last; older versions (and deleted nodes) come after it.
+        /// changes, and an OST's allocation map may still hold the page it replaced. So the pages
+        /// are read from the highest page id down: the version of a node kept first is the one
+        /// written last, and older versions (and deleted nodes) come after it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void readDescTabByAscId(FileStream p_objStream)
