@@ -140,6 +140,46 @@ namespace PrinoVex.Recovery.Email
             return sbEscaped.ToString();
         }
 
+        /// <summary>
+        /// The contacts of the opened mailbox as the table GetContacts filters: every item of every
+        /// folder is recovered as Folder.GetItem recovers it, each contact's row is merged in by
+        /// column name, and the columns are laid out by reorderContactTblColumn. The recovered row
+        /// is the item's only reading (recoverItemBase releases the item's pages after it, so
+        /// addRowToTable cannot read the item again), and its column names hold for a table of
+        /// that one row.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public DataTable GetContactTable()
+        {
+            DataTable dTblContacts = new DataTable();
+            for (int iFolder = 0; null != m_FolderObj && iFolder < m_FolderObj.Length; iFolder++)
+                for (int iItem = 0; iItem < m_FolderObj[iFolder].TotalRecoverableEmails; iItem++)
+                {
+                    BTreeDescLeafNode btDescNode;
+                    DataRow dRowItem = new DataTable().NewRow();
+                    DataTable dTblAttachments, dTblRecipients;
+                    int iMailItemType = 0;
+                    try
+                    {
+                        if (m_FolderObj[iFolder].GetItemDescriptor(iItem, out btDescNode) &&
+                            recoverItem(btDescNode, ref dRowItem, out dTblAttachments, out dTblRecipients, ref iMailItemType, null) &&
+                            (int)DataSets.Contact == iMailItemType)
+                        {
+                            dRowItem.Table.Rows.Add(dRowItem);
+                            dTblContacts.Merge(dRowItem.Table);
+                        }
+                    }
+                    catch (Exception Ex)
+                    {
+                        // As in addRowToTable, an item that cannot be added costs only its own row.
+                        m_objLogFile.Fatal(Ex.Message);
+                        m_objLogFile.Fatal(Ex.StackTrace);
+                    }
+                }
+            reorderContactTblColumn(dTblContacts);
+            return dTblContacts;
+        }
+
         #endregion
         #region function : SearchDescIndexLeafNode
 
