@@ -104,7 +104,7 @@ namespace Example
                 _ => (string)objItem.Subject
             };
             p_objOut.WriteLine("  [" + strKind + "] " + strTitle);
-            p_objOut.WriteLine("    from: " + objItem.SenderName + " <" + objItem.SenderEmailAddress + ">  sent: " + objItem.SentOn + "  received: " + objItem.ReceivedTime);
+            p_objOut.WriteLine("    from: " + objItem.SenderName + " <" + objItem.SenderEmailAddress + ">  sent: " + objItem.SentOn + "  received: " + (p_objItem is Mail objReceived ? objReceived.ReceivedDateTime : objItem.ReceivedTime));
             switch (p_objItem)
             {
                 case Mail objMail:

@@ -80,7 +80,7 @@ namespace PrinoVex.Recovery.Email
             public short RefType;
         }
         [Serializable]
-        public struct _7CHeader_Or_TCINFO
+        public class _7CHeader_Or_TCINFO
         {
             public int b5Offset_Or_HidRowIndex;
             public byte ColsCount;

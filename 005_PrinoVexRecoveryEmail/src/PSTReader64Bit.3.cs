@@ -121,12 +121,14 @@ namespace PrinoVex.Recovery.Email
 								strDataElement = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(System.Text.Encoding.GetEncoding("iso-8859-1"), 
 									System.Text.Encoding.UTF8, tmpDataElement.Data));
 								
-								tmpRow[tmpColName] = strDataElement;																
+								tmpRow[tmpColName] = strDataElement.TrimEnd(new char[1] { '\0' });
 							}
 							else if( 0x001F == tmpDataElement.RefType)
 							{						
+								// Stored strings may end in NUL characters; they are dropped as for
+								// property values.
 								strDataElement = System.Text.Encoding.Unicode.GetString(tmpDataElement.Data);
-								tmpRow[tmpColName] = strDataElement ;								
+								tmpRow[tmpColName] = strDataElement.TrimEnd(new char[1] { '\0' });
 							}
 							else if( 0x0048 == tmpDataElement.RefType)
 							{								

@@ -380,6 +380,8 @@ namespace PrinoVex.Recovery.Email
                     BTreeIndexLeafNode leafNode = new BTreeIndexLeafNode(node, DescID);
                     if (!readDescBlock(ref LID_CTX, ref contextSize, ref leafNode, ref messageItemObj))
                         return false;
+                    // The block's encoding decodes the table's subnodes too (the row matrix).
+                    messageItemObj.EnryptionType = contextSize;
                 }
 
                 if (ListID > 0 && TryGetValue(ListID, out node2) && node2.Offset + (long)node2.Size <= fileSize)
@@ -534,8 +536,16 @@ namespace PrinoVex.Recovery.Email
 
                         int rgibLength = 0;
                         int rgibStart = 0;
-                        // Index2Offset_Or_HnidRows refers to the row matrix. Only a matrix inside
-                        // this page gives a nonzero size; otherwise no rows are built.
+                        // Index2Offset_Or_HnidRows refers to the row matrix: a heap item of this
+                        // page, or a subnode (an id of type 0x1F, as for recipient tables),
+                        // whose rows the folder-table reader follows through the subnode block.
+                        if (0x1F == (row.Index2Offset_Or_HnidRows & 0x1F))
+                        {
+                            BTreeDescLeafNode objRowsNode = new BTreeDescLeafNode();
+                            objRowsNode.DescID = childNode.DescID;
+                            objRowsNode.ListID = childNode.ListID;
+                            return readFolderTableContext(objRowsNode, ref p_dataTable);
+                        }
                         readRefValue(row.Index2Offset_Or_HnidRows, ref rgibLength, ref rgibStart);
                         colDefStart = 0;
                         colDefEnd = 0;
@@ -731,12 +741,12 @@ namespace PrinoVex.Recovery.Email
                                             // Type 30 is treated as Latin-1 text and converted to
                                             // UTF-8 before being stored.
                                             dataStr = Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, element.Data));
-                                            dRow[columnName] = dataStr;
+                                            dRow[columnName] = dataStr.TrimEnd(new char[1] { '\0' });
                                         }
                                         else if (element.RefType == 31)
                                         {
                                             dataStr = System.Text.Encoding.Unicode.GetString(element.Data);
-                                            dRow[columnName] = dataStr;
+                                            dRow[columnName] = dataStr.TrimEnd(new char[1] { '\0' });
                                         }
                                         else if (element.RefType == 0x48)
                                         {

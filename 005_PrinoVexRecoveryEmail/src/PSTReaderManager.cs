@@ -426,8 +426,9 @@ namespace PrinoVex.Recovery.Email
                     p_iEncryption = 4;
                     l_bRetValue = true;
                 }
+                // An XBLOCK holds more than one data block can (8176 bytes in a PST).
                 else if (0x101 == tVal && 
-                        ((l_iSig2 > 0x10000) && (l_iSig2 <= 0x1FFF0000)) && 
+                        ((l_iSig2 > 0x1FF0) && (l_iSig2 <= 0x1FFF0000)) && 
                         ((l_iSig1 > 0) && (l_iSig1 <= 0x1FFF)))
                 {
                     p_iEncryption = 3;
