@@ -65,7 +65,8 @@ namespace Example
             foreach (Folder objFolder in arrFolders)
             {
                 Folder objParent;
-                if (objFolder != null && !objFolder.GetParentFolder(out objParent))
+                // The root folder is its own parent.
+                if (objFolder != null && (!objFolder.GetParentFolder(out objParent) || objParent == objFolder))
                     PrintTree(objFolder, 0, p_objOut);
             }
             foreach (Folder objFolder in arrFolders)
@@ -104,7 +105,9 @@ namespace Example
                 _ => (string)objItem.Subject
             };
             p_objOut.WriteLine("  [" + strKind + "] " + strTitle);
-            p_objOut.WriteLine("    from: " + objItem.SenderName + " <" + objItem.SenderEmailAddress + ">  sent: " + objItem.SentOn + "  received: " + (p_objItem is Mail objReceived ? objReceived.ReceivedDateTime : objItem.ReceivedTime));
+            // The mail mapper already writes a mail's sender as "name <address>" (or the name).
+            string strFrom = p_objItem is Mail ? objItem.SenderEmailAddress : objItem.SenderName + " <" + objItem.SenderEmailAddress + ">";
+            p_objOut.WriteLine("    from: " + strFrom + "  sent: " + objItem.SentOn + "  received: " + (p_objItem is Mail objReceived ? objReceived.ReceivedDateTime : objItem.ReceivedTime));
             switch (p_objItem)
             {
                 case Mail objMail:
