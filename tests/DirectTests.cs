@@ -21,7 +21,23 @@ namespace Tests
         /// "id|subject", then "R name &lt;address&gt;" per recipient and "A file name, size
         /// (0x0E20), md5 of the data" per attachment, each set sorted ordinally, one per line.
         /// </summary>
-        private const string OracleMd5 = "e087f6ef7e20d57ced647f4632e67941";
+        internal const string OracleMd5 = "e087f6ef7e20d57ced647f4632e67941";
+
+        /// <summary>The mails' text that OracleMd5 is of.</summary>
+        internal static string OracleText(Dictionary<long, (Folder, Mail)> p_objMails)
+        {
+            StringBuilder objText = new StringBuilder();
+            foreach (long lId in p_objMails.Keys.Order())
+            {
+                Mail objMail = p_objMails[lId].Item2;
+                objText.Append(lId.ToString("X") + "|" + objMail.Subject + "\n");
+                foreach (string strLine in objMail.Recipients.Cast<DistListEntry>().Select(r => "R " + r.Name + " <" + r.EmailID + ">").Order(StringComparer.Ordinal))
+                    objText.Append(strLine + "\n");
+                foreach (string strLine in (objMail.Attachments ?? new ArrayList()).Cast<Attachment>().Select(a => "A " + a.FileName + " " + a.FileSize + " " + UnicodeTests.Md5(a.AsArray)).Order(StringComparer.Ordinal))
+                    objText.Append(strLine + "\n");
+            }
+            return objText.ToString();
+        }
 
         [Fact]
         public void ItemsCarrySubjectRecipientsAndAttachments()
@@ -30,18 +46,9 @@ namespace Tests
             Assert.True(objReader.Open(Samples.Get("enron.pst"), false, false));
             Dictionary<long, (Folder, Mail)> objMails = UnicodeTests.ReadMails(objReader, objReader.GetAllFolders(), new AttachFilterOptions());
             Assert.Equal(71, objMails.Count);
-            StringBuilder objText = new StringBuilder();
-            foreach (long lId in objMails.Keys.Order())
-            {
-                Mail objMail = objMails[lId].Item2;
-                Assert.Equal("IPM.Note", objMail.IPMClass);
-                objText.Append(lId.ToString("X") + "|" + objMail.Subject + "\n");
-                foreach (string strLine in objMail.Recipients.Cast<DistListEntry>().Select(r => "R " + r.Name + " <" + r.EmailID + ">").Order(StringComparer.Ordinal))
-                    objText.Append(strLine + "\n");
-                foreach (string strLine in (objMail.Attachments ?? new ArrayList()).Cast<Attachment>().Select(a => "A " + a.FileName + " " + a.FileSize + " " + UnicodeTests.Md5(a.AsArray)).Order(StringComparer.Ordinal))
-                    objText.Append(strLine + "\n");
-            }
-            Assert.True(OracleMd5 == UnicodeTests.Md5(Encoding.UTF8.GetBytes(objText.ToString())), objText.ToString());
+            Assert.All(objMails.Values, m => Assert.Equal("IPM.Note", m.Item2.IPMClass));
+            string strText = OracleText(objMails);
+            Assert.True(OracleMd5 == UnicodeTests.Md5(Encoding.UTF8.GetBytes(strText)), strText);
             objReader.Close();
         }
     }

@@ -23,80 +23,80 @@ namespace Tests
         /// The oracle's 71 mails: node id | folder (M MLOKAY (Non-Privileged), T TW-Commercial
         /// Group, S Systems, E Sent Items, P Personal) | subject | sender name | sender address
         /// (0x0C1F; empty when it is the name) | sent = received, UTC | recipients To, CC, BCC |
-        /// bytes of the plain body (UTF-8) | md5 of each attachment's data, in order.
+        /// bytes of the plain body (UTF-8).
         /// </summary>
         internal const string Mails = """
-            200024|T|New OBA's|Lee  Dennis|Dennis.Lee@ENRON.com|20011022200622|210|678|4ff0483aac3aec2cf405fad22ed5bae3 0f71c4c5186c679462b16d6ba9ed0f39 1e140d2a7113acba09d12d3e8d500f3a 31b7930e13d5eb855099856fec90cd3d 72240ef0a784d1e3051cefe73f13665a 815d5faa07270a571e682c1aad547929 fd000bd5136f1e793ef8754d13d5a091 b597db42ccb57632cbe8beb31e855583 64b2eeb15a88b75847fabcfb28eac922 bb0af5099331236a2f5bfbee0c84f9fb afc45e0701dee4ce2d10f8ed6d2f9243
-            200044|T|I/B Link Capacity for November and December 2001|Reames Julie|JReames@br-inc.com|20011024170737|100|661|
-            200064|T|West Texas Capacity|dlsmith@pplweb.com||20011024171937|120|677|
-            200084|T|EOL Confirmation -Transwestern Pipeline Company|Buehler  Craig|Craig.Buehler@ENRON.com|20011025164649|330|1615|
-            2000A4|T|EOL Confirmation -Transwestern Pipeline Company|Buehler  Craig|Craig.Buehler@ENRON.com|20011025212255|330|1770|
-            2000C4|T|New PNR points for Transwestern|Brostad  Karen|Karen.Brostad@ENRON.com|20011025221600|200|737|
-            2000E4|T|RR expansion contracts.|Frazier  Perry|Perry.Frazier@ENRON.com|20011026145920|100|365|3be70c89040213f127456649cf1fb2d2
-            200104|T|TW EOLs|Buehler  Craig|Craig.Buehler@ENRON.com|20011025213142|100|378|da44af53fda35134518dd471af372487
-            200124|T|Bullets 10/26/01|Lokay||20011026205043|200|955|
-            200144|T|Verify RR expansion cr's for ROFR.|Frazier  Perry|Perry.Frazier@ENRON.com|20011026210712|100|501|d8797ee6775afc2c2219689b7a5b9979
-            200164|T|Red Rock Adm. cr # 27698 revisions.|Frazier  Perry|Perry.Frazier@ENRON.com|20011029174845|210|1058|
-            200184|T|TW Weekly Report for October 26, 2001|Moore||20011026215803|400|495|60bc12b44d39e01cc1b3cc28d1810dd0
-            2001A4|T|FW: New PNR points for Transwestern|Cabrera  Reyna|Reyna.Cabrera@ENRON.com|20011029182840|100|2044|80ef4d28ffd023370847a314defff671
-            2001C4|T|TW administrative contract # 27698|Lee  Dennis|Dennis.Lee@ENRON.com|20011029220902|200|846|
-            2001E4|S|How to prepare your expense report|ETS General Announcement/ET&S/Enron@ENRON|IMCEANOTES-ETS+20General+20Announcement_ET+26S_Enron+40ENRON@ENRON.com|20010830060303|100|1623|
-            200204|S|eRequest|Carl Carter|Carl Carter/NA/Enron@Enron|20010130124400|210|757|86140988522a5c14b7e7096aa613d8e6
-            200224|S|EnronOnline -Stack Manager Changes|Puthigai  Savita|Savita.Puthigai@ENRON.com|20010924225815|220|1797|
-            200244|S|LIM Software Upgrade Notice|Enron Announcements/Corp/Enron@ENRON|IMCEANOTES-Enron+20Announcements_Corp_Enron+40ENRON@ENRON.com|20010928042005|100|1153|
-            200264|S|Sending customer information from ENVISION|Lee  Dennis|Dennis.Lee@ENRON.com|20010906222334|210|1051|efbb0a284fcd5caebb348091e17d3581
-            200284|S|Email Retention Policy|Enron Global Technology@ENRON||20011006001418|100|1041|
-            2002A4|S|Supported Internet Email Addresses|Enron Messaging Administration|/O=ENRON/OU=NA/CN=RECIPIENTS/CN=NOTESADDR/CN=ENRON|20011016091523|100|2601|
-            2002C4|E|Cirque du Soleil - Dralion|Lokay||20011030035240|420|746|
-            2002E4|E|Accepted: Updated: Finalize Transwestern Presentations|Lokay||20011030061628|200|353|
-            200304|P|Fwd: Enjoy fall in an Alamo midsize car -- just $169 a week!|Jim Lokay jimbomania@hotmail.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3Cjimbomania+40hotmail+2Ecom+3E+40ENRON@ENRON.com|20001006150306|100|7988|
-            200324|P|TRIP INFO|cbulf|cbulf@oneok.com|20010207050900|200|518|319f11d2b125b5d046dfe2c825bfc199 4d9d60bfd5716bc87cb47f908ce76601
-            200344|P|Check out page 7!|Michelle Lokay||20010202063100|100|353|7f1f3d82fb1f4725fa4dd031ba58cd4c
-            200364|P|ClickAtHome is Coming Soon!|ClickAtHome|ClickAtHome@Enron|20010216164300|100|756|
-            200384|P|contact|Lisa Norwood|ljnorwood@calpine.com|20010217052800|100|688|
-            2003A4|P|[Fwd: New email address - again!]|Jim Lokay jimboman@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3Cjimboman+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010227023807|100|612|
-            2003C4|P|file|Jim Lokay jimboman@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3Cjimboman+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010227225703|100|387|
-            2003E4|P|An Opportunity to Change Your Electricity Provider|Enron Announcements/Corp/Enron@ENRON|IMCEANOTES-Enron+20Announcements_Corp_Enron+40ENRON@ENRON.com|20010307142158|100|1829|
-            200404|P|Fwd: RE: Party Request-the Galleria - Sat 8/11/2001 4:00 PM|James Lokay jlokay@yahoo.com@ENRON|IMCEANOTES-James+20Lokay+20+3Cjlokay+40yahoo+2Ecom+3E+40ENRON@ENRON.com|20010312221202|100|4637|
-            200424|P|links|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010313152237|100|617|
-            200444|P|Re: Time Warner Cable question|Clickathome,|Clickathome@ENRON.com|20010321005111|100|998|
-            200464|P|RE: Good Web|Ramirez  Pilar|Pilar.Ramirez@ENRON.com|20010321173435|300|948|
-            200484|P|Wedding|Schoolcraft  Darrell|Darrell.Schoolcraft@ENRON.com|20010326212636|200|1387|
-            2004A4|P|Dilbert Strip from Jim is waiting for you!|PostOffice@DILBERT.COM@ENRON|IMCEANOTES-PostOffice+40DILBERT+2ECOM+40ENRON@ENRON.com|20010327172541|100|738|
-            2004C4|P|eBay item 576466888 (Ends Apr-10-01 104814 PDT) - !!!!Green Is In!!!!! Erin Bud|Lokay||20010410003643|100|425|db5410ae31e5e7b58511ed5cbab8d5bb
-            2004E4|P|eBay item 576853567 (Ends Apr-09-01 134449 PDT) - TY Beanie Buddies ERIN Buddy!|Lokay||20010410010159|100|425|0826eb3e8bb608157508436c3b03eb3e
-            200504|P|eBay item 577532611 (Ends Apr-09-01 175133 PDT) - VALENTINA BUDDY beanie buddie|Lokay||20010410010756|100|425|cc88bca236ae82a839afd1e0f9db03be
-            200524|P|eBay item 577242315 (Ends Apr-12-01 175442 PDT) - Ty Beanie Buddy & Baby - Vale|Lokay||20010410011027|100|425|a01d6f9dae7b2a3fa1830926abcce3c1
-            200544|P|scans|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010410145501|100|908|685492b8db65f694c6367653c88b146e 1df9be4471e28a82ec048b3ea7e00e0b b592018c03325d52fabb5e47f358494c f67939d60dfc3a55e8e11225b2b5529a
-            200564|P|Re: VALENTINA BUDDY beanie buddies RETIRED  Item #577532611|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010410155603|100|1392|
-            200584|P|Job Opportunity?|Lokay||20010411201056|100|1224|51e8d152829938243ca298140cd9cc02
-            2005A4|P|Quickie|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010417143026|100|905|
-            2005C4|P|In case you needed to know...|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010419155333|100|377|513d39d70eab19c7a60d7e0ec67da863
-            2005E4|P|graphic|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010422165548|100|370|59fcda0934b65446516f2386edaa0d59
-            200604|P|RE:FIESTA|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010423174149|100|753|27ddaca0c769efd5b9a3974370a23900
-            200624|P|Houston|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010425144427|200|4064|
-            200644|P|California Sing-along|Fawcett  Jeffery|Jeffery.Fawcett@ENRON.com|20010430171711|200|1536|
-            200664|P|FW: ONEOK ski trip|Loe  David DLoe@UtiliCorp.com@ENRON|IMCEANOTES-+22Loe+2C+20David+22+20+3CDLoe+40UtiliCorp+2Ecom+3E+40ENRON@ENRON.com|20010316191553|100|727|8541392daf1258b796b2ffa61d93105c cbc4e6d4e3f304d97aa404784cd8c82c bbe9026a4b486bf47ab7ef5ae32fd588 722901a79b3f776f96ca93a6781b362f 4a28e3bdbc2e5bbbcc3262920683542a 1ea2caba122b3b0232ee971e83873e98 4e0c6082bcebbe1ac8053fc33afe81c6 d20b96ed714e4fbaafd5a98cffa0e51a
-            200684|P|FW: ONEOK ski trip|Loe  David DLoe@UtiliCorp.com@ENRON|IMCEANOTES-+22Loe+2C+20David+22+20+3CDLoe+40UtiliCorp+2Ecom+3E+40ENRON@ENRON.com|20010316191453|100|829|6445d02797330d59efdd3506232587a5 1d5102186b21375b9c0f8d74d584a884 8e377a2b976c415831ec75f94bea4cd0 e4947db9a66cf06198132647d03835b3 1d179cd1a141b348818c1056ac23e375 c1367aa10aa5898cdb0c0201562a3566 21929a6388148ed82ebced5586306cfb 5207213163f747dcc88fe1e52fd58e99
-            2006A4|P|unit for sale|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010430183140|100|458|
-            2006C4|P|FW: Even For You|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010501202833|200|4945|876f67de1c031441c6e86edc0c9cc670 0c875c0be0ef8bfce12cce9284787c1f
-            2006E4|P|Learn Technical Analysis, Early Bird Special for Houston Class|Jennifer Smith @ENRON|jennifersmith@kaseco.comIMCEANOTES-jennifersmith+40kaseco+2Ecom+20+28Jennifer+20Smith+29+40ENRON@ENRON.com|20010506010652|100|2804|b3c3643e13adaf4606e02b68e330dd10 99181963a70494ccceb8fad584273fd7 d6156085f4ce30e4a6c033febf8b3f64 48d465faa2afeec972d71071522f339f e3bf8f797441b9d6cfe481934941f049 48020ca445738dd5a4dea67ceeb9bfff b3c3643e13adaf4606e02b68e330dd10 7f6c7231cb07302e8c3ede448bab81b9 b3c3643e13adaf4606e02b68e330dd10 85e16e0896137eada95c676b7653de5f 7f6c7231cb07302e8c3ede448bab81b9 3a02c572fd95d063e1c36f1a8eab1417
-            200704|P|Lindy's B-day|Watson  Kimberly|Kimberly.Watson@ENRON.com|20010507152914|200|417|
-            200724|P|FW: Breast Cancer|Ramirez  Pilar|Pilar.Ramirez@ENRON.com|20010507173425|300|4293|
-            200744|P|unverified news report|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010508175133|200|2831|
-            200764|P|Accomplishments for Year 2001, as of 05/10|Lokay||20010511010454|220|1497|
-            200784|P|Rose Rec|Lokay||20010601195634|100|353|348d3298c6ef3467b189f3df06baefdb
-            2007A4|P|Voluntary Spyware|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010601224325|200|3231|
-            2007C4|P|Possible Spreadsheet|Yee  Danny danny.yee@sap.com@ENRON|IMCEANOTES-+22Yee+2C+20Danny+22+20+3Cdanny+2Eyee+40sap+2Ecom+3E+40ENRON@ENRON.com|20010604054536|100|840|dd8f366899356d2e2874769d741335a5
-            2007E4|P|<<Concur Expense Document>> - Expense060501|eserver@enron.com@ENRON|IMCEANOTES-eserver+40enron+2Ecom+40ENRON@ENRON.com|20010606211637|100|763|
-            200804|P|Just for fun|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010608215443|200|373|043ecea39d0812190786c3c0a0c0d65b
-            200824|P|RE: Enron Efforts to the Flood victims|Stevens  Missy|Missy.Stevens@ENRON.com|20010612205306|110|2365|
-            200844|P|RE: OPEN ENROLLMENT FOR ENRON KIDS' CENTER IS UNDERWAY!!!|Stuart  Charla|Charla.Stuart@ENRON.com|20010612212629|100|3201|
-            200864|P||Goradia||20010614032757|200|379|
-            200884|P|Invitation to Golf Outing|jacammarano@pplweb.com@ENRON|IMCEANOTES-jacammarano+40pplweb+2Ecom+40ENRON@ENRON.com|20010619204929|100|483|0aa846dafc5cf440afe50a9784ea9f0e
-            2008A4|P|GOOD JOB!|Horton  Stanley|Stanley.Horton@ENRON.com|20010620165758|220|1411|
-            2008C4|P|PPL EnergyPlus Golf Outing|tsschuler@pplweb.com@ENRON|IMCEANOTES-tsschuler+40pplweb+2Ecom+40ENRON@ENRON.com|20010622152212|100|859|de37633454d0daf364d266081cda7514 e775492e6dda9d7aa4501a4904b8dd2c
-            2008E4|M|Power Mart '01 - Register online for your FREE exhibition pass!|Mailbox - Ftenergy1|ftenergy1@FTENERGY.COM|20010823224951|100|3892|cf890e70017a3526f3388770210eb579
+            200024|T|New OBA's|Lee  Dennis|Dennis.Lee@ENRON.com|20011022200622|210|678
+            200044|T|I/B Link Capacity for November and December 2001|Reames Julie|JReames@br-inc.com|20011024170737|100|661
+            200064|T|West Texas Capacity|dlsmith@pplweb.com||20011024171937|120|677
+            200084|T|EOL Confirmation -Transwestern Pipeline Company|Buehler  Craig|Craig.Buehler@ENRON.com|20011025164649|330|1615
+            2000A4|T|EOL Confirmation -Transwestern Pipeline Company|Buehler  Craig|Craig.Buehler@ENRON.com|20011025212255|330|1770
+            2000C4|T|New PNR points for Transwestern|Brostad  Karen|Karen.Brostad@ENRON.com|20011025221600|200|737
+            2000E4|T|RR expansion contracts.|Frazier  Perry|Perry.Frazier@ENRON.com|20011026145920|100|365
+            200104|T|TW EOLs|Buehler  Craig|Craig.Buehler@ENRON.com|20011025213142|100|378
+            200124|T|Bullets 10/26/01|Lokay||20011026205043|200|955
+            200144|T|Verify RR expansion cr's for ROFR.|Frazier  Perry|Perry.Frazier@ENRON.com|20011026210712|100|501
+            200164|T|Red Rock Adm. cr # 27698 revisions.|Frazier  Perry|Perry.Frazier@ENRON.com|20011029174845|210|1058
+            200184|T|TW Weekly Report for October 26, 2001|Moore||20011026215803|400|495
+            2001A4|T|FW: New PNR points for Transwestern|Cabrera  Reyna|Reyna.Cabrera@ENRON.com|20011029182840|100|2044
+            2001C4|T|TW administrative contract # 27698|Lee  Dennis|Dennis.Lee@ENRON.com|20011029220902|200|846
+            2001E4|S|How to prepare your expense report|ETS General Announcement/ET&S/Enron@ENRON|IMCEANOTES-ETS+20General+20Announcement_ET+26S_Enron+40ENRON@ENRON.com|20010830060303|100|1623
+            200204|S|eRequest|Carl Carter|Carl Carter/NA/Enron@Enron|20010130124400|210|757
+            200224|S|EnronOnline -Stack Manager Changes|Puthigai  Savita|Savita.Puthigai@ENRON.com|20010924225815|220|1797
+            200244|S|LIM Software Upgrade Notice|Enron Announcements/Corp/Enron@ENRON|IMCEANOTES-Enron+20Announcements_Corp_Enron+40ENRON@ENRON.com|20010928042005|100|1153
+            200264|S|Sending customer information from ENVISION|Lee  Dennis|Dennis.Lee@ENRON.com|20010906222334|210|1051
+            200284|S|Email Retention Policy|Enron Global Technology@ENRON||20011006001418|100|1041
+            2002A4|S|Supported Internet Email Addresses|Enron Messaging Administration|/O=ENRON/OU=NA/CN=RECIPIENTS/CN=NOTESADDR/CN=ENRON|20011016091523|100|2601
+            2002C4|E|Cirque du Soleil - Dralion|Lokay||20011030035240|420|746
+            2002E4|E|Accepted: Updated: Finalize Transwestern Presentations|Lokay||20011030061628|200|353
+            200304|P|Fwd: Enjoy fall in an Alamo midsize car -- just $169 a week!|Jim Lokay jimbomania@hotmail.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3Cjimbomania+40hotmail+2Ecom+3E+40ENRON@ENRON.com|20001006150306|100|7988
+            200324|P|TRIP INFO|cbulf|cbulf@oneok.com|20010207050900|200|518
+            200344|P|Check out page 7!|Michelle Lokay||20010202063100|100|353
+            200364|P|ClickAtHome is Coming Soon!|ClickAtHome|ClickAtHome@Enron|20010216164300|100|756
+            200384|P|contact|Lisa Norwood|ljnorwood@calpine.com|20010217052800|100|688
+            2003A4|P|[Fwd: New email address - again!]|Jim Lokay jimboman@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3Cjimboman+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010227023807|100|612
+            2003C4|P|file|Jim Lokay jimboman@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3Cjimboman+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010227225703|100|387
+            2003E4|P|An Opportunity to Change Your Electricity Provider|Enron Announcements/Corp/Enron@ENRON|IMCEANOTES-Enron+20Announcements_Corp_Enron+40ENRON@ENRON.com|20010307142158|100|1829
+            200404|P|Fwd: RE: Party Request-the Galleria - Sat 8/11/2001 4:00 PM|James Lokay jlokay@yahoo.com@ENRON|IMCEANOTES-James+20Lokay+20+3Cjlokay+40yahoo+2Ecom+3E+40ENRON@ENRON.com|20010312221202|100|4637
+            200424|P|links|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-Jim+20Lokay+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010313152237|100|617
+            200444|P|Re: Time Warner Cable question|Clickathome,|Clickathome@ENRON.com|20010321005111|100|998
+            200464|P|RE: Good Web|Ramirez  Pilar|Pilar.Ramirez@ENRON.com|20010321173435|300|948
+            200484|P|Wedding|Schoolcraft  Darrell|Darrell.Schoolcraft@ENRON.com|20010326212636|200|1387
+            2004A4|P|Dilbert Strip from Jim is waiting for you!|PostOffice@DILBERT.COM@ENRON|IMCEANOTES-PostOffice+40DILBERT+2ECOM+40ENRON@ENRON.com|20010327172541|100|738
+            2004C4|P|eBay item 576466888 (Ends Apr-10-01 104814 PDT) - !!!!Green Is In!!!!! Erin Bud|Lokay||20010410003643|100|425
+            2004E4|P|eBay item 576853567 (Ends Apr-09-01 134449 PDT) - TY Beanie Buddies ERIN Buddy!|Lokay||20010410010159|100|425
+            200504|P|eBay item 577532611 (Ends Apr-09-01 175133 PDT) - VALENTINA BUDDY beanie buddie|Lokay||20010410010756|100|425
+            200524|P|eBay item 577242315 (Ends Apr-12-01 175442 PDT) - Ty Beanie Buddy & Baby - Vale|Lokay||20010410011027|100|425
+            200544|P|scans|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010410145501|100|908
+            200564|P|Re: VALENTINA BUDDY beanie buddies RETIRED  Item #577532611|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010410155603|100|1392
+            200584|P|Job Opportunity?|Lokay||20010411201056|100|1224
+            2005A4|P|Quickie|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010417143026|100|905
+            2005C4|P|In case you needed to know...|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010419155333|100|377
+            2005E4|P|graphic|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010422165548|100|370
+            200604|P|RE:FIESTA|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010423174149|100|753
+            200624|P|Houston|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010425144427|200|4064
+            200644|P|California Sing-along|Fawcett  Jeffery|Jeffery.Fawcett@ENRON.com|20010430171711|200|1536
+            200664|P|FW: ONEOK ski trip|Loe  David DLoe@UtiliCorp.com@ENRON|IMCEANOTES-+22Loe+2C+20David+22+20+3CDLoe+40UtiliCorp+2Ecom+3E+40ENRON@ENRON.com|20010316191553|100|727
+            200684|P|FW: ONEOK ski trip|Loe  David DLoe@UtiliCorp.com@ENRON|IMCEANOTES-+22Loe+2C+20David+22+20+3CDLoe+40UtiliCorp+2Ecom+3E+40ENRON@ENRON.com|20010316191453|100|829
+            2006A4|P|unit for sale|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010430183140|100|458
+            2006C4|P|FW: Even For You|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010501202833|200|4945
+            2006E4|P|Learn Technical Analysis, Early Bird Special for Houston Class|Jennifer Smith @ENRON|jennifersmith@kaseco.comIMCEANOTES-jennifersmith+40kaseco+2Ecom+20+28Jennifer+20Smith+29+40ENRON@ENRON.com|20010506010652|100|2804
+            200704|P|Lindy's B-day|Watson  Kimberly|Kimberly.Watson@ENRON.com|20010507152914|200|417
+            200724|P|FW: Breast Cancer|Ramirez  Pilar|Pilar.Ramirez@ENRON.com|20010507173425|300|4293
+            200744|P|unverified news report|Jim Lokay Lokay@bigfoot.com@ENRON|IMCEANOTES-+22Jim+20Lokay+22+20+3CLokay+40bigfoot+2Ecom+3E+40ENRON@ENRON.com|20010508175133|200|2831
+            200764|P|Accomplishments for Year 2001, as of 05/10|Lokay||20010511010454|220|1497
+            200784|P|Rose Rec|Lokay||20010601195634|100|353
+            2007A4|P|Voluntary Spyware|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010601224325|200|3231
+            2007C4|P|Possible Spreadsheet|Yee  Danny danny.yee@sap.com@ENRON|IMCEANOTES-+22Yee+2C+20Danny+22+20+3Cdanny+2Eyee+40sap+2Ecom+3E+40ENRON@ENRON.com|20010604054536|100|840
+            2007E4|P|<<Concur Expense Document>> - Expense060501|eserver@enron.com@ENRON|IMCEANOTES-eserver+40enron+2Ecom+40ENRON@ENRON.com|20010606211637|100|763
+            200804|P|Just for fun|Hitschel  Bonnie V. BHitschel@tesoropetroleum.com@ENRON|IMCEANOTES-+22Hitschel+2C+20Bonnie+20V+2E+22+20+3CBHitschel+40tesoropetroleum+2Ecom+3E+40ENRON@ENRON.com|20010608215443|200|373
+            200824|P|RE: Enron Efforts to the Flood victims|Stevens  Missy|Missy.Stevens@ENRON.com|20010612205306|110|2365
+            200844|P|RE: OPEN ENROLLMENT FOR ENRON KIDS' CENTER IS UNDERWAY!!!|Stuart  Charla|Charla.Stuart@ENRON.com|20010612212629|100|3201
+            200864|P||Goradia||20010614032757|200|379
+            200884|P|Invitation to Golf Outing|jacammarano@pplweb.com@ENRON|IMCEANOTES-jacammarano+40pplweb+2Ecom+40ENRON@ENRON.com|20010619204929|100|483
+            2008A4|P|GOOD JOB!|Horton  Stanley|Stanley.Horton@ENRON.com|20010620165758|220|1411
+            2008C4|P|PPL EnergyPlus Golf Outing|tsschuler@pplweb.com@ENRON|IMCEANOTES-tsschuler+40pplweb+2Ecom+40ENRON@ENRON.com|20010622152212|100|859
+            2008E4|M|Power Mart '01 - Register online for your FREE exhibition pass!|Mailbox - Ftenergy1|ftenergy1@FTENERGY.COM|20010823224951|100|3892
             """;
 
         private const string Tree = "IPMRoot 0 {Top of Personal Folders 0 {Deleted Items 0, lokay-m 0 {MLOKAY (Non-Privileged) 1 "
@@ -169,6 +169,9 @@ namespace Tests
             }
 
             Dictionary<long, (Folder, Mail)> objMails = ReadMails(objReader, arrFolders, new AttachFilterOptions());
+            // Recipients (names, addresses) and attachments (names, sizes, md5) as DirectTests has them.
+            string strText = DirectTests.OracleText(objMails);
+            Assert.True(DirectTests.OracleMd5 == Md5(Encoding.UTF8.GetBytes(strText)), strText);
             string[] arrLines = Mails.Split('\n');
             Assert.Equal(arrLines.Select(l => Convert.ToInt64(l.Split('|')[0], 16)).Order(), objMails.Keys.Order());
             foreach (string strLine in arrLines)
@@ -187,9 +190,9 @@ namespace Tests
                 Assert.Equal(dtSent, objMail.ReceivedDateTime.ToUniversalTime());
                 Assert.Equal(arrField[6], string.Concat(new[] { objMail.To, objMail.CC, objMail.BCC }.Select(s => (s ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Length)));
                 Assert.Equal(int.Parse(arrField[7]), Encoding.UTF8.GetByteCount(objMail.Body));
-                Assert.Equal(arrField[8], string.Join(" ", (objMail.Attachments ?? new System.Collections.ArrayList()).Cast<Attachment>().Select(a => Md5(a.AsArray))));
             }
         }
+
         /// <summary>Each attachment of the file in node-id order, read with the filter given.</summary>
         private static Attachment[] attachments(PSTReader64Bit p_objReader, AttachFilterOptions p_objFilter)
         {
@@ -219,7 +222,7 @@ namespace Tests
                 int iKept = arrAll[i].AsArray.Length <= 204 ? arrAll[i].AsArray.Length : 0;
                 Assert.Equal(iKept, arrNone[i].AsArray.Length);
                 Assert.Equal(iKept, arrNoneNamed[i].AsArray.Length);
-                bool bNamed = arrAll[i].Extension.Equals(".doc", StringComparison.OrdinalIgnoreCase) || arrAll[i].Extension.Equals(".jpg", StringComparison.OrdinalIgnoreCase);
+                bool bNamed = arrAll[i].Extension.ToLowerInvariant() is ".doc" or ".jpg";
                 Assert.Equal(bNamed ? new byte[0] : arrAll[i].AsArray, arrSome[i].AsArray);
             }
             Assert.Equal(39, arrAll.Count(a => a.Extension.ToLowerInvariant() is ".doc" or ".jpg"));
