@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using log4net.Config;
 using PrinoVex.Recovery.Email;
 using TORTEZA.SysMessagingItems;
 using Xunit;
@@ -12,22 +10,10 @@ namespace Tests
     /// <summary>The ANSI reader on a file written by AnsiPstWriter.</summary>
     public class AnsiTests
     {
-        /// <summary>
-        /// A reader-instance PSTReader32Bit, made behind the key check: what the keyed constructor
-        /// PSTReader32Bit(bool, string, string) does after it, then a fast-scan Open.
-        /// </summary>
+        /// <summary>A reader-instance PSTReader32Bit, made behind the key check, after a fast-scan Open.</summary>
         static PSTReader32Bit open(string p_strPath)
         {
-            PSTReader32Bit reader = (PSTReader32Bit)RuntimeHelpers.GetUninitializedObject(typeof(PSTReader32Bit));
-            XmlConfigurator.Configure();
-            reader.Close();
-            reader.m_FolderObj = null;
-            reader.m_StopFlag = false;
-            reader.m_IsReadersInstance = true;
-            reader.m_StrFileFormat = FileFormat._32BitFormat.ToString();
-            reader.m_strTempFolderPath = Path.GetTempPath();
-            reader.m_objInstanceGuid = Guid.NewGuid();
-            reader.m_strReaderID = Convert.ToString(reader.m_objInstanceGuid);
+            PSTReader32Bit reader = Readers.Instance<PSTReader32Bit>(Path.GetTempPath());
             Assert.True(reader.Open(p_strPath, false, false));
             return reader;
         }
@@ -47,10 +33,15 @@ namespace Tests
         public void FastScanReadsTreeAndItems()
         {
             string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");
-            AnsiPstWriter.Write(strPath);
+            long lMailOffset = AnsiPstWriter.Write(strPath)[AnsiPstWriter.NID_MAIL1];
             try
             {
-                Folder[] folders = open(strPath).GetAllFolders();
+                PSTReader32Bit reader = open(strPath);
+                // The allocation map's bits follow 4 bytes of padding: the mail's block is held,
+                // the space after the last block is free.
+                Assert.False(reader.isItemDeletedPermanently(lMailOffset, 64));
+                Assert.True(reader.isItemDeletedPermanently(new FileInfo(strPath).Length, 64));
+                Folder[] folders = reader.GetAllFolders();
                 Assert.Equal(new[] { "IPMRoot", "IPMRoot\\Top of Personal Folders", "IPMRoot\\Top of Personal Folders\\Contacts",
                     "IPMRoot\\Top of Personal Folders\\Inbox" }, folders.Select(f => f.AbsolutePath).OrderBy(s => s));
                 Folder inbox = folders.Single(f => f.FolderID == AnsiPstWriter.NID_INBOX);

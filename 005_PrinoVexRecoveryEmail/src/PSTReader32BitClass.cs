@@ -1048,11 +1048,11 @@ namespace PrinoVex.Recovery.Email
 
                 if (getBuffer(lMapOffset, 512, out bytArrMap))
                 {
-                    // The offset relative to the map page picks the byte and bit to test. For
-                    // example, a relative offset of 0x1040 gives byte 0x1040/512 = 8 and bit
-                    // (0x1040/64)%8 = 1.
+                    // The offset relative to the map page picks the byte and bit to test; the
+                    // map's bits follow 4 bytes of padding. For example, a relative offset of
+                    // 0x1040 gives byte 4 + 0x1040/512 = 12 and bit (0x1040/64)%8 = 1.
                     long lRelOffset = p_lOffset - lMapOffset;
-                    int iByteIndex = (int)(lRelOffset / 512);
+                    int iByteIndex = 4 + (int)(lRelOffset / 512);
                     int iBitIndex = (int)(lRelOffset / 64 % 8);
 
                     // The bit is tested after shifting the low byte into the high byte. A clear
