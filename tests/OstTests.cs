@@ -26,6 +26,8 @@ namespace Tests
             Dictionary<string, List<object>> objFolders = new Dictionary<string, List<object>>();
             foreach (Folder objFolder in objReader.GetAllFolders())
             {
+                Assert.True(objReader.GetFolderByFolderPath(out Folder objFound, objFolder.AbsolutePath), objFolder.AbsolutePath);
+                Assert.Same(objFolder, objFound);
                 List<object> arrItems = new List<object>();
                 for (int i = 0; i < objFolder.TotalRecoverableEmails; i++)
                 {

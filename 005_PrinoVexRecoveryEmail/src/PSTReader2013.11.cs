@@ -3,6 +3,7 @@ using System.IO;
 using System.Data;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
@@ -169,8 +170,9 @@ namespace PrinoVex.Recovery.Email
                 if (!m_dTblFolders.Columns.Contains("3001")) m_dTblFolders.Columns.Add("3001", typeof(System.String));
 
                 // Sorted by Folder ID ascending so that parents, which usually have lower IDs, get
-                // their path before their children in the inner loop.
-                DataRow[] foldersAsArray = m_dTblFolders.Select("", "[Folder ID] asc");
+                // their path before their children in the inner loop. The column holds text, so
+                // the ids are compared as numbers (as text, 32802 would come before 8514).
+                DataRow[] foldersAsArray = m_dTblFolders.Select().OrderBy(r => long.Parse((string)r["Folder ID"])).ToArray();
 
                 long lngParentFolderID, lngFolderID, lngPFID;
                 bool isFolderBroken = false;
