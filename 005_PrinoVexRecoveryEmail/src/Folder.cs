@@ -759,6 +759,7 @@ namespace PrinoVex.Recovery.Email
             if (m_allSubFolderObj != null && m_allSubFolderObj.Length > 0)
             {
                 p_FirstSubFolder = m_allSubFolderObj[0];
+                m_LastFolderIndex = 0;
                 return true;
             }
             else
@@ -772,8 +773,8 @@ namespace PrinoVex.Recovery.Email
                  m_allSubFolderObj.Length > m_LastFolderIndex + 1)
             {
                 // Pre-increment means the first call returns index 1, because GetFirstSubFolder
-                // has already returned index 0. m_LastFolderIndex is never reset after
-                // construction, so a second pass over the same folder returns false at once.
+                // has already returned index 0. GetFirstSubFolder resets m_LastFolderIndex, so
+                // each new pass starts again from index 0.
                 p_NextSubFolder = m_allSubFolderObj[++m_LastFolderIndex];
                 return true;
             }
