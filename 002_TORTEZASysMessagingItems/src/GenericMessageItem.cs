@@ -1031,8 +1031,8 @@ namespace TORTEZA.SysMessagingItems
 			this.m_Extension = null;
 			this.m_CreationTime = DateTime.MinValue;
 			this.m_LastModificationTime = DateTime.MinValue;
-			this.m_ExceptionEndTime = DateTime.Parse("1/1/4500 12:00:00 AM");
-			this.m_ExceptionStartTime = DateTime.Parse("1/1/4500 12:00:00 AM");
+			this.m_ExceptionEndTime = DateTime.Parse("1/1/4500 12:00:00 AM", System.Globalization.CultureInfo.InvariantCulture);
+			this.m_ExceptionStartTime = DateTime.Parse("1/1/4500 12:00:00 AM", System.Globalization.CultureInfo.InvariantCulture);
 		}
 	} //Attachment
 } //TORTEZA.SysMessagingItems
