@@ -365,6 +365,7 @@ namespace PrinoVex.Recovery.Email
             {
                 m_objLogFile.Fatal(ex.Message);
                 m_objLogFile.Fatal(ex.StackTrace);
+                reader = null;
             }
             return reader;
         }
