@@ -159,7 +159,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     // Every buffer after the first starts on a 16-byte boundary. For example, 1000
                     // becomes 1008. This keeps the stride-16 scan in step with the file.
-                    if (0 != bufferFileOffset)
+                    if (0 != bufferFileOffset % 16)
                     {
                         long roundoff = bufferFileOffset % 16;
                         bufferFileOffset += 16 - roundoff;
@@ -168,9 +168,9 @@ namespace PrinoVex.Recovery.Email
                     if ((bufferFileOffset + iBufferSize) > p.endPos)   // We are reaching the bottom of the file!
                     {
                         // The final buffer is shortened to end at endPos. If the aligned start has
-                        // passed endPos, the loop stops.
+                        // reached or passed endPos, the loop stops.
                         iBufferSize = (int)(p.endPos - bufferFileOffset);    // Adjust the Size of the Remaining File Buffer
-                        if (iBufferSize < 0)
+                        if (iBufferSize <= 0)
                         {
                             break;
                         }
