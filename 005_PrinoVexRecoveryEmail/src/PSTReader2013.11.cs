@@ -315,14 +315,15 @@ namespace PrinoVex.Recovery.Email
             long lngBTreePageTrailerSize = 16;
 
             // Worked examples: size 40 gives 56, raised to 64; size 100 gives 116, 116 % 64 = 52,
-            // so 116 - 52 + 64 = 128; size 112 gives 128, 128 % 64 = 0, so 128 + 64 = 192.
+            // so 116 - 52 + 64 = 128; size 112 gives 128, 128 % 64 = 0, so 128 is kept.
             long lngAllocSize = f_i16Size + lngBTreePageTrailerSize;
             if (lngAllocSize <= lngMinBlockSize)
                 lngAllocSize = lngMinBlockSize;
             else
             {
                 long t = lngAllocSize % lngMinBlockSize;
-                lngAllocSize = (lngAllocSize - t) + lngMinBlockSize;
+                if (t != 0)
+                    lngAllocSize = (lngAllocSize - t) + lngMinBlockSize;
             }
 
             return lngAllocSize;
