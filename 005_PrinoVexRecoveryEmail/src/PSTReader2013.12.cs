@@ -189,17 +189,17 @@ namespace PrinoVex.Recovery.Email
             BTreeDescLeafNode dLeafNodeObj = new BTreeDescLeafNode();
             bool blnFound = false;
 
-            // Rejects the node when the item count is negative or above 20, the most entries this
-            // method reads from one block; each entry is 32 bytes (three Int64, one Int32 and 4
-            // bytes of padding).
-            if (p_DictionaryList == null || p_binReader == null || p_DNode.ItemCount < 0 || p_DNode.ItemCount > 20)
+            // Rejects the node when the item count is negative or above 126, the most entries that
+            // fit in the 4056-byte entry area of one block; each entry is 32 bytes (three Int64,
+            // one Int32 and 4 bytes of padding).
+            if (p_DictionaryList == null || p_binReader == null || p_DNode.ItemCount < 0 || p_DNode.ItemCount > 126)
             {
                 m_objLogFile.Fatal("SearchDescIndexLeafNode : Some objects are uninitialized");
                 return blnFound;
             }
             try
             {
-                for (int iCtr = 0; iCtr < 20 && iCtr < p_DNode.ItemCount; iCtr++)
+                for (int iCtr = 0; iCtr < 126 && iCtr < p_DNode.ItemCount; iCtr++)
                 {
                     BTreeDescLeafNode dTmpLeafNode = new BTreeDescLeafNode();
                     dTmpLeafNode.Id = p_binReader.ReadInt64();
@@ -262,6 +262,7 @@ namespace PrinoVex.Recovery.Email
                     idxNodeFound.Id = p_binReader.ReadInt64();
                     idxNodeFound.Offset = p_binReader.ReadInt64();
                     idxNodeFound.Size = p_binReader.ReadUInt16();
+                    p_binReader.BaseStream.Position += 6;
                     idxNodeFound.ChildNodes = null;
 
                     // An entry whose offset points past the end of the file cannot be read, so it
