@@ -267,10 +267,16 @@ namespace PrinoVex.Recovery.Email
                                             else
                                             {
                                                 getItemValue(ref objData, ref objlist, ref objbuffer);//get remaning values
-                                                // This is the same cast risk as above: a value that
+                                                // Type 13 comes back as bytes. For the other types
+                                                // this is the same cast risk as above: a value that
                                                 // is not a string is dropped silently.
-                                                strAttachmentValue = (string)objbuffer;
-                                                row[Key] = strAttachmentValue;
+                                                if (13 == objlist.RefType)
+                                                    row[Key] = (byte[])objbuffer;
+                                                else
+                                                {
+                                                    strAttachmentValue = (string)objbuffer;
+                                                    row[Key] = strAttachmentValue;
+                                                }
                                             }
                                         }
                                     }
