@@ -27,8 +27,9 @@ namespace PrinoVex.Recovery.Email
                 p_tempTblObj.ByteArrPages = new ArrayList();
 
                 // The block is decrypted in place before it is stored, so ByteArrPages always
-                // holds decrypted bytes.
-                if (!DecryptCompressibleBlk(ref p_bytArrComprBlk, p_DIDNodeObj.Size))
+                // holds decrypted bytes. An inflated block is longer than its stored size and is
+                // decrypted whole.
+                if (!DecryptCompressibleBlk(ref p_bytArrComprBlk, Math.Max((int)p_DIDNodeObj.Size, p_bytArrComprBlk.Length)))
                     return false;
 
                 p_tempTblObj.ByteArrPages.Add(p_bytArrComprBlk);
@@ -100,7 +101,7 @@ namespace PrinoVex.Recovery.Email
 
                 // Strong decryption uses the node ID along with the size, so the same bytes
                 // decrypt differently for different nodes.
-                if (!DecryptStrongBlk(p_DIDNodeObj.Id, p_DIDNodeObj.Size, ref p_bytArrStrong))
+                if (!DecryptStrongBlk(p_DIDNodeObj.Id, Math.Max((int)p_DIDNodeObj.Size, p_bytArrStrong.Length), ref p_bytArrStrong))
                     return false;
 
                 p_tempTblObj.ByteArrPages.Add(p_bytArrStrong);

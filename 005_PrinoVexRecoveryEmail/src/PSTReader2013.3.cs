@@ -706,11 +706,9 @@ namespace PrinoVex.Recovery.Email
                     if (false == readNormalBlock_Buffer(ref l_byteBuff, ref p_iMailItemType, ref p_IndexNodeObj, ref p_contItemObj))
                         l_bRetValue = false;
                 }
-                else if (11 == p_iEncryption)
+                else if ((11 == p_iEncryption) || (12 == p_iEncryption))
                 {
-                    // Code 11 is decoded from the inflated copy, not from l_byteBuff. Code 12, the
-                    // inflated EC 7C form, has no branch here and falls through to the final else,
-                    // which returns false.
+                    // Codes 11 and 12 are decoded from the inflated copy, not from l_byteBuff.
                     if (false == readNormalBlock_Buffer(ref l_byteInflatedData, ref p_iMailItemType, ref p_IndexNodeObj, ref p_contItemObj))
                         l_bRetValue = false;
                 }
@@ -1015,6 +1013,7 @@ namespace PrinoVex.Recovery.Email
                                     // this path; it inflates only when its own strong-decrypt test
                                     // fails.
                                     l_bRetValue = getEncryptionType_Buffer(ref p_Data, ref p_iEncryption, ref p_IndexNodeObj);
+                                    p_bytArrBuffer = p_Data;
                                 }
                             }
                         }
