@@ -61,7 +61,7 @@ namespace PrinoVex.Recovery.Email
                                 memStream = null;
                             }
 
-                            BTreeIndexLeafNode tempNode = (BTreeIndexLeafNode)p_LIDNode.ChildNodes[iLoop];
+                            BTreeIndexLeafNode tempNode = new BTreeIndexLeafNode((BTreeIndexLeafNodeBase)p_LIDNode.ChildNodes[iLoop], p_LIDNode.Id);
                             getBuffer(tempNode.Offset, tempNode.Size, out buffer); 
                             memStream = new MemoryStream(buffer);
                             breader = new BinaryReader(memStream);
@@ -322,10 +322,16 @@ namespace PrinoVex.Recovery.Email
                                             else
                                             {
                                                 getItemValue(ref msgItem, ref item1, ref itemValue1);
-                                                // A non-string result throws the same way and only
-                                                // skips this one property.
-                                                strAttachmentExtension = (string)itemValue1;
-                                                rw[strColName] = strAttachmentExtension;
+                                                // Type 13 comes back as bytes; any other non-string
+                                                // result throws the same way and only skips this
+                                                // one property.
+                                                if (13 == item1.RefType && itemValue1 is byte[])
+                                                    rw[strColName] = (byte[])itemValue1;
+                                                else
+                                                {
+                                                    strAttachmentExtension = (string)itemValue1;
+                                                    rw[strColName] = strAttachmentExtension;
+                                                }
                                             }
                                         }
                                     }
@@ -471,10 +477,12 @@ namespace PrinoVex.Recovery.Email
                             // ExtToExclude is matched as a substring, case-insensitively. An
                             // attachment whose extension appears anywhere in the list is not
                             // downloaded by this test. Example: list ".exe;.bat" with extension
-                            // "exe" is excluded.
+                            // "exe" is excluded. An attachment with no extension or file name
+                            // property is downloaded.
                             if ((!string.IsNullOrEmpty(p_attachItemObj.AttachmentFilter.ExtToExclude))
                                 &&
-                                -1 == p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(strColData, StringComparison.OrdinalIgnoreCase)
+                                (null == strColData ||
+                                -1 == p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(strColData, StringComparison.OrdinalIgnoreCase))
                                 )
                             {
                                 bDownload = true;
@@ -1042,7 +1050,7 @@ namespace PrinoVex.Recovery.Email
 
         /// <summary>
         /// Reads an embedded message's descriptor and list blocks into a new item, then records
-        /// that item in its own ListDNodesItemsData under the sub-node id.
+        /// that item in the parent's ListDNodesItemsData under the sub-node id.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool readEmbeddedMessageObject(int p_iEncryption, ref MessageItem p_contTblObj, SubnodeLeafEntry childNode)
@@ -1071,7 +1079,7 @@ namespace PrinoVex.Recovery.Email
             MessageItem.ListDNodeItem item;
             item = new MessageItem.ListDNodeItem();
             item.ContDNode = embeddObj;
-            embeddObj.ListDNodesItemsData.Add(childNode.Id, item);
+            p_contTblObj.ListDNodesItemsData.Add(childNode.Id, item);
 
             return true;
         }
