@@ -97,10 +97,11 @@ namespace PrinoVex.Recovery.Email
                             itemStream.Seek(iPos, SeekOrigin.Begin);
                             Int16 iNumItems = itemReader.ReadInt16();
                             // The allocation map holds iNumItems + 2 16-bit entries, and the whole
-                            // map has to end within 8 KB. Example: a map at offset 7000 with 500
+                            // map has to end within 8 KB, or 10 KB in the _2013BitFormat layout.
+                            // Example: a map at offset 7000 with 500
                             // items ends at 7000 + 502 * 2 = 8004, which passes; 600 items would
-                            // end at 8204 and cause a false return.
-                            if ((iPos + (iNumItems + 2) * 2) > (1024 * 8))
+                            // end at 8204 and cause a false return outside the _2013BitFormat layout.
+                            if ((iPos + (iNumItems + 2) * 2) > (m_StrFileFormat.Equals("_2013BitFormat") ? 1024 * 10 : 1024 * 8))
                                 return false;
                             int iItem = 0;
                             ArrayList itemlist = new ArrayList();
@@ -519,6 +520,8 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception e)
                 {
+                    m_objLogFile.Error(e.Message);
+                    m_objLogFile.Error(e.StackTrace);
                 }
             }
             finally
@@ -643,6 +646,8 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception e)
                 {
+                    m_objLogFile.Error(e.Message);
+                    m_objLogFile.Error(e.StackTrace);
                 }
             }
             finally
