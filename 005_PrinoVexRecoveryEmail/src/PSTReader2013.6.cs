@@ -487,7 +487,7 @@ namespace PrinoVex.Recovery.Email
                                 tempbytefileStream = new MemoryStream((byte[])p_contItemObj.ByteArrPages[refValue]);
                                 tempbyteBinaryReader = new BinaryReader(tempbytefileStream);
 
-                                if (iDummyRefvalue >= 0 && iDummyRefvalue < ((MessageItem.PageData)p_contItemObj.PDataPages[refValue]).IndexArray.Count)
+                                if (iDummyRefvalue >= 0 && iDummyRefvalue + 1 < ((MessageItem.PageData)p_contItemObj.PDataPages[refValue]).IndexArray.Count)
                                 {
                                     iActualDataSize = 0; iOffsetBegin = 0; iOffsetEnd = 0;
 
@@ -523,7 +523,7 @@ namespace PrinoVex.Recovery.Email
                                     tempbytefileStream = new MemoryStream((byte[])p_contItemObj.ByteArrPages[refValue]);
                                     tempbyteBinaryReader = new BinaryReader(tempbytefileStream);
                                    
-                                    if (iDummyRefvalue >= 0 && iDummyRefvalue < ((MessageItem.PageData)p_contItemObj.PDataPages[refValue]).IndexArray.Count)
+                                    if (iDummyRefvalue >= 0 && iDummyRefvalue + 1 < ((MessageItem.PageData)p_contItemObj.PDataPages[refValue]).IndexArray.Count)
                                     {
                                         iActualDataSize = 0; iOffsetBegin = 0; iOffsetEnd = 0;
                                         iOffsetBegin = (Int32)((MessageItem.PageData)p_contItemObj.PDataPages[refValue]).IndexArray[iDummyRefvalue];
@@ -651,7 +651,7 @@ namespace PrinoVex.Recovery.Email
                             p_Value = p_data.RefValue.ToString();
                             break;
                         case 4:
-                            getFloatSingleValue(ref p_contItemObj, ref p_data, ref sTemp);
+                            sTemp = BitConverter.ToSingle(BitConverter.GetBytes((Int32)p_data.RefValue), 0).ToString();
                             p_Value = sTemp;
                             break;
                         case 5:
@@ -893,8 +893,8 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Reads a 64-bit file time and shows it as local time; the value counts 100-nanosecond
-        /// steps from the start of 1601 UTC.
+        /// Reads an 8-byte application time and shows it as a date; the value is a double
+        /// counting days from 30 December 1899.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void getTimeAppValue(ref MessageItem p_contItemObj, ref MessageItem.listdata p_data, ref string p_strValue)
@@ -913,9 +913,9 @@ namespace PrinoVex.Recovery.Email
                             dataValue = BitConverter.ToInt64(((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]), (Int32)(p_data.BeginOffset));
                         }
                 }
-                // When nothing could be read the value is 0, which gives the first moment of 1601
-                // UTC in local time; a negative value throws and leaves the string empty.
-                DateTime dtv = DateTime.FromFileTime(dataValue);
+                // When nothing could be read the value is 0, which gives midnight of 30 December
+                // 1899; a value outside the supported range throws and leaves the string empty.
+                DateTime dtv = DateTime.FromOADate(BitConverter.Int64BitsToDouble(dataValue));
                 p_strValue = dtv.ToString();
             }
             catch (Exception ex)
