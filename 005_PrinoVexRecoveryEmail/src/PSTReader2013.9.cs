@@ -764,8 +764,8 @@ namespace PrinoVex.Recovery.Email
         /// <returns>True, upon success; False, otherwise</returns>
         private bool readIndexLeafNode(Dictionary<long, BTreeIndexLeafNode> p_DictionaryList, BTreeIndexNode p_INode, BinaryReader p_binReader)
         {
-            // At most 20 entries are read from an index leaf.
-            if ((null == p_DictionaryList) || (null == p_binReader) || (p_INode.ItemCount < 0) || (p_INode.ItemCount > 20))
+            // At most 169 entries of 24 bytes fit in the 4056-byte entry area of an index leaf.
+            if ((null == p_DictionaryList) || (null == p_binReader) || (p_INode.ItemCount < 0) || (p_INode.ItemCount > 169))
             {
                 m_objLogFile.Fatal("readIndexLeafNode : Some objects are uninitialized");
                 return false;
@@ -775,14 +775,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     int i = 0;
-                    while ((i < 20) && (i < p_INode.ItemCount))
+                    while ((i < 169) && (i < p_INode.ItemCount))
                     {
                         BTreeIndexLeafNode indexLeafNode = new BTreeIndexLeafNode();
 
                         indexLeafNode.Id = (long)p_binReader.ReadInt64();
                         indexLeafNode.Offset = (long)p_binReader.ReadInt64();
-                        // Index leaf entries are 8 + 8 + 2 = 18 bytes with no padding.
+                        // Index leaf entries are 8 + 8 + 2 bytes followed by 6 bytes of padding, 24 bytes in all.
                         indexLeafNode.Size = (UInt16)p_binReader.ReadUInt16();
+                        p_binReader.BaseStream.Position += 6;
                         indexLeafNode.ChildNodes = null;
 
                         if (indexLeafNode.Offset >= fileSize)
@@ -1152,9 +1153,13 @@ namespace PrinoVex.Recovery.Email
                                     
                             }
                             long lTempInt = strm.Position;
-                            // This seeks back 143336 bytes from the match. If the match lies less
-                            // than 143336 bytes into the buffer, the Position setter throws on the
-                            // negative value, and the catch ends the method with false.
+                            // This seeks back 143336 bytes from the match. A match that lies less
+                            // than 143336 bytes into the buffer is skipped.
+                            if (lTempInt - lCheckOffset - 2 < 0)
+                            {
+                                strm.Position -= 1;
+                                continue;
+                            }
                             strm.Position = strm.Position - lCheckOffset - 2;
                             arrTrailer = new byte[4];
 
@@ -1203,7 +1208,7 @@ namespace PrinoVex.Recovery.Email
                                     return bResult;
                                 }
                                 Rec_Sig_pageTrailer = arrayBinReader.ReadUInt16();
-                                if (Rec_Sig_pageTrailer == 0x8484)
+                                if (Rec_Sig_pageTrailer == 0x8484 && strm.Position >= lCheckOffset + 2)
                                 {
                                     long lTempInt = strm.Position;
                                     strm.Position = strm.Position - lCheckOffset - 2;
