@@ -241,12 +241,13 @@ namespace PrinoVex.Recovery.Email
                                 (iBLDescObj.Offset + (long)(ulong)(iBLDescObj.Size) <= fileSize))
                             {
                                 var btDescIndexLeafNode = new BTreeIndexLeafNode(iBLDescObj, iDescID);
-                                // On this branch the outer message object is passed in and
-                                // overwritten, and contItemObj stays null, so nested embedded
+                                // On this branch the embedded message is read into its own
+                                // object, and contItemObj stays null, so nested embedded
                                 // messages are not followed.
-                                if (readDescBlock_Buffered(ref iMailItemTyp, ref iEncType, ref btDescIndexLeafNode, ref f_contItemObj))
+                                var embedItemObj = new MessageItem();
+                                if (readDescBlock_Buffered(ref iMailItemTyp, ref iEncType, ref btDescIndexLeafNode, ref embedItemObj))
                                 {
-                                    ReadDataRowFromMessageItem(ref f_contItemObj, ref recoveredItem);
+                                    ReadDataRowFromMessageItem(ref embedItemObj, ref recoveredItem);
                                 }
                             }
                         }
@@ -352,8 +353,9 @@ namespace PrinoVex.Recovery.Email
                         while (!bIsValid && recursiveChildCountNode > 0)
                         {
                             btDescIndexLeafNode =
-                                (BTreeIndexLeafNode)
-                                iBLDescObj.ChildNodes[--recursiveChildCountNode];
+                                new BTreeIndexLeafNode(
+                                    (BTreeIndexLeafNodeBase)
+                                    iBLDescObj.ChildNodes[--recursiveChildCountNode], iDescID);
                             // The type and encryption are set to -1 before each retry so that
                             // values left over from a failed read do not survive. When no child
                             // succeeds the method returns false.
