@@ -517,6 +517,8 @@ namespace PrinoVex.Recovery.Email
             {
                 m_objLogFile.Fatal(exc.Message);
                 m_objLogFile.Fatal(exc.StackTrace);
+                if (null != p.doneEvent)
+                    p.doneEvent.Set();
             }
             finally
             {
@@ -1015,7 +1017,7 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
                 // On the normal path, doneEvent is set here. If an exception escapes to the outer
-                // catch, it is not set.
+                // catch, it is set there.
                 p.doneEvent.Set();
                 m_objLogFile.Info("findObjectsMarker: File scanned successfully from " + p.startPos + " to " + p.endPos);
 
@@ -1023,6 +1025,8 @@ namespace PrinoVex.Recovery.Email
             catch (Exception exc)
             {
                 m_objLogFile.Fatal("findObjectsMarker: Exception scanning file; Exception 2: " + exc.Message);
+                if (null != p.doneEvent)
+                    p.doneEvent.Set();
             }
         }
 
