@@ -142,6 +142,7 @@ namespace PrinoVex.Recovery.Email
 
                             string ColDataLocID = string.Empty;
 
+                            if (messageObj != null)
                             foreach (object o in messageObj.DataItems)
                             {
                                 try
@@ -166,9 +167,9 @@ namespace PrinoVex.Recovery.Email
 
                                     if (dtListDNodesItem.Columns.IndexOf(ColDataLocID) != -1)
                                     {
-                                        if (_ListItemData.RefType == 0x0102)
+                                        if (_ListItemData.RefType == 0x0102 || _ListItemData.RefType == 0x000D)
                                         {
-                                            // For type 0x0102 the value is first looked up as a
+                                            // For types 0x0102 and 0x000D the value is first looked up as a
                                             // sub-node id among the attachment's raw data blocks;
                                             // only when absent is it read from the property
                                             // buffer.
@@ -273,9 +274,9 @@ namespace PrinoVex.Recovery.Email
                             strAttachExt = GetFileExtension(drAttachmentProperty[drAttachmentProperty.Table.Columns[strAttachmentLongName]].ToString());
 
                         // With a non-empty exclusion list, the attachment is read only when its
-                        // extension is not found in that list; a null extension makes IndexOf
-                        // throw, which is not caught here.
-                        if (!string.IsNullOrEmpty(p_attachItemObj.AttachmentFilter.ExtToExclude) && (p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(strAttachExt, StringComparison.OrdinalIgnoreCase) == -1)) bRead = true;
+                        // extension is not found in that list; an attachment with neither an
+                        // extension nor a file name property is treated as not found.
+                        if (!string.IsNullOrEmpty(p_attachItemObj.AttachmentFilter.ExtToExclude) && (strAttachExt == null || p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(strAttachExt, StringComparison.OrdinalIgnoreCase) == -1)) bRead = true;
                     }
 
                     try
