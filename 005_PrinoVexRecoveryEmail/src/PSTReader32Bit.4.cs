@@ -62,7 +62,7 @@ namespace PrinoVex.Recovery.Email
                     int number_of_entries = brTableContext.ReadInt16();
                     //The number of all Entries we find in this block.
 
-                    if (iRowStart + (number_of_entries + 2) * 2 > 8192) return false;
+                    if (iRowStart + (number_of_entries + 2) * 2 > 8192 || iRowStart + 2 + (number_of_entries + 2) * 2 > bytArrTableContextBuffer.Length) return false;
 
                     int idwEntry = 0;
 
@@ -441,6 +441,8 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception e)
             {
+                m_objLogFile.Error(e.Message);
+                m_objLogFile.Error(e.StackTrace);
             }
             finally
             {
@@ -506,6 +508,8 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception e)
             {
+                m_objLogFile.Error(e.Message);
+                m_objLogFile.Error(e.StackTrace);
             }
             finally
             {
@@ -564,7 +568,7 @@ namespace PrinoVex.Recovery.Email
 
             for (iEntryIdx = 0; iEntryIdx < wEntryCount &&
             /* last 12 bytes reserved padding (p_sibstream long) */
-                (iH + 12) < fileSize; iEntryIdx++)
+                (null != m_fileStream ? (iH + 12) < fileSize : (iH + 12) <= _memory.Length); iEntryIdx++)
             {
                 if (null != m_fileStream)
                 {
@@ -648,9 +652,9 @@ namespace PrinoVex.Recovery.Email
                 {
                     SubnodeIntermediateEntry thisNode;
 
-                    // FileOffset is taken from m_fileStream, not from this buffer. If m_fileStream
-                    // is null this throws, and the catch logs the error.
-                    thisNode.FileOffset = m_fileStream.Position;
+                    // FileOffset is stored as an absolute file position by adding the block
+                    // offset back onto the buffer position.
+                    thisNode.FileOffset = _memory.Position + p_LIDNode.Offset;
 
                     thisNode.Id = _reader.ReadInt32() & 0xFFFFFFFF;
                     thisNode.DescID = _reader.ReadInt32() & 0xFFFFFFFF;
@@ -725,7 +729,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     SubnodeIntermediateEntry thisNode;
 
-                    thisNode.FileOffset = m_fileStream.Position;
+                    thisNode.FileOffset = p_BinaryReader.BaseStream.Position + p_LIDNode.Offset;
 
                     thisNode.Id = p_BinaryReader.ReadInt32() & 0xFFFFFFFF;
                     thisNode.DescID = p_BinaryReader.ReadInt32() & 0xFFFFFFFF;
