@@ -558,7 +558,7 @@ namespace PrinoVex.Recovery.Email
                             {
                                 memoryStream = new MemoryStream((byte[])p_contItemObj.ByteArrPages[refPageIndex]);
                                 binaryReader = new BinaryReader(memoryStream);
-                                if ((refRecordIndex >= 0) && (refRecordIndex < ((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray.Count))
+                                if ((refRecordIndex >= 0) && ((refRecordIndex + 1) < ((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray.Count))
                                 {
                                     refRecordOffsetStart = (int)((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray[refRecordIndex];
                                     // The end offset is taken from the next IndexArray entry, so
@@ -585,7 +585,7 @@ namespace PrinoVex.Recovery.Email
                                 {
                                     memoryStream = new MemoryStream((byte[])p_contItemObj.ByteArrPages[refPageIndex]);
                                     binaryReader = new BinaryReader(memoryStream);
-                                    if ((refRecordIndex >= 0) && (refRecordIndex < ((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray.Count))
+                                    if ((refRecordIndex >= 0) && ((refRecordIndex + 1) < ((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray.Count))
                                     {
                                         refRecordOffsetStart = (int)((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray[refRecordIndex];
                                         refRecordOffsetEnd = (int)((MessageItem.PageData)p_contItemObj.PDataPages[refPageIndex]).IndexArray[refRecordIndex + 1];
