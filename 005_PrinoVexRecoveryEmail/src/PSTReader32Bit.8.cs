@@ -454,7 +454,7 @@ namespace PrinoVex.Recovery.Email
                             p_iEncryption = 2;
                             eodg = true;
                         }
-                        else if (pbTestData[2] == 0xEC && pbTestData[3] == 0xBC)
+                        else if (pbTestData[2] == 0xEC && pbTestData[3] == 0x7C)
                         {
                             p_iEncryption = 10;
                             eodg = true;
