@@ -353,16 +353,18 @@ namespace PrinoVex.Recovery.Email
                             if (lId > 0 && TryGetValue(lId, out objIndxBaseNode) && objIndxBaseNode.Offset + objIndxBaseNode.Size <= fileSize)
                             {
                                 BTreeIndexLeafNode descTreeLeafNode = new BTreeIndexLeafNode(objIndxBaseNode, lId);
+                                MessageItem descItemObj = new MessageItem();
+                                descItemObj.AttachmentFilter = p_oAttachFilter;
                                 if (
                                         readDescBlock_Buffered(ref iMailItemType,
                                                               ref iPositionInTable,
                                                               ref descTreeLeafNode,
-                                                              ref f_contItemObj)
+                                                              ref descItemObj)
                                         )
                                 {
-                                    // The descriptor is read into the parent item object, not a
-                                    // new one, so fields of the parent may be overwritten.
-                                    ReadDataRowFromMessageItem(ref f_contItemObj, ref embedDataRowObj);
+                                    // The descriptor is read into a separate item object, so the
+                                    // parent's fields are left untouched.
+                                    ReadDataRowFromMessageItem(ref descItemObj, ref embedDataRowObj);
                                 }
                             }
                         }
