@@ -600,6 +600,8 @@ namespace PrinoVex.Recovery.Email
                     string strTemp;
                     for (int rowIndex = 0; rowIndex < dRowFolders.Length - 1; rowIndex++)
                     {
+                        if (DBNull.Value == dRowFolders[rowIndex]["Parent ID"])
+                            continue;
                         iOldID = Int64.Parse((string)dRowFolders[rowIndex]["Parent ID"]);
 
                         for (int lInd = 0; lInd < dRowFolders.Length; lInd++)
@@ -689,7 +691,7 @@ namespace PrinoVex.Recovery.Email
                     // One row is added per content-table entry. The message key 67f2 is linked to
                     // the owning folder ID.
                     newRow["Folder ID"] = fID.ToString();
-                    if (p_dTblEmail.Columns.Contains("67f2"))
+                    if (dTblOut.Columns.Contains("67f2"))
                         newRow["67f2"] = dTblOut.Rows[ind]["67f2"];
                     p_dTblEmail.Rows.Add(newRow);
                 }
