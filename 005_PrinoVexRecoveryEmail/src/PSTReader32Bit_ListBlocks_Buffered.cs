@@ -112,9 +112,10 @@ namespace PrinoVex.Recovery.Email
 
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
-                            // Dictionary.Add is keyed by MessageID, so a second 0x04 subnode in
-                            // the same message throws. That sends the whole method to its catch.
-                            p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, tempDNode);
+                            // The dictionary is keyed by MessageID, so only the first 0x04 subnode
+                            // in the same message is kept.
+                            if (false == p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, tempDNode);
                         }
                         else if (iAssoc == 0x05 || iAssoc == 0x04)
                         {
@@ -236,9 +237,16 @@ namespace PrinoVex.Recovery.Email
                                             else
                                             {
                                                 getItemValue(ref tempMessage, ref localMessageItem, ref tempValue);
-                                                strTempValue = (string)tempValue;
-                                                
-                                                newRow[itemHex] = strTempValue;
+                                                if (localMessageItem.RefType == 13 && tempValue is byte[])
+                                                {
+                                                    newRow[itemHex] = (byte[])tempValue;
+                                                }
+                                                else
+                                                {
+                                                    strTempValue = (string)tempValue;
+                                                    
+                                                    newRow[itemHex] = strTempValue;
+                                                }
                                             }
                                         }
                                     }
