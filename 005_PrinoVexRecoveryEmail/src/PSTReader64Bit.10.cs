@@ -791,7 +791,7 @@ namespace PrinoVex.Recovery.Email
                   }
 
                   lSig = binReadTmp.ReadUInt16();
-                  if (lSig == 33924)
+                  if (lSig == 33924 && strmTmp.Position >= 17904 + 2)
                   {
 
                      long l64XbastartTmpFix = strmTmp.Position - 2;
@@ -811,8 +811,8 @@ namespace PrinoVex.Recovery.Email
                      }
 
                      long l64TmpFix = strmTmp.Position;
-                     // Going back from a marker to the magic fails and is caught when the marker
-                     // is within the first 17904 bytes.
+                     // A marker within the first 17904 bytes has no room for the magic before it
+                     // and is skipped by the check above.
                      strmTmp.Position = strmTmp.Position - 17904 - 2;
                      bBlockMarker = new Byte[4];
 
@@ -864,7 +864,7 @@ namespace PrinoVex.Recovery.Email
                         }
 
                         lSig = binReadTmp.ReadUInt16();
-                        if (lSig == 33924)
+                        if (lSig == 33924 && strmTmp.Position >= 17904 + 2)
                         {
                            long l64TmpFix = strmTmp.Position;
                            strmTmp.Position = strmTmp.Position - 17904 - 2;
@@ -877,7 +877,7 @@ namespace PrinoVex.Recovery.Email
                            {
                               // The found position is made file-absolute by adding the chunk's
                               // start offset.
-                              m_lngStart = l64TmpOffset + strmTmp.Position - 2 - 17904;
+                              m_lngStart = l64TmpOffset + l64TmpFix - 2 - 17904;
                               bMarkerFound = true;
                               break;
                            }
