@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Linq;
 
 using log4net;
 using log4net.Config;
@@ -386,7 +387,7 @@ namespace PrinoVex.Recovery.Email
 
                 // Ascending order lets parents with smaller ids get their paths before their
                 // children in a single pass.
-                DataRow[] drArr_Folders = m_dTblFolders.Select("", "[Folder ID] asc");
+                DataRow[] drArr_Folders = m_dTblFolders.Select().OrderBy(r => long.Parse((string)r["Folder ID"])).ToArray();
 
                 long fldrID;
                 long parentFldrID, tempFldrID;
@@ -403,10 +404,12 @@ namespace PrinoVex.Recovery.Email
                 {
                     try
                     {
-                        // tempFolderName is not reset between rows, so a row whose "3001" is null
-                        // inherits the previous row's name.
+                        // tempFolderName is reset for each row, so a row whose "3001" is null
+                        // gets an empty name.
                         if (DBNull.Value != drArr_Folders[i]["3001"])
                             tempFolderName = (string)drArr_Folders[i]["3001"];
+                        else
+                            tempFolderName = string.Empty;
 
                         sb = new StringBuilder(tempFolderName, tempFolderName.Length + 10);
 
@@ -482,16 +485,17 @@ namespace PrinoVex.Recovery.Email
                 // pick up paths set later in the ascending pass.
                 while (missingFolders && iCounter-- > 0)
                 {
-                    drArr_Folders = m_dTblFolders.Select("", "[Folder ID] desc");
+                    drArr_Folders = m_dTblFolders.Select().OrderByDescending(r => long.Parse((string)r["Folder ID"])).ToArray();
 
                     missingFolders = false;
 
                     string strNewPath;
                     // Length - 1 skips the last row in descending order, which is the smallest
-                    // folder id. This pass parses "Parent ID" without a null check, so a row
-                    // without a parent id throws and makes setFolderPath return false.
+                    // folder id. A row without a parent id is skipped.
                     for (int j = 0; j < drArr_Folders.Length - 1; j++)
                     {
+                        if (DBNull.Value == drArr_Folders[j]["Parent ID"])
+                            continue;
                         parentFldrID = Int64.Parse((string)drArr_Folders[j]["Parent ID"]);
                         for (int p = 0; p < drArr_Folders.Length; p++)
                         {
@@ -607,7 +611,7 @@ namespace PrinoVex.Recovery.Email
                         DataRow tr = dTemp.Rows[rCnt];
                         DataRow tmpRow = p_dTblEmail.NewRow();
                         tmpRow["Folder ID"] = fID.ToString();
-                        if (p_dTblEmail.Columns.Contains("67f2"))
+                        if (dTemp.Columns.Contains("67f2"))
                             tmpRow["67f2"] = dTemp.Rows[rCnt]["67f2"];
                         p_dTblEmail.Rows.Add(tmpRow);
                     }
