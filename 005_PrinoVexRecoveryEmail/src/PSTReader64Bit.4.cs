@@ -274,8 +274,13 @@ namespace PrinoVex.Recovery.Email
                                             else
                                             {
                                                 getItemValue(ref contTblObj1, ref temp, ref objValue);
-                                                sValue = (string)objValue;
-                                                dr[columnName] = sValue;
+                                                if (temp.RefType == 13 && objValue is byte[])
+                                                    dr[columnName] = (byte[])objValue;
+                                                else
+                                                {
+                                                    sValue = (string)objValue;
+                                                    dr[columnName] = sValue;
+                                                }
                                             }
                                         }
                                     }
@@ -435,8 +440,10 @@ namespace PrinoVex.Recovery.Email
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
                             // Here the embedded node is keyed by the message's MessageID, not by
-                            // the subnode id as in GetAttachment and readListBlock.
-                            p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, DescLeafNode);
+                            // the subnode id as in GetAttachment and readListBlock, so only the first
+                            // 0x04 subnode of a message is kept.
+                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, DescLeafNode);
                         }
                         else if (0x5 == nid)
                         {
@@ -550,8 +557,13 @@ namespace PrinoVex.Recovery.Email
                                                 else
                                                 {
                                                     getItemValue(ref contTblObj1, ref temp, ref objValue);
-                                                    sValue = (string)objValue;
-                                                    dr[columnName] = sValue;
+                                                    if (temp.RefType == 13 && objValue is byte[])
+                                                        dr[columnName] = (byte[])objValue;
+                                                    else
+                                                    {
+                                                        sValue = (string)objValue;
+                                                        dr[columnName] = sValue;
+                                                    }
                                                 }
                                             }
                                         }
@@ -777,8 +789,13 @@ namespace PrinoVex.Recovery.Email
                                         else
                                         {
                                             getItemValue(ref contTblObj1, ref temp, ref objValue);
-                                            sValue = (string)objValue;
-                                            dr[columnName] = sValue;
+                                            if (temp.RefType == 13 && objValue is byte[])
+                                                dr[columnName] = (byte[])objValue;
+                                            else
+                                            {
+                                                sValue = (string)objValue;
+                                                dr[columnName] = sValue;
+                                            }
                                         }
                                     }
                                 }
@@ -873,11 +890,12 @@ namespace PrinoVex.Recovery.Email
                                 fileName = GetFileExtension(tempRow[tempRow.Table.Columns[strAttFileNameLong]].ToString());
                             }
                             // The attachment is kept when the extension is not found in
-                            // ExtToExclude. The match is a case-insensitive substring test, so
-                            // "doc" also matches inside an entry such as "docx". With an empty
+                            // ExtToExclude, or when no extension or file name property gives one.
+                            // The match is a case-insensitive substring test, so "doc" also matches
+                            // inside an entry such as "docx". With an empty
                             // ExtToExclude list, ExcludeSpecific admits nothing.
                             if (!string.IsNullOrEmpty(p_attachItemObj.AttachmentFilter.ExtToExclude) &&
-                                p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(fileName, StringComparison.OrdinalIgnoreCase) == -1)
+                                (null == fileName || p_attachItemObj.AttachmentFilter.ExtToExclude.IndexOf(fileName, StringComparison.OrdinalIgnoreCase) == -1))
                                 isFilterResult = true;
                         }
                         // The checks below can only switch the result to kept. An attachment with
