@@ -310,7 +310,7 @@ namespace PrinoVex.Recovery.Email
                                     p_contItemObj.PDataPages = new System.Collections.ArrayList();
                                     for (int index = 0; index < p_contItemObj.ByteArrPages.Count; index++)
                                     {
-                                        if (!readPageMetaData(index, ref p_contItemObj)) { bStatus = false; }
+                                        if (!readPageMetaData(index, ref p_contItemObj)) { return false; }
                                     }
                                     if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj)) { bStatus = false; }
                                     else { bStatus = true; }
@@ -573,7 +573,7 @@ namespace PrinoVex.Recovery.Email
                                     p_contItemObj.PDataPages = new System.Collections.ArrayList();
                                 for (int index = 0; index < p_contItemObj.ByteArrPages.Count; index++)
                                 {
-                                    if (!readPageMetaData(index, ref p_contItemObj)) { bStatus = false; }
+                                    if (!readPageMetaData(index, ref p_contItemObj)) { return false; }
                                 }
                                 if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj)) { bStatus = false; }
                                 else { bStatus = true; }
