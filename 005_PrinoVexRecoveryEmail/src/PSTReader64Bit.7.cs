@@ -278,7 +278,7 @@ namespace PrinoVex.Recovery.Email
                                 pstStreamBlock1 = new MemoryStream((byte[])p_contItemObj.ByteArrPages[p]);
                                 pstReaderBlock1 = new BinaryReader(pstStreamBlock1);
 
-                                if (r >= 0 && r < ((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray.Count)
+                                if (r >= 0 && (r + 1) < ((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray.Count)
                                 {
                                     offset = (int)((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray[r];
                                     datasize = (int)((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray[r + 1];
@@ -323,7 +323,7 @@ namespace PrinoVex.Recovery.Email
                                     pstStreamBlock1 = new MemoryStream((byte[])p_contItemObj.ByteArrPages[p]);
                                     pstReaderBlock1 = new BinaryReader(pstStreamBlock1);
 
-                                    if (r >= 0 && r < ((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray.Count)
+                                    if (r >= 0 && (r + 1) < ((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray.Count)
                                     {
                                         offset = (int)((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray[r];
                                         datasize = (int)((MessageItem.PageData)p_contItemObj.PDataPages[p]).IndexArray[r + 1];
