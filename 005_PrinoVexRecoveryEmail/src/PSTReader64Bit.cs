@@ -31,6 +31,10 @@ namespace PrinoVex.Recovery.Email
         /// earlier item.
         /// </summary>
         private BTreeDescLeafNode m_TempLastValidObj;
+        /// <summary>
+        /// Descriptor ids of the embedded messages on the current recursion path.
+        /// </summary>
+        private HashSet<long> m_setEmbeddedPath = new HashSet<long>();
 
         #region Events and Delegates
 
@@ -381,9 +385,11 @@ namespace PrinoVex.Recovery.Email
                             {
                                 BTreeIndexLeafNode NodeBlock = new BTreeIndexLeafNode( btreeIndexLeafNode, lNodeID);
                                 NodeBlock.Id = lNodeID;
-                                if ( readDescBlock_Buffered( ref p_iMailItemType, ref iEncryptionType, ref NodeBlock, ref f_contItemObj ) )
+                                MessageItem embeddedItemObj = new MessageItem();
+                                embeddedItemObj.AttachmentFilter = f_contItemObj.AttachmentFilter;
+                                if ( readDescBlock_Buffered( ref p_iMailItemType, ref iEncryptionType, ref NodeBlock, ref embeddedItemObj ) )
                                 {//read the required childnode from the block rather than scanned 
-                                    ReadDataRowFromMessageItem(ref f_contItemObj, ref p_dataRowObj);                                    
+                                    ReadDataRowFromMessageItem(ref embeddedItemObj, ref p_dataRowObj);                                    
                                 }
                             }
                         }
@@ -394,9 +400,16 @@ namespace PrinoVex.Recovery.Email
                         // An embedded message can itself hold embedded messages. These are added
                         // to its own attachment table through recursion before it is wrapped into
                         // an object.
-                        if (p_contItemObj != null && p_contItemObj.m_dictEmbeddedMessagesNodes != null && p_contItemObj.m_dictEmbeddedMessagesNodes.Count > 0)
+                        if (p_contItemObj != null && p_contItemObj.m_dictEmbeddedMessagesNodes != null && p_contItemObj.m_dictEmbeddedMessagesNodes.Count > 0 && m_setEmbeddedPath.Add(p_descLeafNode.DescID))
                         {
-                            p_contItemObj = recoverEmbeddedAttachments(ref p_allbtAttachments, p_contItemObj, p_oAttachFilter);
+                            try
+                            {
+                                p_contItemObj = recoverEmbeddedAttachments(ref p_allbtAttachments, p_contItemObj, p_oAttachFilter);
+                            }
+                            finally
+                            {
+                                m_setEmbeddedPath.Remove(p_descLeafNode.DescID);
+                            }
                         }
 
                         object MsObj = null;
