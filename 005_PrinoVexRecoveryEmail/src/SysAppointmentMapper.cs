@@ -441,6 +441,7 @@ namespace PrinoVex.Recovery.Email
                                 string[] _strInternetAddress = p_oCalendar.To.Split(';');
                                 if (_strInternetAddress.Length > 0 && p_oCalendar.Organizer != null)
                                 {
+                                    _index = 0;
                                     while (_index < _strInternetAddress.Length)
                                     {
                                         if (_strInternetAddress[_index].CompareTo(p_oCalendar.Organizer) != 0)
