@@ -697,7 +697,7 @@ namespace PrinoVex.Recovery.Email
                             if (sTmp1.StartsWith("callto://"))
                             {
                                 p_oContact.ConfServerNames = sTmp1;
-                                sTmp1 = sTmp1.TrimStart("callto://".ToCharArray());
+                                sTmp1 = sTmp1.Substring("callto://".Length);
                                 string[] strTemp1 = sTmp1.Split('/');
                                 // Server and alias are set only when the rest splits into exactly
                                 // two parts on '/'. For example, "srv/me" gives server "srv" and
