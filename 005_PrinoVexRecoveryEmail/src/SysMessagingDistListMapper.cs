@@ -516,9 +516,9 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private void readMembers(string p_data, ref DistListItem p_oDistList)
         {
-            p_oDistList.MemberCount = 0;
             if (null == p_oDistList.Members)
                 p_oDistList.Members = new ArrayList();
+            p_oDistList.MemberCount = p_oDistList.Members.Count;
 
             // A null or empty string leaves no members added.
             if (string.IsNullOrEmpty(p_data)) return;
