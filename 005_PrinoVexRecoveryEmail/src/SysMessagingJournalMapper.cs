@@ -241,7 +241,8 @@ namespace PrinoVex.Recovery.Email
                             p_oJournal.HidePaperClip = p_objDataRow[dc].ToString() == "1" ? true : false;
                             break;
                         case "HTML Email Body":
-                            p_oJournal.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (byte[])p_objDataRow[dc]));
+                            int iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
+                            p_oJournal.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(iCodePage > 0 ? System.Text.Encoding.GetEncoding(iCodePage) : System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (byte[])p_objDataRow[dc]));
                             break;
                         case "Importance Level":
                             int importance = ConvertToInt(p_objDataRow, dc);
