@@ -514,14 +514,14 @@ namespace PrinoVex.Recovery.Email
             }
 
             // BodyFormat is inferred only when no "Body Format" column set it. The checks run in a
-            // fixed order, so an empty HTML body wins over an empty RTF body, and so on.
+            // fixed order, so an HTML body wins over an RTF body, and so on.
             if (0 == p_objMail.BodyFormat)
             {
-                if (string.IsNullOrEmpty(p_objMail.HTMLBody))
-                    p_objMail.BodyFormat = 3;
-                else if (string.IsNullOrEmpty(p_objMail.RTFBody))
+                if (!string.IsNullOrEmpty(p_objMail.HTMLBody))
                     p_objMail.BodyFormat = 2;
-                else if (string.IsNullOrEmpty(p_objMail.Body) || string.IsNullOrEmpty(p_objMail.BodyPrefix))
+                else if (!string.IsNullOrEmpty(p_objMail.RTFBody))
+                    p_objMail.BodyFormat = 3;
+                else if (!string.IsNullOrEmpty(p_objMail.Body) || !string.IsNullOrEmpty(p_objMail.BodyPrefix))
                     p_objMail.BodyFormat = 1;
 
             }
@@ -530,7 +530,7 @@ namespace PrinoVex.Recovery.Email
                 if (!String.IsNullOrEmpty(p_objMail.SenderName) && !String.IsNullOrEmpty(p_objMail.SenderEmailAddress)
                     && (!p_objMail.SenderName.Contains("@")) && (p_objMail.SenderEmailAddress.Contains("@")))
                     p_objMail.SenderEmailAddress = p_objMail.SenderName + " <" + p_objMail.SenderEmailAddress + ">";
-                else p_objMail.SenderEmailAddress = p_objMail.SenderName;
+                else if (!String.IsNullOrEmpty(p_objMail.SenderName)) p_objMail.SenderEmailAddress = p_objMail.SenderName;
 
             }
             catch { }
@@ -555,7 +555,9 @@ namespace PrinoVex.Recovery.Email
                             // This takes the text from the first "From: " to the end of that
                             // header line.
                             string strEmailAddress = p_objMail.TransportMessageHeader.Substring(p_objMail.TransportMessageHeader.IndexOf("From: "));
-                            strEmailAddress = strEmailAddress.Substring(0, strEmailAddress.IndexOf("\r\n"));
+                            int iLineEnd = strEmailAddress.IndexOf("\r\n");
+                            if (iLineEnd >= 0)
+                                strEmailAddress = strEmailAddress.Substring(0, iLineEnd);
                             strEmailAddress = strEmailAddress.Substring(6);
                             // A value with '@' is treated as an address. Anything else, such as a
                             // bare display name, becomes the sender name.
