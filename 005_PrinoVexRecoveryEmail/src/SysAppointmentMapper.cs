@@ -297,10 +297,11 @@ namespace PrinoVex.Recovery.Email
                             p_oCalendar.HidePaperClip = p_objDataRow[_colProp].ToString() == "1" ? true : false;
                             break;
                         case "HTML Email Body":
-                            // Each stored byte is taken as one ISO-8859-1 character and the result
-                            // is re-encoded as UTF-8. For example, byte 0xE9 becomes "é". The
-                            // column must hold a byte array, or the cast throws.
-                            p_oCalendar.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (System.Byte[])p_objDataRow[_colProp]));
+                            // The stored bytes are read with the row's "Internet Code Page", or as
+                            // ISO-8859-1 when there is none, and re-encoded as UTF-8. The column
+                            // must hold a byte array, or the cast throws.
+                            int _iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
+                            p_oCalendar.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(_iCodePage > 0 ? System.Text.Encoding.GetEncoding(_iCodePage) : System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (System.Byte[])p_objDataRow[_colProp]));
                             break;
                         case "Importance Level":
                             int _imp = ConvertToInt(p_objDataRow, _colProp);

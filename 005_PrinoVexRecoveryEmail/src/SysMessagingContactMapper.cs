@@ -599,9 +599,10 @@ namespace PrinoVex.Recovery.Email
                             p_oContact.HomeTelephoneNumber = p_objDataRow[objColum].ToString();
                             break;
                         case "HTML Email Body":
-                            // The column must be a byte array. Its bytes are read as ISO-8859-1
-                            // and converted to UTF-8 text, so each byte becomes one character.
-                            p_oContact.HTMLBody = Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, (byte[])p_objDataRow[objColum]));
+                            // The column must be a byte array. Its bytes are read with the row's
+                            // "Internet Code Page", or as ISO-8859-1 when there is none.
+                            int iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? this.ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
+                            p_oContact.HTMLBody = Encoding.UTF8.GetString(Encoding.Convert(iCodePage > 0 ? Encoding.GetEncoding(iCodePage) : Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, (byte[])p_objDataRow[objColum]));
                             break;
                         case "IM Address":
                             p_oContact.IMAddress = p_objDataRow[objColum].ToString();

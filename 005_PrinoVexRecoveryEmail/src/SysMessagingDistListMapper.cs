@@ -262,10 +262,11 @@ namespace PrinoVex.Recovery.Email
                                 break;
                             case "HTML Email Body":
                                 // The cell must be a byte array, otherwise the cast throws. The
-                                // bytes are read as ISO-8859-1, so each byte maps to the character
-                                // with the same code.
+                                // bytes are read with the row's "Internet Code Page", or as
+                                // ISO-8859-1 when there is none.
+                                int iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
                                 p_oDistList.HTMLBody = System.Text.Encoding.UTF8.GetString(
-                                    System.Text.Encoding.Convert(System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (byte[])(p_objDataRow[column])));
+                                    System.Text.Encoding.Convert(iCodePage > 0 ? System.Text.Encoding.GetEncoding(iCodePage) : System.Text.Encoding.GetEncoding("iso-8859-1"), System.Text.Encoding.UTF8, (byte[])(p_objDataRow[column])));
                                 break;
                             case "Importance Level":
                                 int nImportanceflags = ConvertToInt(p_objDataRow, column);

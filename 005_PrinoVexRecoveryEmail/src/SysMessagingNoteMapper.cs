@@ -231,10 +231,11 @@ namespace PrinoVex.Recovery.Email
                             p_oNote.HidePaperClip = ((p_objDataRow[p_objColumn].ToString() == "1") ? true : false);
                             break;
                         case "HTML Email Body":
-                            // Treats the stored bytes as Latin-1 text and re-encodes them as UTF-8
-                            // before decoding. A column that does not hold a byte array throws on
-                            // the cast, and the note keeps a null HTMLBody.
-                            p_oNote.HTMLBody = Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, (byte[])p_objDataRow[p_objColumn]));
+                            // Decodes the stored bytes with the row's "Internet Code Page", or as
+                            // Latin-1 when there is none. A column that does not hold a byte array
+                            // throws on the cast, and the note keeps a null HTMLBody.
+                            int iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
+                            p_oNote.HTMLBody = Encoding.UTF8.GetString(Encoding.Convert(iCodePage > 0 ? Encoding.GetEncoding(iCodePage) : Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, (byte[])p_objDataRow[p_objColumn]));
                             break;
                         case "Importance Level":
                             int importance = ConvertToInt(p_objDataRow, p_objColumn);

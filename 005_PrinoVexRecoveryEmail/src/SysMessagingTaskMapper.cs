@@ -271,11 +271,11 @@ namespace PrinoVex.Recovery.Email
                             p_oTask.HidePaperClip = ((p_objDataRow[dc].ToString() == "1") ? true : false);
                             break;
                         case "HTML Email Body":
-                            // The column must hold a byte array; its bytes are read as ISO-8859-1
-                            // and turned into a UTF-8 string. Each byte maps to one character, so
-                            // the result can differ from the source text when the body used
-                            // another code page.
-                            p_oTask.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(System.Text.Encoding.GetEncoding("iso-8859-1"),
+                            // The column must hold a byte array; its bytes are read with the row's
+                            // "Internet Code Page", or as ISO-8859-1 when there is none, and turned
+                            // into a UTF-8 string.
+                            int iCodePage = p_objDataRow.Table.Columns.Contains("Internet Code Page") ? this.ConvertToInt(p_objDataRow, p_objDataRow.Table.Columns["Internet Code Page"]) : 0;
+                            p_oTask.HTMLBody = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Convert(iCodePage > 0 ? System.Text.Encoding.GetEncoding(iCodePage) : System.Text.Encoding.GetEncoding("iso-8859-1"),
                     System.Text.Encoding.UTF8, (byte[])p_objDataRow[dc]));
                             break;
                         case "Importance Level":
