@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
@@ -514,7 +515,7 @@ namespace PrinoVex.Recovery.Email
 
                 // Rows are processed in ascending folder ID order, so a parent usually gets its
                 // path before its children.
-                DataRow[] dRowFolders = m_dTblFolders.Select("", "[Folder ID] asc");
+                DataRow[] dRowFolders = m_dTblFolders.Select().OrderBy(r => long.Parse((string)r["Folder ID"])).ToArray();
 
                 Int64 iID = 0;
                 Int64 itemp = 0;
@@ -595,7 +596,7 @@ namespace PrinoVex.Recovery.Email
                 Int32 iStackLimit = 1;
                 while (bAloc && iStackLimit-- > 0)
                 {
-                    dRowFolders = m_dTblFolders.Select("", "[Folder ID] desc");
+                    dRowFolders = m_dTblFolders.Select().OrderByDescending(r => long.Parse((string)r["Folder ID"])).ToArray();
                     bAloc = false;
                     string strTemp;
                     for (int rowIndex = 0; rowIndex < dRowFolders.Length - 1; rowIndex++)
