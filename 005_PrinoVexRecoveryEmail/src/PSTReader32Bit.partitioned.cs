@@ -823,8 +823,13 @@ namespace PrinoVex.Recovery.Email
                                             else
                                             {
                                                 getItemValue(ref msgItemAttachLeaf, ref list, ref objFieldDataVal);
-                                                strFieldDataVal = (string)objFieldDataVal;
-                                                attachment[strStructFieldName] = strFieldDataVal;
+                                                if (list.RefType == 0x0d && objFieldDataVal is byte[])
+                                                    attachment[strStructFieldName] = (byte[])objFieldDataVal;
+                                                else
+                                                {
+                                                    strFieldDataVal = (string)objFieldDataVal;
+                                                    attachment[strStructFieldName] = strFieldDataVal;
+                                                }
                                             }
                                         }
                                     }
