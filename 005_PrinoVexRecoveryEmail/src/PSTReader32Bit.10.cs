@@ -422,19 +422,18 @@ namespace PrinoVex.Recovery.Email
                 do
                 {
                     // After the first chunk, the position is rounded up to the next 16-byte
-                    // boundary; an already aligned value still moves a full 16. Example: 10485760
-                    // becomes 10485776.
-                    if (i64CurPos != 0)
+                    // boundary; an already aligned value is kept. Example: 10485761 becomes
+                    // 10485776.
+                    if (0 != i64CurPos % 16)
                     {
                         Int64 iTmp = i64CurPos % 16;
                         i64CurPos = i64CurPos + 16 - iTmp;
                     }
                     if ((i64CurPos + iSz) > p.endPos)
                     {
-                        // A negative remainder ends the loop. A remainder of 0 still queues an
-                        // empty chunk.
+                        // A remainder of 0 or less ends the loop.
                         iSz = (Int32)(p.endPos - i64CurPos);
-                        if (iSz < 0)
+                        if (iSz <= 0)
                         {
                             break;
                         }

@@ -170,18 +170,17 @@ namespace PrinoVex.Recovery.Email
                 int m_iAvailableProcessors = 2;
                 while (m_lngBufFileOffset <= m_thParam.endPos)
                 {
-                    if (m_lngBufFileOffset != 0)
+                    if (0 != m_lngBufFileOffset % 16)
                     {
                         // Rounds later chunk starts onto the 16-byte grid that the stride-16 scan
-                        // relies on. When the offset is already aligned, this still moves it a
-                        // full 16 bytes forward.
+                        // relies on. An offset already aligned is kept.
                         long modifiedOffeset = m_lngBufFileOffset % 16;
                         m_lngBufFileOffset += (16 - modifiedOffeset);
                     }
                     if (m_lngBufFileOffset + iScanBufferSize > m_thParam.endPos)
                     {
                         iScanBufferSize = (int)(m_thParam.endPos - m_lngBufFileOffset);
-                        if (iScanBufferSize < 0)
+                        if (iScanBufferSize <= 0)
                             break;
 
                     }
