@@ -474,7 +474,7 @@ namespace PrinoVex.Recovery.Email
 
                         temp2 = memreader.ReadUInt16();
 
-                        if (temp2 == 0x8484)
+                        if (temp2 == 0x8484 && memstream.Position >= loc + 2)
                         {
                             long actValue = memstream.Position - 2;
 
@@ -564,7 +564,7 @@ namespace PrinoVex.Recovery.Email
 
                                 temp2 = memreader.ReadUInt16();
 
-                                if (temp2 == 0x8484)
+                                if (temp2 == 0x8484 && memstream.Position >= loc + 2)
                                 {
                                     long currentPos = memstream.Position;
                                     memstream.Position = memstream.Position - loc - 2;
