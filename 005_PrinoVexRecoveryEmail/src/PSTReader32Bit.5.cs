@@ -733,7 +733,7 @@ namespace PrinoVex.Recovery.Email
 
                 else if (p_data.RefType == 0x4)
                 {
-                    getFloatSingleValue(ref p_contItemObj, ref p_data, ref sValue);
+                    sValue = BitConverter.ToSingle(BitConverter.GetBytes(p_data.RefValue), 0).ToString();
                     p_Value = sValue;
                 }
                 else if (p_data.RefType == 0x5)

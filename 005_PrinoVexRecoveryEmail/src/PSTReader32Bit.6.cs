@@ -197,10 +197,9 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
             }
-            // FromFileTime treats the value as 100-nanosecond ticks since 1601-01-01 UTC and
-            // returns local time. A zero value gives that epoch in local time, and a negative or
-            // too-large value throws.
-            dt = DateTime.FromFileTime((long)FileIndexItemValue);
+            // The 8 bytes are a double counting days from 30 December 1899. A zero value gives
+            // midnight of that day, and a value outside the supported range throws.
+            dt = DateTime.FromOADate(BitConverter.Int64BitsToDouble(FileIndexItemValue));
             p_strValue = dt.ToString();
         }
 
@@ -313,8 +312,8 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
             }
-            // Same conversion as getTimeAppValue: 100-nanosecond ticks since 1601 UTC, shown in
-            // local time, throwing on out-of-range values.
+            // 100-nanosecond ticks since 1601 UTC, shown in local time, throwing on out-of-range
+            // values.
             dt = DateTime.FromFileTime(FileIndexItemValue);
             p_strValue = dt.ToString();
         }

@@ -509,7 +509,7 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (p_data.RefType == 0x0004)
                 { //"PT_FLOAT 4 byte floating point :: ";
-                    getFloatSingleValue(ref p_contItemObj, ref p_data, ref p_strValue);
+                    p_strValue = BitConverter.ToSingle(BitConverter.GetBytes(p_data.RefValue), 0).ToString();
                     p_Value = p_strValue;
                 }
                 else if (p_data.RefType == 0x0005)
@@ -804,10 +804,10 @@ namespace PrinoVex.Recovery.Email
                     p_val = BitConverter.ToInt64((byte[])p_contItemObj.ByteArrPages[p_data.PageNo], (int)p_data.BeginOffset);
                 }
 
-                // When nothing was read, p_val is 0 and FromFileTime gives the start of the
-                // file-time epoch in local time. A negative value throws, and the exception is
-                // logged.
-                DateTime dt = DateTime.FromFileTime(p_val);
+                // The 8 bytes are a double counting days from 30 December 1899. When nothing was
+                // read, p_val is 0, which gives midnight of that day; a value outside the
+                // supported range throws, and the exception is logged.
+                DateTime dt = DateTime.FromOADate(BitConverter.Int64BitsToDouble(p_val));
                 p_strValue = dt.ToString();
             }
             catch (Exception ex)
