@@ -541,7 +541,7 @@ namespace PrinoVex.Recovery.Email
                         int iChildCount = (indexTreeNodeListObj.ChildNodes != null) ? indexTreeNodeListObj.ChildNodes.Count : 0;
                         while (!bGotIt && iChildCount > 0)
                         {
-                            objIndxTreeLeafNode = (BTreeIndexLeafNode)indexTreeNodeListObj.ChildNodes[--iChildCount];
+                            objIndxTreeLeafNode = new BTreeIndexLeafNode((BTreeIndexLeafNodeBase)indexTreeNodeListObj.ChildNodes[--iChildCount], lListId);
                             p_contItemObj.ListDNodesItemsData = new Dictionary<long, MessageItem.ListDNodeItem>();
                             if (
                                     objIndxTreeLeafNode != null &&

@@ -49,7 +49,7 @@ namespace PrinoVex.Recovery.Email
                                 myMemFile.Close();
                                 myMemFile = null;
                             }
-                            tempLeafNode = (BTreeIndexLeafNode)p_LIDNode.ChildNodes[iParentCounter];
+                            tempLeafNode = new BTreeIndexLeafNode((BTreeIndexLeafNodeBase)p_LIDNode.ChildNodes[iParentCounter], p_LIDNode.Id);
                             getBuffer(tempLeafNode.Offset, tempLeafNode.Size, out byteArrTempBlock);
                             myMemFile = new MemoryStream(byteArrTempBlock);
                             tempFileToRead = new BinaryReader(myMemFile);
