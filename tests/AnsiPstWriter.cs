@@ -43,14 +43,15 @@ namespace Tests
         readonly List<(uint bid, byte[] data)> m_blocks = new List<(uint, byte[])>();
         readonly List<uint[]> m_nodes = new List<uint[]>();
         uint m_bidNext = 4;
+        bool m_bNamelessAttachment;
 
         /// <summary>
         /// Writes the file and returns the file offset of each top-level node's data block, so that
-        /// a test can damage one.
+        /// a test can damage one. A nameless attachment has no extension or file name property.
         /// </summary>
-        internal static Dictionary<uint, long> Write(string p_strPath)
+        internal static Dictionary<uint, long> Write(string p_strPath, bool p_bNamelessAttachment = false)
         {
-            AnsiPstWriter objWriter = new AnsiPstWriter();
+            AnsiPstWriter objWriter = new AnsiPstWriter { m_bNamelessAttachment = p_bNamelessAttachment };
             objWriter.addContents();
             return objWriter.writeFile(p_strPath);
         }
@@ -78,7 +79,9 @@ namespace Tests
                 (0x0065001E, "alice@example.com"), (0x0C1A001E, "Alice Sender"), (0x0C1E001E, "SMTP"),
                 (0x0C1F001E, "alice@example.com"), (0x0E04001E, "Bob Receiver"), (0x0E060040, Received),
                 (0x1000001E, "The figures are in.")), sub(recipients()));
-            byte[] attach = pc((0x0E200003, AttachData.Length), (0x37010102, AttachData), (0x3703001E, ".txt"),
+            byte[] attach = m_bNamelessAttachment
+                ? pc((0x0E200003, AttachData.Length), (0x37010102, AttachData), (0x37050003, 1), (0x370B0003, -1))
+                : pc((0x0E200003, AttachData.Length), (0x37010102, AttachData), (0x3703001E, ".txt"),
                 (0x3704001E, "minutes.txt"), (0x37050003, 1), (0x3707001E, "minutes.txt"), (0x370B0003, -1));
             node(NID_MAIL2, NID_INBOX, message("IPM.Note", 0x11, (0x0037001E, "Minutes attached"),
                 (0x00390040, Sent), (0x0042001E, "Alice Sender"), (0x0064001E, "SMTP"),

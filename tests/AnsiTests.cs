@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using PrinoVex.Recovery.Email;
+using TORTEZA.MailExaminerCommon;
 using TORTEZA.SysMessagingItems;
 using Xunit;
 
@@ -19,12 +20,12 @@ namespace Tests
         }
 
         /// <summary>The items of a folder that GetItem returns, and the number it fails on.</summary>
-        static (object[] items, int failed) items(Folder p_folder)
+        static (object[] items, int failed) items(Folder p_folder, AttachFilterOptions p_filter = null)
         {
             object[] found = Enumerable.Range(0, p_folder.TotalRecoverableEmails).Select(i =>
             {
                 int iType = 0;
-                return p_folder.GetItem(i, out object obj, ref iType, null) ? obj : null;
+                return p_folder.GetItem(i, out object obj, ref iType, p_filter) ? obj : null;
             }).ToArray();
             return (found.Where(o => o != null).ToArray(), found.Count(o => o == null));
         }
@@ -79,6 +80,25 @@ namespace Tests
                 Assert.Equal("+1 555 0100", contact.BusinessTelephoneNumber);
                 Assert.Equal("carol@example.com", contact.Email1Address);
                 Assert.Equal("Friends", contact.Categories);
+            }
+            finally
+            {
+                File.Delete(strPath);
+            }
+        }
+
+        [Fact]
+        public void NamelessAttachmentPassesAnExtensionFilter()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");
+            AnsiPstWriter.Write(strPath, true);
+            try
+            {
+                Folder inbox = open(strPath).GetAllFolders().Single(f => f.FolderID == AnsiPstWriter.NID_INBOX);
+                (object[] mails, int failed) = items(inbox, new AttachFilterOptions { ExcludeSpecific = true, ExtToExclude = ".exe" });
+                Assert.Equal(0, failed);
+                Mail second = mails.Cast<Mail>().Single(m => m.Subject == "Minutes attached");
+                Assert.Equal(AnsiPstWriter.AttachData, Assert.IsType<Attachment>(Assert.Single(second.Attachments)).AsArray);
             }
             finally
             {

@@ -20,6 +20,31 @@ namespace Tests
             return objReader;
         }
 
+        /// <summary>
+        /// A 4-byte float is held in the property entry itself; an application time is a double of
+        /// days since 30 December 1899, held in the heap (page 0, record 1 here).
+        /// </summary>
+        [Theory]
+        [InlineData(32)]
+        [InlineData(64)]
+        [InlineData(2013)]
+        public void FloatAndApplicationTimeValues(int p_iReader)
+        {
+            PSTReaderManager objReader = p_iReader == 32 ? new PSTReader32Bit() : p_iReader == 64 ? new PSTReader64Bit()
+                : Readers.Instance<PSTReader2013>(System.IO.Path.GetTempPath());
+            byte[] arrPage = new byte[32];
+            BitConverter.GetBytes(45000.5).CopyTo(arrPage, 8);
+            MessageItem objItem = new MessageItem { ByteArrPages = new System.Collections.ArrayList { arrPage },
+                PDataPages = new System.Collections.ArrayList { new MessageItem.PageData { IndexArray = new System.Collections.ArrayList { 0, 8, 16 } } } };
+            MessageItem.listdata objFloat = new MessageItem.listdata { RefType = 4, RefValue = BitConverter.SingleToInt32Bits(1.5f) };
+            MessageItem.listdata objTime = new MessageItem.listdata { RefType = 7, RefValue = 0x20 };
+            object objValue = null;
+            objReader.getItemValue(ref objItem, ref objFloat, ref objValue);
+            Assert.Equal(1.5f.ToString(), objValue);
+            objReader.getItemValue(ref objItem, ref objTime, ref objValue);
+            Assert.Equal(new DateTime(2023, 3, 15, 12, 0, 0).ToString(), objValue);
+        }
+
         [Fact]
         public void ScanFindsTheNodesAndTheirBlocks()
         {

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Globalization;
+using System.Text;
 using PrinoVex.Recovery.Email;
 using TORTEZA.SysMessagingItems;
 using Xunit;
@@ -54,6 +56,68 @@ namespace Tests
             Assert.Equal(5, objAttach.FileSize);
             Assert.Equal(arrData, objAttach.AsArray);
             Assert.Equal(0x8025L.ToString(), objAttach.Attachment_ID.m_strAttachmentID);
+        }
+
+        [Fact]
+        public void MailWithoutBodyFormatOrSenderName()
+        {
+            // The body format follows the body that is present; an address with no name is kept.
+            SysItemMapperParams objParams = new SysItemMapperParams(Row(("Plain Text Email Body", "hello"),
+                ("Second Sender Address", "ann@example.com")), null, null);
+            new SysMessagingMailMapper(objParams);
+            Assert.Equal(1, objParams.m_objMail.BodyFormat);
+            Assert.Equal("ann@example.com", objParams.m_objMail.SenderEmailAddress);
+
+            // With no sender in the row, the header's From line gives it, also as the last line.
+            objParams = new SysItemMapperParams(Row(("Email Header", "Received: by x\r\nFrom: bob@example.com")), null, null);
+            new SysMessagingMailMapper(objParams);
+            Assert.Equal("bob@example.com", objParams.m_objMail.SenderEmailAddress);
+        }
+
+        [Fact]
+        public void AttachmentIsMappedUnderACultureWithAnotherCalendar()
+        {
+            CultureInfo objCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+            try
+            {
+                DataTable objAttachments = Row(("3707,001f", "report.txt"), ("3701,0102", new byte[] { 1 }), ("ID", 0x8025L)).Table;
+                SysItemMapperParams objParams = new SysItemMapperParams(Row(("Email Subject", "Budget")), objAttachments, null);
+                new SysMessagingMailMapper(objParams);
+                Assert.Equal("report.txt", Assert.IsType<Attachment>(Assert.Single(objParams.m_objMail.Attachments)).FileName);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = objCulture;
+            }
+        }
+
+        [Fact]
+        public void ContactServerAndAttendeesKeepEveryName()
+        {
+            SysItemMapperParams objParams = new SysItemMapperParams(Row(("Contact Conf Server Names", "callto://callserver/me")), null, null);
+            new SysMessagingContactMapper(objParams);
+            Assert.Equal("callserver", objParams.m_objContact.NetMeetingServer);
+
+            // The organizer is a recipient with flag 2; the others of To are the attendees.
+            DataTable objRecipients = Row(("3001", "Bob"), ("5FFD", "1")).Table;
+            objRecipients.Rows.Add("Org", "3");
+            objParams = new SysItemMapperParams(Row(("Sent To Address", "Bob;Org;Carl")), null, objRecipients);
+            new SysAppointmentMapper(objParams);
+            Assert.Equal("Org", objParams.m_objCalendar.Organizer);
+            Assert.Equal("Bob;Carl", objParams.m_objCalendar.RequiredAttendees);
+        }
+
+        [Fact]
+        public void HtmlBodyIsReadWithItsCodePage()
+        {
+            DataRow objRow = Row(("HTML Email Body", Encoding.UTF8.GetBytes("<p>café €</p>")), ("Internet Code Page", "65001"));
+            SysItemMapperParams objParams = new SysItemMapperParams(objRow, null, null);
+            new SysMessagingJournalMapper(objParams);
+            Assert.Equal("<p>café €</p>", objParams.m_objJournal.HTMLBody);
+            objParams = new SysItemMapperParams(objRow, null, null);
+            new SysMessagingNoteMapper(objParams);
+            Assert.Equal("<p>café €</p>", objParams.m_objNote.HTMLBody);
         }
 
         [Fact]

@@ -150,6 +150,26 @@ namespace Tests
             return objMails;
         }
 
+        /// <summary>
+        /// Folder ids are kept as text; a child whose id has more digits than its parent's
+        /// ("10001" before "9000" as text) still gets its parent's path.
+        /// </summary>
+        [Fact]
+        public void FolderPathsFollowTheIdsAsNumbers()
+        {
+            PSTReader64Bit objReader = Readers.Instance<PSTReader64Bit>(Path.GetTempPath());
+            objReader.m_dTblFolders = new System.Data.DataTable();
+            objReader.m_dTblFolders.Columns.Add("Folder ID", typeof(string));
+            objReader.m_dTblFolders.Columns.Add("3001", typeof(string));
+            foreach ((long lId, long lParent, string strName) in new[] { (290L, 290L, ""), (9000L, 290L, "Top"), (10000L, 9000L, "Inbox"), (10001L, 10000L, "Sub") })
+            {
+                objReader.m_dTblFolders.Rows.Add(lId.ToString(), strName);
+                objReader.Add(lId, new BTreeDescLeafNode { Id = lId, ParentID = lParent });
+            }
+            Assert.True((bool)typeof(PSTReader64Bit).GetMethod("setFolderPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(objReader, null));
+            Assert.Equal(@"IPMRoot\Top\Inbox\Sub", objReader.m_dTblFolders.Select("[Folder ID] = '10001'")[0]["Absolute Path"]);
+        }
+
         [Fact]
         public void ReadsTheTreeAndEveryMailAsTheOracle()
         {
@@ -158,6 +178,8 @@ namespace Tests
             Folder objRoot = arrFolders.Single(f => f.GetParentFolder(out Folder p) && p == f);
             List<Folder> objWalked = new List<Folder>();
             Assert.Equal(Tree, walk(objRoot, objWalked));
+            // A second pass over the same folders starts again from their first subfolder.
+            Assert.Equal(Tree, walk(objRoot, new List<Folder>()));
             Assert.Equal(arrFolders.OrderBy(f => f.FolderID), objWalked.OrderBy(f => f.FolderID));
             foreach (Folder objFolder in arrFolders)
             {
