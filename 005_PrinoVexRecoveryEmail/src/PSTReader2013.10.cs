@@ -123,7 +123,7 @@ namespace PrinoVex.Recovery.Email
         /// Splits the range startPos..endPos into buffers and hands each one to ProcessChunk on the
         /// thread pool. At most THREAD_COUNT buffers are in flight; after that, a finished buffer
         /// and its event are reused for the next range. p.doneEvent is set when every chunk has
-        /// finished or the user stops. p.fstream is always closed on exit.
+        /// finished, the user stops or the range fails. p.fstream is always closed on exit.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override void searchObjectsMarkerThread(object param)
@@ -261,6 +261,8 @@ namespace PrinoVex.Recovery.Email
             {
                 m_objLogFile.Fatal(ex.Message);
                 m_objLogFile.Fatal(ex.StackTrace);
+                if (null != p.doneEvent)
+                    p.doneEvent.Set();
             }
             finally
             {
