@@ -15,6 +15,10 @@ namespace PrinoVex.Recovery.Email
 
         private long m_iThreadBytesRead;
         private BTreeDescLeafNode m_TempLastValidObj;
+        /// <summary>
+        /// Descriptor ids of the embedded messages on the current recursion path.
+        /// </summary>
+        private HashSet<long> m_setEmbeddedPath = new HashSet<long>();
         public override event OnItemFound ItemFound = null;
         #endregion
 
@@ -257,12 +261,19 @@ namespace PrinoVex.Recovery.Email
                         table.Rows.Add(recoveredItem);
 
                         //get embedded messages's attachment if any Recursively
-                        if (null != contItemObj && null != contItemObj.m_dictEmbeddedMessagesNodes && contItemObj.m_dictEmbeddedMessagesNodes.Count > 0)
+                        if (null != contItemObj && null != contItemObj.m_dictEmbeddedMessagesNodes && contItemObj.m_dictEmbeddedMessagesNodes.Count > 0 && m_setEmbeddedPath.Add(btDescBlock.DescID))
                         {
                             // The recursion takes place on the embedded message's own attachment
                             // table, so nested embeds are attached to their parent embed and not
                             // to the top-level list.
-                            contItemObj = recoverEmbeddedAttachments(ref allAttachments, contItemObj);
+                            try
+                            {
+                                contItemObj = recoverEmbeddedAttachments(ref allAttachments, contItemObj);
+                            }
+                            finally
+                            {
+                                m_setEmbeddedPath.Remove(btDescBlock.DescID);
+                            }
                         }
 
                         object oEmbdMsgObj = null;

@@ -19,6 +19,10 @@ namespace PrinoVex.Recovery.Email
         public override event PSTReaderManager.OnItemFound ItemFound;
 
         private BTreeDescLeafNode m_TempLastValidObj;
+        /// <summary>
+        /// Descriptor ids of the embedded messages on the current recursion path.
+        /// </summary>
+        private HashSet<long> m_setEmbeddedPath = new HashSet<long>();
 
         private bool hexBytesToString(Byte[] p_Page, int p_iStartPos, int p_iLen, out StringBuilder p_strBuilder)
         {
@@ -372,9 +376,16 @@ namespace PrinoVex.Recovery.Email
                         dTable.Rows.Add(embedDataRowObj);
                         // Recursion handles messages embedded inside embedded messages. Each level
                         // adds its own rows to that level's attachment table.
-                        if (null != embedItemObj && embedItemObj.m_dictEmbeddedMessagesNodes != null && embedItemObj.m_dictEmbeddedMessagesNodes.Count > 0)
+                        if (null != embedItemObj && embedItemObj.m_dictEmbeddedMessagesNodes != null && embedItemObj.m_dictEmbeddedMessagesNodes.Count > 0 && m_setEmbeddedPath.Add(objEmbeddedNode.DescID))
                         {
-                            embedItemObj = recoverEmbeddedAttachments(ref allAttachments, embedItemObj,p_oAttachFilter);
+                            try
+                            {
+                                embedItemObj = recoverEmbeddedAttachments(ref allAttachments, embedItemObj,p_oAttachFilter);
+                            }
+                            finally
+                            {
+                                m_setEmbeddedPath.Remove(objEmbeddedNode.DescID);
+                            }
                         }
                         
                         object objEmbeddedMessage = null;
