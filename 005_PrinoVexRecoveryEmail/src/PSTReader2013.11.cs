@@ -27,8 +27,9 @@ namespace PrinoVex.Recovery.Email
                 p_tempTblObj.ByteArrPages = new ArrayList();
 
                 // The block is decrypted in place before it is stored, so ByteArrPages always
-                // holds decrypted bytes.
-                if (!DecryptCompressibleBlk(ref p_bytArrComprBlk, p_DIDNodeObj.Size))
+                // holds decrypted bytes. An inflated block is longer than its stored size and is
+                // decrypted whole.
+                if (!DecryptCompressibleBlk(ref p_bytArrComprBlk, Math.Max((int)p_DIDNodeObj.Size, p_bytArrComprBlk.Length)))
                     return false;
 
                 p_tempTblObj.ByteArrPages.Add(p_bytArrComprBlk);
@@ -100,7 +101,7 @@ namespace PrinoVex.Recovery.Email
 
                 // Strong decryption uses the node ID along with the size, so the same bytes
                 // decrypt differently for different nodes.
-                if (!DecryptStrongBlk(p_DIDNodeObj.Id, p_DIDNodeObj.Size, ref p_bytArrStrong))
+                if (!DecryptStrongBlk(p_DIDNodeObj.Id, Math.Max((int)p_DIDNodeObj.Size, p_bytArrStrong.Length), ref p_bytArrStrong))
                     return false;
 
                 p_tempTblObj.ByteArrPages.Add(p_bytArrStrong);
@@ -315,14 +316,15 @@ namespace PrinoVex.Recovery.Email
             long lngBTreePageTrailerSize = 16;
 
             // Worked examples: size 40 gives 56, raised to 64; size 100 gives 116, 116 % 64 = 52,
-            // so 116 - 52 + 64 = 128; size 112 gives 128, 128 % 64 = 0, so 128 + 64 = 192.
+            // so 116 - 52 + 64 = 128; size 112 gives 128, 128 % 64 = 0, so 128 is kept.
             long lngAllocSize = f_i16Size + lngBTreePageTrailerSize;
             if (lngAllocSize <= lngMinBlockSize)
                 lngAllocSize = lngMinBlockSize;
             else
             {
                 long t = lngAllocSize % lngMinBlockSize;
-                lngAllocSize = (lngAllocSize - t) + lngMinBlockSize;
+                if (t != 0)
+                    lngAllocSize = (lngAllocSize - t) + lngMinBlockSize;
             }
 
             return lngAllocSize;

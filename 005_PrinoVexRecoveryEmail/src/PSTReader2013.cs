@@ -15,6 +15,10 @@ namespace PrinoVex.Recovery.Email
 
         private long m_iThreadBytesRead;
         private BTreeDescLeafNode m_TempLastValidObj;
+        /// <summary>
+        /// Descriptor ids of the embedded messages on the current recursion path.
+        /// </summary>
+        private HashSet<long> m_setEmbeddedPath = new HashSet<long>();
         public override event OnItemFound ItemFound = null;
         #endregion
 
@@ -241,12 +245,13 @@ namespace PrinoVex.Recovery.Email
                                 (iBLDescObj.Offset + (long)(ulong)(iBLDescObj.Size) <= fileSize))
                             {
                                 var btDescIndexLeafNode = new BTreeIndexLeafNode(iBLDescObj, iDescID);
-                                // On this branch the outer message object is passed in and
-                                // overwritten, and contItemObj stays null, so nested embedded
+                                // On this branch the embedded message is read into its own
+                                // object, and contItemObj stays null, so nested embedded
                                 // messages are not followed.
-                                if (readDescBlock_Buffered(ref iMailItemTyp, ref iEncType, ref btDescIndexLeafNode, ref f_contItemObj))
+                                var embedItemObj = new MessageItem();
+                                if (readDescBlock_Buffered(ref iMailItemTyp, ref iEncType, ref btDescIndexLeafNode, ref embedItemObj))
                                 {
-                                    ReadDataRowFromMessageItem(ref f_contItemObj, ref recoveredItem);
+                                    ReadDataRowFromMessageItem(ref embedItemObj, ref recoveredItem);
                                 }
                             }
                         }
@@ -256,12 +261,19 @@ namespace PrinoVex.Recovery.Email
                         table.Rows.Add(recoveredItem);
 
                         //get embedded messages's attachment if any Recursively
-                        if (null != contItemObj && null != contItemObj.m_dictEmbeddedMessagesNodes && contItemObj.m_dictEmbeddedMessagesNodes.Count > 0)
+                        if (null != contItemObj && null != contItemObj.m_dictEmbeddedMessagesNodes && contItemObj.m_dictEmbeddedMessagesNodes.Count > 0 && m_setEmbeddedPath.Add(btDescBlock.DescID))
                         {
                             // The recursion takes place on the embedded message's own attachment
                             // table, so nested embeds are attached to their parent embed and not
                             // to the top-level list.
-                            contItemObj = recoverEmbeddedAttachments(ref allAttachments, contItemObj);
+                            try
+                            {
+                                contItemObj = recoverEmbeddedAttachments(ref allAttachments, contItemObj);
+                            }
+                            finally
+                            {
+                                m_setEmbeddedPath.Remove(btDescBlock.DescID);
+                            }
                         }
 
                         object oEmbdMsgObj = null;
@@ -352,8 +364,9 @@ namespace PrinoVex.Recovery.Email
                         while (!bIsValid && recursiveChildCountNode > 0)
                         {
                             btDescIndexLeafNode =
-                                (BTreeIndexLeafNode)
-                                iBLDescObj.ChildNodes[--recursiveChildCountNode];
+                                new BTreeIndexLeafNode(
+                                    (BTreeIndexLeafNodeBase)
+                                    iBLDescObj.ChildNodes[--recursiveChildCountNode], iDescID);
                             // The type and encryption are set to -1 before each retry so that
                             // values left over from a failed read do not survive. When no child
                             // succeeds the method returns false.

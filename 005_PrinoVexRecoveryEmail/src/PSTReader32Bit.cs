@@ -19,6 +19,10 @@ namespace PrinoVex.Recovery.Email
         public override event PSTReaderManager.OnItemFound ItemFound;
 
         private BTreeDescLeafNode m_TempLastValidObj;
+        /// <summary>
+        /// Descriptor ids of the embedded messages on the current recursion path.
+        /// </summary>
+        private HashSet<long> m_setEmbeddedPath = new HashSet<long>();
 
         private bool hexBytesToString(Byte[] p_Page, int p_iStartPos, int p_iLen, out StringBuilder p_strBuilder)
         {
@@ -353,16 +357,18 @@ namespace PrinoVex.Recovery.Email
                             if (lId > 0 && TryGetValue(lId, out objIndxBaseNode) && objIndxBaseNode.Offset + objIndxBaseNode.Size <= fileSize)
                             {
                                 BTreeIndexLeafNode descTreeLeafNode = new BTreeIndexLeafNode(objIndxBaseNode, lId);
+                                MessageItem descItemObj = new MessageItem();
+                                descItemObj.AttachmentFilter = p_oAttachFilter;
                                 if (
                                         readDescBlock_Buffered(ref iMailItemType,
                                                               ref iPositionInTable,
                                                               ref descTreeLeafNode,
-                                                              ref f_contItemObj)
+                                                              ref descItemObj)
                                         )
                                 {
-                                    // The descriptor is read into the parent item object, not a
-                                    // new one, so fields of the parent may be overwritten.
-                                    ReadDataRowFromMessageItem(ref f_contItemObj, ref embedDataRowObj);
+                                    // The descriptor is read into a separate item object, so the
+                                    // parent's fields are left untouched.
+                                    ReadDataRowFromMessageItem(ref descItemObj, ref embedDataRowObj);
                                 }
                             }
                         }
@@ -370,9 +376,16 @@ namespace PrinoVex.Recovery.Email
                         dTable.Rows.Add(embedDataRowObj);
                         // Recursion handles messages embedded inside embedded messages. Each level
                         // adds its own rows to that level's attachment table.
-                        if (null != embedItemObj && embedItemObj.m_dictEmbeddedMessagesNodes != null && embedItemObj.m_dictEmbeddedMessagesNodes.Count > 0)
+                        if (null != embedItemObj && embedItemObj.m_dictEmbeddedMessagesNodes != null && embedItemObj.m_dictEmbeddedMessagesNodes.Count > 0 && m_setEmbeddedPath.Add(objEmbeddedNode.DescID))
                         {
-                            embedItemObj = recoverEmbeddedAttachments(ref allAttachments, embedItemObj,p_oAttachFilter);
+                            try
+                            {
+                                embedItemObj = recoverEmbeddedAttachments(ref allAttachments, embedItemObj,p_oAttachFilter);
+                            }
+                            finally
+                            {
+                                m_setEmbeddedPath.Remove(objEmbeddedNode.DescID);
+                            }
                         }
                         
                         object objEmbeddedMessage = null;
@@ -539,7 +552,7 @@ namespace PrinoVex.Recovery.Email
                         int iChildCount = (indexTreeNodeListObj.ChildNodes != null) ? indexTreeNodeListObj.ChildNodes.Count : 0;
                         while (!bGotIt && iChildCount > 0)
                         {
-                            objIndxTreeLeafNode = (BTreeIndexLeafNode)indexTreeNodeListObj.ChildNodes[--iChildCount];
+                            objIndxTreeLeafNode = new BTreeIndexLeafNode((BTreeIndexLeafNodeBase)indexTreeNodeListObj.ChildNodes[--iChildCount], lListId);
                             p_contItemObj.ListDNodesItemsData = new Dictionary<long, MessageItem.ListDNodeItem>();
                             if (
                                     objIndxTreeLeafNode != null &&

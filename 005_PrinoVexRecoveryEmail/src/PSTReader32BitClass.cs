@@ -3,6 +3,7 @@ using System.Data;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
@@ -514,7 +515,7 @@ namespace PrinoVex.Recovery.Email
 
                 // Rows are processed in ascending folder ID order, so a parent usually gets its
                 // path before its children.
-                DataRow[] dRowFolders = m_dTblFolders.Select("", "[Folder ID] asc");
+                DataRow[] dRowFolders = m_dTblFolders.Select().OrderBy(r => long.Parse((string)r["Folder ID"])).ToArray();
 
                 Int64 iID = 0;
                 Int64 itemp = 0;
@@ -595,11 +596,13 @@ namespace PrinoVex.Recovery.Email
                 Int32 iStackLimit = 1;
                 while (bAloc && iStackLimit-- > 0)
                 {
-                    dRowFolders = m_dTblFolders.Select("", "[Folder ID] desc");
+                    dRowFolders = m_dTblFolders.Select().OrderByDescending(r => long.Parse((string)r["Folder ID"])).ToArray();
                     bAloc = false;
                     string strTemp;
                     for (int rowIndex = 0; rowIndex < dRowFolders.Length - 1; rowIndex++)
                     {
+                        if (DBNull.Value == dRowFolders[rowIndex]["Parent ID"])
+                            continue;
                         iOldID = Int64.Parse((string)dRowFolders[rowIndex]["Parent ID"]);
 
                         for (int lInd = 0; lInd < dRowFolders.Length; lInd++)
@@ -689,7 +692,7 @@ namespace PrinoVex.Recovery.Email
                     // One row is added per content-table entry. The message key 67f2 is linked to
                     // the owning folder ID.
                     newRow["Folder ID"] = fID.ToString();
-                    if (p_dTblEmail.Columns.Contains("67f2"))
+                    if (dTblOut.Columns.Contains("67f2"))
                         newRow["67f2"] = dTblOut.Rows[ind]["67f2"];
                     p_dTblEmail.Rows.Add(newRow);
                 }
