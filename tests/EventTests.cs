@@ -18,7 +18,7 @@ namespace Tests
             List<MailFoundParams> objFound = new List<MailFoundParams>();
             List<int> objProgress = new List<int>();
             objReader.ItemFound += (p_objSender, p_objParams) => { Assert.Same(objReader, p_objSender); objFound.Add(p_objParams); };
-            objReader.ab += (p_iPercentage, p_lBytesRead) => { lock (objProgress) objProgress.Add(p_iPercentage); };
+            objReader.Progress64Bit += (p_iPercentage, p_lBytesRead) => { lock (objProgress) objProgress.Add(p_iPercentage); };
             string strPath = Samples.Get("enron.pst");
             Assert.True(objReader.Open(strPath, false, false));
 

@@ -245,8 +245,8 @@ namespace PrinoVex.Recovery.Email
                     if (percentageCompleted > m_iPrevPercentage)
                     {
                         GC.Collect();
-                        if(null != aa)
-                            aa(percentageCompleted, m_iThreadBytesRead);
+                        if(null != Progress2013)
+                            Progress2013(percentageCompleted, m_iThreadBytesRead);
                         updateReaderPercentage(percentageCompleted);
                     }
                 }//End of  while ( BufferFileOffset <= fileSize )                
@@ -927,8 +927,8 @@ namespace PrinoVex.Recovery.Email
 
                         if (percentageCompleted > m_iPrevPercentage)
                         {
-                            if(null != aa)
-                                aa(percentageCompleted, m_iThreadBytesRead);
+                            if(null != Progress2013)
+                                Progress2013(percentageCompleted, m_iThreadBytesRead);
                             updateReaderPercentage(percentageCompleted);
                         }
                     }

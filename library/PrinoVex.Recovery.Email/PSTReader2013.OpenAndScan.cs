@@ -382,7 +382,7 @@ namespace PrinoVex.Recovery.Email
                     updateReaderPercentage(i);
                 }
             }
-            if (aa != null) aa(75, 0);
+            if (Progress2013 != null) Progress2013(75, 0);
 
             // Paths must be built before Folder objects are created, because each Folder is built
             // from its table row including the path column.
@@ -390,7 +390,7 @@ namespace PrinoVex.Recovery.Email
             if (null != m_dTblFolders)
                 m_iTotalObjects = m_dTblFolders.Rows.Count;
 
-            if (aa != null) aa(80, 0);
+            if (Progress2013 != null) Progress2013(80, 0);
             if (m_dTblFolders != null)
             {
                 // m_FolderObj is filled in table-row order, so index i of the array always matches
@@ -409,7 +409,7 @@ namespace PrinoVex.Recovery.Email
                     if (0 == m_iScanType)
                         m_iTotalObjects += m_FolderObj[i1].TotalRecoverableEmails;
                 }
-                if (aa != null) aa(85, 0);
+                if (Progress2013 != null) Progress2013(85, 0);
                 String strAbsPath;
 
                 // Links are resolved in a second pass because every Folder in the array must exist
@@ -429,7 +429,7 @@ namespace PrinoVex.Recovery.Email
                 }
 
             }
-            if (aa != null) aa(90, 0);
+            if (Progress2013 != null) Progress2013(90, 0);
             if (m_StopFlag)
                 return false;
             // Cleared first so a failed or missing mapping node leaves the flag false.
@@ -461,7 +461,7 @@ namespace PrinoVex.Recovery.Email
                 }
             }
 
-            if (aa != null) aa(95, 0);
+            if (Progress2013 != null) Progress2013(95, 0);
             // The unique-folder dictionary is no longer needed after the scan and is released
             // here; it is null after this point.
             m_uniqueFoldersDictList.Clear();
@@ -905,9 +905,9 @@ namespace PrinoVex.Recovery.Email
                 // Variables are cleared whether or not the scan succeeded; final 100 percent
                 // progress is reported only on success.
                 ClearVars();
-                if (bResult && aa!=null)
+                if (bResult && Progress2013!=null)
                 {
-                    aa(100, 0);
+                    Progress2013(100, 0);
                 }
                 if (bResult) updateReaderPercentage(100);
                 m_objLogFile.Info("Read : file " + strFileName + "read successfully");

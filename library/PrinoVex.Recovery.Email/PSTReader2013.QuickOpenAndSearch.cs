@@ -566,8 +566,8 @@ namespace PrinoVex.Recovery.Email
                     {
                         updateReaderPercentage(iPercent);
                     }
-                    if (aa != null && iPercent > 0)
-                        aa(iPercent, 0);
+                    if (Progress2013 != null && iPercent > 0)
+                        Progress2013(iPercent, 0);
                 }
                 else if (dNode.Level > 0)
                 {
@@ -777,9 +777,9 @@ namespace PrinoVex.Recovery.Email
 
                 // The final 100 percent is sent only on success. The percentages during reading
                 // are capped at 90.
-                if (blnRet && aa != null)
+                if (blnRet && Progress2013 != null)
                 {
-                    aa(100, 0);
+                    Progress2013(100, 0);
                 }
                 ClearVars();
 

@@ -366,8 +366,8 @@ namespace PrinoVex.Recovery.Email
                     progressBar = (short)(((i64CurPos * (10 / m_iNoOfThreads) / fileSize)));
                     if (progressBar > m_iPrevPercentage)
                     {
-                        if (null != ac)
-                            ac(progressBar, m_iThreadBytesRead);
+                        if (null != Progress32Bit)
+                            Progress32Bit(progressBar, m_iThreadBytesRead);
                         updateReaderPercentage(progressBar);
                     }
                 #region while loop
@@ -500,8 +500,8 @@ namespace PrinoVex.Recovery.Email
                         // A full collection runs only when the percentage rises, to release the
                         // large chunk buffers between reports.
                         GC.Collect();
-                        if (null != ac)
-                            ac(progressBar, m_iThreadBytesRead);
+                        if (null != Progress32Bit)
+                            Progress32Bit(progressBar, m_iThreadBytesRead);
                         updateReaderPercentage(progressBar);
                     }
                 #region while loop
@@ -989,8 +989,8 @@ namespace PrinoVex.Recovery.Email
                             {
                                 m_iThreadProgressBar += (short)(progressBar - prevProgressBar);
 
-                                if (null != ac)
-                                    ac(m_iThreadProgressBar, 0);
+                                if (null != Progress32Bit)
+                                    Progress32Bit(m_iThreadProgressBar, 0);
                                 updateReaderPercentage(m_iThreadProgressBar);
                             }
 

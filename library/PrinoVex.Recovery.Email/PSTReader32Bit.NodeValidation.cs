@@ -155,8 +155,8 @@ namespace PrinoVex.Recovery.Email
                             lock (this)
                             {
                                 m_iThreadProgressBar = (short)(m_iThreadProgressBar + (percentage - percentageOld));
-                                if (ac != null)
-                                    ac(m_iThreadProgressBar, 0);
+                                if (Progress32Bit != null)
+                                    Progress32Bit(m_iThreadProgressBar, 0);
                             }
                             percentageOld = percentage;
                         }
@@ -229,9 +229,9 @@ namespace PrinoVex.Recovery.Email
                 lock (this)
                 {
                     // Adds the last 2 points, which takes the descriptor thread's share to 10 in
-                    // all. Unlike the loop above, this call to ac has no null check.
+                    // all. Unlike the loop above, this call to Progress32Bit has no null check.
                     m_iThreadProgressBar += 2;
-                    ac(m_iThreadProgressBar, 0);
+                    Progress32Bit(m_iThreadProgressBar, 0);
                 }
 
 
@@ -953,8 +953,8 @@ namespace PrinoVex.Recovery.Email
                             lock (this)
                             {
                                 m_iThreadProgressBar = (short)(m_iThreadProgressBar + (percentage - percentageOld));
-                                if (ac != null)
-                                    ac(m_iThreadProgressBar, 0);
+                                if (Progress32Bit != null)
+                                    Progress32Bit(m_iThreadProgressBar, 0);
 
                                 updateReaderPercentage((short)m_iThreadProgressBar);
                             }

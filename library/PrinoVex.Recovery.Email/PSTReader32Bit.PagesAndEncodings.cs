@@ -938,8 +938,8 @@ namespace PrinoVex.Recovery.Email
                         lock (this)
                         {
                             m_iThreadProgressBar += (Int16)(shPct1 - shPct1Last);
-                            if (ac != null)
-                                ac(m_iThreadProgressBar, 0);
+                            if (Progress32Bit != null)
+                                Progress32Bit(m_iThreadProgressBar, 0);
                         }
 
                         shPct1Last = shPct1;
@@ -1016,7 +1016,7 @@ namespace PrinoVex.Recovery.Email
                     // These final 2 points bring this stage to a total of 10, on top of the 8 from
                     // the validation loop.
                     m_iThreadProgressBar += 2;
-                    ac(m_iThreadProgressBar, 0);
+                    Progress32Bit(m_iThreadProgressBar, 0);
                     updateReaderPercentage(m_iThreadProgressBar);
                     m_iPrevPercentage = m_iThreadProgressBar;
                 }

@@ -56,9 +56,9 @@ namespace PrinoVex.Recovery.Email
                 // ClearVars runs before the final progress report, unlike QuickOpen where the
                 // callback fires first.
                 ClearVars();
-                if (Flag == true && ac != null)
+                if (Flag == true && Progress32Bit != null)
                 {                   
-                    ac(100,0);
+                    Progress32Bit(100,0);
                 }
                 if (Flag == true) updateReaderPercentage(100);
                 // The message has no space before "read", so it logs as "<name>read successfully".
@@ -209,8 +209,8 @@ namespace PrinoVex.Recovery.Email
                     {
                         updateReaderPercentage(sPercent);
                     }
-                    if (ac != null && sPercent > 0)
-                        ac(sPercent,0);
+                    if (Progress32Bit != null && sPercent > 0)
+                        Progress32Bit(sPercent,0);
                 }
                 else if (descNode.Level > 0)
                 {
@@ -399,9 +399,9 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
 				
-                if (Flag == true && ac != null)
+                if (Flag == true && Progress32Bit != null)
                 {
-                    ac(100,0);
+                    Progress32Bit(100,0);
                 }
                 ClearVars();
                 if (Flag == true)

@@ -804,8 +804,8 @@ namespace PrinoVex.Recovery.Email
                 }
             }
 
-            if (ac != null)
-                ac(75, 0L);
+            if (Progress32Bit != null)
+                Progress32Bit(75, 0L);
 
             // Paths must be set before the Folder objects are built, because these objects read
             // Absolute Path from the rows.
@@ -814,8 +814,8 @@ namespace PrinoVex.Recovery.Email
             if (!(null == m_dTblFolders))
                 m_iTotalObjects = m_dTblFolders.Rows.Count;
 
-            if (ac != null)
-                ac(80, 0L);
+            if (Progress32Bit != null)
+                Progress32Bit(80, 0L);
 
             if (m_dTblFolders != null)
             {
@@ -837,8 +837,8 @@ namespace PrinoVex.Recovery.Email
                         m_iTotalObjects += (int)m_FolderObj[nInd].TotalRecoverableEmails;
                 }
 
-                if (ac != null)
-                    ac(85, 0L);
+                if (Progress32Bit != null)
+                    Progress32Bit(85, 0L);
 
                 for (int nInd = 0; nInd < m_dTblFolders.Rows.Count; nInd++)
                 {
@@ -853,8 +853,8 @@ namespace PrinoVex.Recovery.Email
                 }
             }
 
-            if (ac != null)
-                ac(90, 0L);
+            if (Progress32Bit != null)
+                Progress32Bit(90, 0L);
 
             if (m_StopFlag)
                 return false;
@@ -886,8 +886,8 @@ namespace PrinoVex.Recovery.Email
                 }
             }
 
-            if (ac != null)
-                ac(95, 0L);
+            if (Progress32Bit != null)
+                Progress32Bit(95, 0L);
 
             // The folder dictionary is released and set to null, so nothing may use it after the
             // scan.

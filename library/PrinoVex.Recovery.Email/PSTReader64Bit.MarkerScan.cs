@@ -252,7 +252,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         GC.Collect();
                         {
-                            if (null != ab) ab(CurPercentage, m_iThreadBytesRead);
+                            if (null != Progress64Bit) Progress64Bit(CurPercentage, m_iThreadBytesRead);
                             updateReaderPercentage(CurPercentage);
                         }
                     }
@@ -860,7 +860,7 @@ namespace PrinoVex.Recovery.Email
                     if (CurPercentage > m_iPrevPercentage)
                     {
                         {
-                            if (null != ab) ab(CurPercentage, m_iThreadBytesRead);
+                            if (null != Progress64Bit) Progress64Bit(CurPercentage, m_iThreadBytesRead);
                             updateReaderPercentage(CurPercentage);
                         }
                     }

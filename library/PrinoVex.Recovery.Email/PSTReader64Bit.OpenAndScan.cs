@@ -793,8 +793,8 @@ namespace PrinoVex.Recovery.Email
 
             #endregion
 
-            if (null != ab)
-                ab(75, 0L);
+            if (null != Progress64Bit)
+                Progress64Bit(75, 0L);
 
             // Paths must exist before Folder objects are built from the rows. Its result is
             // ignored, so folders may come out without paths.
@@ -802,8 +802,8 @@ namespace PrinoVex.Recovery.Email
 
             if (null != m_dTblFolders) m_iTotalObjects = m_dTblFolders.Rows.Count;
 
-            if (null != ab)
-                ab(80, 0L);
+            if (null != Progress64Bit)
+                Progress64Bit(80, 0L);
 
             #region Create Folder Objects
             if (null != m_dTblFolders)
@@ -825,8 +825,8 @@ namespace PrinoVex.Recovery.Email
                 }
             #endregion
 
-                if (null != ab)
-                    ab(85, 0L);
+                if (null != Progress64Bit)
+                    Progress64Bit(85, 0L);
 
                 #region Folders Hierarchy Reconstruction
                 // Links are resolved in a second loop because every Folder must exist before
@@ -843,8 +843,8 @@ namespace PrinoVex.Recovery.Email
             }
             #endregion
 
-            if (null != ab)
-                ab(90, 0L);
+            if (null != Progress64Bit)
+                Progress64Bit(90, 0L);
 
             if (m_StopFlag) return false;
 
@@ -878,8 +878,8 @@ namespace PrinoVex.Recovery.Email
                 #endregion
             }
 
-            if (null != ab)
-                ab(95, 0L);
+            if (null != Progress64Bit)
+                Progress64Bit(95, 0L);
 
             // After this the dictionary is null, so any later use of it during this instance would
             // throw.
@@ -1233,10 +1233,10 @@ namespace PrinoVex.Recovery.Email
                 // Job Done!
                 ClearVars();
 
-                if (returnValue && null != ab)
+                if (returnValue && null != Progress64Bit)
                 {
                     // This is not a standard implementation of raising the eventhandler but base on this overision. it go with this code.
-                    ab(100, 0L);
+                    Progress64Bit(100, 0L);
                 }
 
                 if (returnValue)

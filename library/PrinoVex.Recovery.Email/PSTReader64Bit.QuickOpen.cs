@@ -127,7 +127,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     // The progress callback is raised on every leaf page, even when the percentage
                     // has not changed.
-                    if (ab != null && val > 0) ab(val, 0);
+                    if (Progress64Bit != null && val > 0) Progress64Bit(val, 0);
                 }
                 else if (objNBTNode.Level > 0)
                 {
@@ -339,9 +339,9 @@ namespace PrinoVex.Recovery.Email
 
                 // Completion is reported to the callback and the stored percentage only when the
                 // scan succeeded, after the 80 to 90 percent reached while reading nodes.
-                if (bRet && ab != null)
+                if (bRet && Progress64Bit != null)
                 {
-                    ab(100, 0);
+                    Progress64Bit(100, 0);
                 }
 
                 // Working state is cleared on success and on failure alike, but not when an early

@@ -33,13 +33,13 @@ namespace PrinoVex.Recovery.Email
         public delegate void OnProgress(int p_iPercentage, long p_lBytesRead);
 
         /// <summary>Progress of the 4K-page OST reader (PSTReader2013).</summary>
-        public OnProgress aa;
+        public OnProgress Progress2013;
 
         /// <summary>Progress of the Unicode PST reader (PSTReader64Bit).</summary>
-        public OnProgress ab;
+        public OnProgress Progress64Bit;
 
         /// <summary>Progress of the ANSI PST reader (PSTReader32Bit).</summary>
-        public OnProgress ac;
+        public OnProgress Progress32Bit;
 
         #endregion
 
