@@ -446,7 +446,7 @@ namespace PrinoVex.Recovery.Email
                                              (((int)l_nameObj.iExtended + 4) < l_Ids.Length))
                                 {
                                     l_IDStream.Position = l_nameObj.iExtended;
-                                    l_extended = ((int)l_IdReader.ReadInt32());
+                                    l_extended = l_IdReader.ReadInt32();
                                 }
 
                                 // The name is taken only if the whole string lies inside the pool.

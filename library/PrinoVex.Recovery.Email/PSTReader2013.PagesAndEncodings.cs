@@ -138,11 +138,11 @@ namespace PrinoVex.Recovery.Email
                                     // is 4 single bytes followed by a 32-bit reference.
                                     stream.Position = (int)pdataObj.IndexArray[MapRecordNo];
 
-                                    p_contItemObj.b5HeaderObj.Type = (byte)binReader.ReadByte();
-                                    p_contItemObj.b5HeaderObj.IdentifierSize = (byte)binReader.ReadByte();
-                                    p_contItemObj.b5HeaderObj.ValueSize = (byte)binReader.ReadByte();
-                                    p_contItemObj.b5HeaderObj.Level = (byte)binReader.ReadByte();
-                                    p_contItemObj.b5HeaderObj.RefValue = (int)binReader.ReadInt32();
+                                    p_contItemObj.b5HeaderObj.Type = binReader.ReadByte();
+                                    p_contItemObj.b5HeaderObj.IdentifierSize = binReader.ReadByte();
+                                    p_contItemObj.b5HeaderObj.ValueSize = binReader.ReadByte();
+                                    p_contItemObj.b5HeaderObj.Level = binReader.ReadByte();
+                                    p_contItemObj.b5HeaderObj.RefValue = binReader.ReadInt32();
                                 }
                             }
                         }
@@ -643,10 +643,10 @@ namespace PrinoVex.Recovery.Email
                     {
                         BTreeDescLeafNode descLeafNodeTemp = new BTreeDescLeafNode();
 
-                        descLeafNodeTemp.Id = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.DescID = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.ListID = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.ParentID = (int)p_binReader.ReadInt32();
+                        descLeafNodeTemp.Id = p_binReader.ReadInt64();
+                        descLeafNodeTemp.DescID = p_binReader.ReadInt64();
+                        descLeafNodeTemp.ListID = p_binReader.ReadInt64();
+                        descLeafNodeTemp.ParentID = p_binReader.ReadInt32();
 
                         // 4 bytes of padding follow ParentID, which makes each entry 8 + 8 + 8 + 4
                         // + 4 = 32 bytes.
@@ -718,10 +718,10 @@ namespace PrinoVex.Recovery.Email
                     {
                         BTreeDescLeafNode descLeafNodeTemp = new BTreeDescLeafNode();
 
-                        descLeafNodeTemp.Id = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.DescID = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.ListID = (long)p_binReader.ReadInt64();
-                        descLeafNodeTemp.ParentID = (int)p_binReader.ReadInt32();
+                        descLeafNodeTemp.Id = p_binReader.ReadInt64();
+                        descLeafNodeTemp.DescID = p_binReader.ReadInt64();
+                        descLeafNodeTemp.ListID = p_binReader.ReadInt64();
+                        descLeafNodeTemp.ParentID = p_binReader.ReadInt32();
 
                         p_binReader.BaseStream.Position += 4;
                         descLeafNodeTemp.ChildNodes = null;
@@ -779,10 +779,10 @@ namespace PrinoVex.Recovery.Email
                     {
                         BTreeIndexLeafNode indexLeafNode = new BTreeIndexLeafNode();
 
-                        indexLeafNode.Id = (long)p_binReader.ReadInt64();
-                        indexLeafNode.Offset = (long)p_binReader.ReadInt64();
+                        indexLeafNode.Id = p_binReader.ReadInt64();
+                        indexLeafNode.Offset = p_binReader.ReadInt64();
                         // Index leaf entries are 8 + 8 + 2 bytes followed by 6 bytes of padding, 24 bytes in all.
-                        indexLeafNode.Size = (UInt16)p_binReader.ReadUInt16();
+                        indexLeafNode.Size = p_binReader.ReadUInt16();
                         p_binReader.BaseStream.Position += 6;
                         indexLeafNode.ChildNodes = null;
 
@@ -1299,8 +1299,8 @@ namespace PrinoVex.Recovery.Email
                     lngId = arrayBinReader.ReadInt64();
                     if (p_lId == lngId)
                     {
-                        indLeafNode.Offset = (long)arrayBinReader.ReadInt64();
-                        indLeafNode.Size = (UInt16)arrayBinReader.ReadUInt16();
+                        indLeafNode.Offset = arrayBinReader.ReadInt64();
+                        indLeafNode.Size = arrayBinReader.ReadUInt16();
                         arrayBinReader.BaseStream.Position += 6;
                         indLeafNode.ChildNodes = null;
 

@@ -144,10 +144,10 @@ namespace PrinoVex.Recovery.Email
                             _7CInfoObj.rgib[1] = itemReader.ReadInt16();
                             _7CInfoObj.rgib[2] = itemReader.ReadInt16();
                             _7CInfoObj.rgib[3] = itemReader.ReadInt16();
-                            _7CInfoObj.b5Offset_Or_HidRowIndex = (int)itemReader.ReadInt32();
-                            _7CInfoObj.Index2Offset_Or_HnidRows = (int)itemReader.ReadInt32();
+                            _7CInfoObj.b5Offset_Or_HidRowIndex = itemReader.ReadInt32();
+                            _7CInfoObj.Index2Offset_Or_HnidRows = itemReader.ReadInt32();
 
-                            _7CInfoObj.unknown_Or_HidIndex = (int)itemReader.ReadInt32();
+                            _7CInfoObj.unknown_Or_HidIndex = itemReader.ReadInt32();
 
                             int iColIndex = 0;
                             ArrayList _7CColList = new ArrayList();
@@ -465,7 +465,7 @@ namespace PrinoVex.Recovery.Email
 
                     iNTID = binaryReader.ReadInt16() & 0x0ffff;
                     iNumSLnodes = binaryReader.ReadInt16() & 0x0ffff;
-                    cRest = (int)binaryReader.ReadInt32();
+                    cRest = binaryReader.ReadInt32();
 
                     iIndex = 0; iPadding = 0;
                     descNodeObj = null; dataNodeObj = null;
@@ -585,7 +585,7 @@ namespace PrinoVex.Recovery.Email
 
                     iNTID = binaryReader.ReadInt16() & 0x0ffff;
                     iNumSLnodes = binaryReader.ReadInt16() & 0x0ffff;
-                    cRest = (int)binaryReader.ReadInt32();
+                    cRest = binaryReader.ReadInt32();
 
                     iIndex = 0; iPadding = 0;
                     descNodeObj = null; dataNodeObj = null;
@@ -682,7 +682,7 @@ namespace PrinoVex.Recovery.Email
 
                     iNTID = binaryReader.ReadInt16() & 0x0ffff;
                     iNumSItems = binaryReader.ReadInt16() & 0x0ffff;
-                    cRest = (int)binaryReader.ReadInt32();
+                    cRest = binaryReader.ReadInt32();
 
                     iIndex = 0;
                     descNodeObj = null;
@@ -937,7 +937,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     lDataNodeRead = 0;
                     nln = new BTreeIndexLeafNode();
-                    lDataNodeRead = (long)m_BinaryReader.ReadInt64();
+                    lDataNodeRead = m_BinaryReader.ReadInt64();
                     lDataNodeRead &= 0x7ffffffffffffffe;
                     long position = m_fileStream.Position;
 
@@ -990,7 +990,7 @@ namespace PrinoVex.Recovery.Email
                         {
                             lDataNodeRead = 0;
                             nln = new BTreeIndexLeafNode();
-                            lDataNodeRead = (long)m_BinaryReader.ReadInt64();
+                            lDataNodeRead = m_BinaryReader.ReadInt64();
                             lDataNodeRead &= 0x7ffffffffffffffe;
                             long position = m_fileStream.Position;
 

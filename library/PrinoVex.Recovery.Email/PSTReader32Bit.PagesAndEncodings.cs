@@ -598,8 +598,8 @@ namespace PrinoVex.Recovery.Email
                 {
                     BTreeDescLeafNode DescObj = new BTreeDescLeafNode();
                     DescObj.Id = p_binReader.ReadInt64();
-                    DescObj.DescID = (Int64)p_binReader.ReadInt64();
-                    DescObj.ListID = (Int64)p_binReader.ReadInt64();
+                    DescObj.DescID = p_binReader.ReadInt64();
+                    DescObj.ListID = p_binReader.ReadInt64();
                     DescObj.ParentID = p_binReader.ReadInt32();
                     // Four bytes of padding after the 32-bit parent ID complete the 32-byte entry.
                     p_binReader.BaseStream.Position += 4;
@@ -730,7 +730,7 @@ namespace PrinoVex.Recovery.Email
                 while (j < p_DNode.ItemCount)
                 {
                     BTreeDescLeafNode DescObj = new BTreeDescLeafNode();
-                    DescObj.Id = (Int32)p_binReader.ReadInt32();
+                    DescObj.Id = p_binReader.ReadInt32();
                     DescObj.DescID = (Int64)p_binReader.ReadInt32();
                     DescObj.ListID = (Int64)p_binReader.ReadInt32();
                     DescObj.ParentID = p_binReader.ReadInt32();
@@ -788,7 +788,7 @@ namespace PrinoVex.Recovery.Email
                 while (j < p_DNode.ItemCount)
                 {
                     BTreeDescLeafNode DescObj = new BTreeDescLeafNode();
-                    DescObj.Id = (Int32)objMemReader.ReadInt32();
+                    DescObj.Id = objMemReader.ReadInt32();
                     DescObj.DescID = (Int64)objMemReader.ReadInt32();
                     DescObj.ListID = (Int64)objMemReader.ReadInt32();
                     DescObj.ParentID = objMemReader.ReadInt32();

@@ -291,8 +291,8 @@ namespace PrinoVex.Recovery.Email
                     mStream = new MemoryStream(p_byteArrHeader);
                     binReader = new BinaryReader(mStream);
                     mStream.Position = p_iHeaderOffset;
-                    p_structBref.iBlockId = (uint)binReader.ReadUInt32();
-                    p_structBref.iBlockOffset = (uint)binReader.ReadUInt32();
+                    p_structBref.iBlockId = binReader.ReadUInt32();
+                    p_structBref.iBlockOffset = binReader.ReadUInt32();
                     if (!(p_structBref.iBlockOffset > fileSize - 512))
                     {
                         bRet = true;

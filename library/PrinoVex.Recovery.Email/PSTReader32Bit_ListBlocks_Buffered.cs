@@ -65,8 +65,8 @@ namespace PrinoVex.Recovery.Email
                 // The block header gives the block type and entry count. 0x102 is an intermediate
                 // block and 0x2 is a leaf block. The counts are bounded (below 0x3FE and 0x2A9) so
                 // that a damaged header cannot send the read past the buffer.
-                ptypBBT = (((ushort)tempFileToRead.ReadUInt16()) & 0xFFFF);
-                cLevel = (((ushort)tempFileToRead.ReadUInt16()) & 0xFFFF);
+                ptypBBT = ((tempFileToRead.ReadUInt16()) & 0xFFFF);
+                cLevel = ((tempFileToRead.ReadUInt16()) & 0xFFFF);
 
                 if (0x102 == ptypBBT)
                 {

@@ -147,16 +147,16 @@ namespace PrinoVex.Recovery.Email
                             {
                                 NameToIDEntry tempEntry = new NameToIDEntry();
 
-                                tempEntry.iExtended = ((ushort)idReader.ReadUInt16())&0xffff;
+                                tempEntry.iExtended = (idReader.ReadUInt16())&0xffff;
 
                                 idStream.Position = idStream.Position + 2;
 
-                                tempEntry.iType = ((ushort)idReader.ReadUInt16()) & 0xffff;
+                                tempEntry.iType = (idReader.ReadUInt16()) & 0xffff;
 
                                 // The index is shifted into the named-property range starting at
                                 // 0x8000. Example: index 5 becomes 0x8005, and that is the key
                                 // getActualName looks up.
-                                tempEntry.iMap = (((ushort)idReader.ReadUInt16()) & 0xffff) + 0x8000;
+                                tempEntry.iMap = ((idReader.ReadUInt16()) & 0xffff) + 0x8000;
 
                                 // When the low type bit is set, the value is an offset into the
                                 // string stream. That offset points to a 4-byte length followed by

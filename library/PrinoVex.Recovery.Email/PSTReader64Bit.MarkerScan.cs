@@ -96,7 +96,7 @@ namespace PrinoVex.Recovery.Email
                 m_streamBuffer = new MemoryStream(m_buffer);
                 m_binBuffer = new BinaryReader(m_streamBuffer);
                 m_streamBuffer.Seek(m_lngIndexBTreeNodeOffset, SeekOrigin.Begin);
-                cbPtypBBT = (uint)m_binBuffer.ReadUInt32();
+                cbPtypBBT = m_binBuffer.ReadUInt32();
                 // Data already sits at the expected place, so m_lngOffsetDiff is left unchanged.
                 if (cbPtypBBT == (uint)0x00008484)
                 {
@@ -106,7 +106,7 @@ namespace PrinoVex.Recovery.Email
                 for (int m_iOffset = 0; m_iOffset < m_streamBuffer.Length - 16; m_iOffset++)
                 {
                     m_streamBuffer.Seek(m_iOffset, SeekOrigin.Begin);
-                    cbPtypBBT = (uint)m_binBuffer.ReadUInt32();
+                    cbPtypBBT = m_binBuffer.ReadUInt32();
                     if (cbPtypBBT == 0x00008484)
                     {
                         m_streamBuffer.Seek(4, SeekOrigin.Current); //move 4 bytes forward
@@ -454,16 +454,16 @@ namespace PrinoVex.Recovery.Email
                                 // later reads are taken relative to i.
                                 m_binRead.BaseStream.Position = m_lngTestFindCheck;// restore the pointer to avoid wrong preallocation of memory
                                 m_binRead.BaseStream.Position += 8;
-                                long bid = (long)m_binRead.ReadInt64();
+                                long bid = m_binRead.ReadInt64();
                                 m_binRead.BaseStream.Position = m_lngTestFindCheck;// restore the pointer to avoid wrong preallocation of memory
 
                                 // cb must be in 1..0x1FF8. 0x1FF8 is 8184.
                                 if (bn > 0 && bn <= 0x1FF8)
                                 {
                                     m_binRead.BaseStream.Position += 2;
-                                    MaxEntryCount = (ushort)m_binRead.ReadUInt16();
+                                    MaxEntryCount = m_binRead.ReadUInt16();
                                     m_binRead.BaseStream.Position += 4;
-                                    bid = (long)m_binRead.ReadInt64();
+                                    bid = m_binRead.ReadInt64();
 
                                     cb = (uint)calAllocatedBlockSize((ushort) bn,16,64);//calculate allocated block size based on cb
                                     // The block is accepted only when the signature computed for
@@ -697,15 +697,15 @@ namespace PrinoVex.Recovery.Email
                                 bn = m_binRead.ReadUInt16();// cb
                                 m_binRead.BaseStream.Position = m_lngTestFindCheck;// restore the pointer to avoid wrong preallocation of memory
                                 m_binRead.BaseStream.Position += 8;
-                                long bid = (long)m_binRead.ReadInt64();
+                                long bid = m_binRead.ReadInt64();
                                 m_binRead.BaseStream.Position = m_lngTestFindCheck;// restore the pointer to avoid wrong preallocation of memory
 
                                 if (bn > 0 && bn <= 0x1FF8)
                                 {
                                     m_binRead.BaseStream.Position += 2;
-                                    MaxEntryCount = (ushort)m_binRead.ReadUInt16();
+                                    MaxEntryCount = m_binRead.ReadUInt16();
                                     m_binRead.BaseStream.Position += 4;
-                                    bid = (long)m_binRead.ReadInt64();
+                                    bid = m_binRead.ReadInt64();
                                     cb = (uint)calAllocatedBlockSize(bn, 16, 64);//calculate allocated block size based on cb
                                     // The signature offset is passed as an absolute file offset,
                                     // without subtracting m_lngStart.
