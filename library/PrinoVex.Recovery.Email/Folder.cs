@@ -398,7 +398,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     // Folder 290 can list itself as its own parent. Skipping that row keeps it out
                     // of its own subfolder list, so the tree walk cannot loop on it.
-                    if (m_FolderID == 290 && long.Parse((string)rows2[i]["Folder ID"]) == 290)
+                    if (m_FolderID == PSTReaderManager.ROOT_FOLDER_ID && long.Parse((string)rows2[i]["Folder ID"]) == PSTReaderManager.ROOT_FOLDER_ID)
                         continue;
 
                     m_allSubFolders.Add(long.Parse((string) rows2[i]["Folder ID"]));

@@ -1039,8 +1039,8 @@ namespace PrinoVex.Recovery.Email
             if (m_objScanParams.m_bSkipSystemFolders)
             {
                 // When system folders are skipped, children of parent 8514 are reattached to 290.
-                if (p_contactObj.ParentID == 8514)
-                    p_contactObj.ParentID = 290;
+                if (p_contactObj.ParentID == IPM_SUBTREE_ID)
+                    p_contactObj.ParentID = ROOT_FOLDER_ID;
             }
 
             MessageItem objEmail = new MessageItem();

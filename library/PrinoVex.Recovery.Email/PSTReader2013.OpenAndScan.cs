@@ -215,7 +215,7 @@ namespace PrinoVex.Recovery.Email
 
                         // Folder 290 is the tree root: it gets the fixed name and path IPMRoot and
                         // needs no parent lookup.
-                        if (290 == lngFolderID)
+                        if (ROOT_FOLDER_ID == lngFolderID)
                         {
                             foldersAsArray[i]["3001"] = "IPMRoot";
                             foldersAsArray[i]["Absolute Path"] = "IPMRoot";

@@ -47,13 +47,13 @@ namespace PrinoVex.Recovery.Email
         /// Node id of the root folder of every mailbox (NID_ROOT_FOLDER, 0x122). setFolderPath
         /// names it IPMRoot.
         /// </summary>
-        private const long ROOT_FOLDER_ID = 290;
+        internal const long ROOT_FOLDER_ID = 290;
 
         /// <summary>
         /// Node id of an OST's IPM subtree (0x2142), whose sub-folders readFolderObject hangs from
         /// the root when system folders are skipped.
         /// </summary>
-        private const long IPM_SUBTREE_ID = 8514;
+        internal const long IPM_SUBTREE_ID = 8514;
 
         #region Format detection
 
