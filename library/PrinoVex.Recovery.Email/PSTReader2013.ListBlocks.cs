@@ -326,7 +326,7 @@ namespace PrinoVex.Recovery.Email
                                                 // result throws the same way and only skips this
                                                 // one property.
                                                 if (13 == item1.RefType && itemValue1 is byte[])
-                                                    rw[strColName] = (byte[])itemValue1;
+                                                    rw[strColName] = itemValue1;
                                                 else
                                                 {
                                                     strAttachmentExtension = (string)itemValue1;

@@ -824,7 +824,7 @@ namespace PrinoVex.Recovery.Email
                                             {
                                                 getItemValue(ref msgItemAttachLeaf, ref list, ref objFieldDataVal);
                                                 if (list.RefType == 0x0d && objFieldDataVal is byte[])
-                                                    attachment[strStructFieldName] = (byte[])objFieldDataVal;
+                                                    attachment[strStructFieldName] = objFieldDataVal;
                                                 else
                                                 {
                                                     strFieldDataVal = (string)objFieldDataVal;

@@ -239,7 +239,7 @@ namespace PrinoVex.Recovery.Email
                                                 getItemValue(ref tempMessage, ref localMessageItem, ref tempValue);
                                                 if (localMessageItem.RefType == 13 && tempValue is byte[])
                                                 {
-                                                    newRow[itemHex] = (byte[])tempValue;
+                                                    newRow[itemHex] = tempValue;
                                                 }
                                                 else
                                                 {

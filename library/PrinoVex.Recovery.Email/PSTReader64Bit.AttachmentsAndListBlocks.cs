@@ -275,7 +275,7 @@ namespace PrinoVex.Recovery.Email
                                             {
                                                 getItemValue(ref contTblObj1, ref temp, ref objValue);
                                                 if (temp.RefType == 13 && objValue is byte[])
-                                                    dr[columnName] = (byte[])objValue;
+                                                    dr[columnName] = objValue;
                                                 else
                                                 {
                                                     sValue = (string)objValue;
@@ -558,7 +558,7 @@ namespace PrinoVex.Recovery.Email
                                                 {
                                                     getItemValue(ref contTblObj1, ref temp, ref objValue);
                                                     if (temp.RefType == 13 && objValue is byte[])
-                                                        dr[columnName] = (byte[])objValue;
+                                                        dr[columnName] = objValue;
                                                     else
                                                     {
                                                         sValue = (string)objValue;
@@ -790,7 +790,7 @@ namespace PrinoVex.Recovery.Email
                                         {
                                             getItemValue(ref contTblObj1, ref temp, ref objValue);
                                             if (temp.RefType == 13 && objValue is byte[])
-                                                dr[columnName] = (byte[])objValue;
+                                                dr[columnName] = objValue;
                                             else
                                             {
                                                 sValue = (string)objValue;
