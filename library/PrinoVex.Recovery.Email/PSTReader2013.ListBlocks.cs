@@ -165,10 +165,10 @@ namespace PrinoVex.Recovery.Email
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
 
-                            // The key is the owning message's id, not the sub-node's id. A second
-                            // 0x04 sub-node under the same message makes Add throw, which ends the
-                            // whole method with false.
-                            p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, node);
+                            // The key is the owning message's id, not the sub-node's id, so only the
+                            // first 0x04 sub-node under the same message is kept.
+                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, node);
                         }
                         else if (iSubNodeType == 0x05)
                         {

@@ -869,11 +869,10 @@ namespace PrinoVex.Recovery.Email
                         p_contItemObj.PDataPages = new ArrayList();
                         for (int i = 0; i < p_contItemObj.ByteArrPages.Count; i++)
                         {
-                            // Failures in page metadata only clear the result here, and
-                            // readMappingRecord can set it true again. readXXBlock, by contrast,
-                            // fails on the first bad page.
+                            // A failed page ends the read with false, as in readXXBlock, so
+                            // readMappingRecord cannot set the result true again.
                             if (!readPageMetaData(i, ref p_contItemObj))
-                                bmRetValue = false;
+                                return false;
                         }
 
                         if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj))

@@ -89,10 +89,10 @@ namespace PrinoVex.Recovery.Email
 
                                 for (int i = 0; i < p_contItemObj.ByteArrPages.Count; i++)
                                 {
-                                    // A failed page only clears the flag; the mapping record is
-                                    // still read and its result decides the return value.
+                                    // A failed page ends the read with false; the mapping
+                                    // record's result cannot hide it.
                                     if (!readPageMetaData(i, ref p_contItemObj))
-                                        executeFlag = false;
+                                        return false;
                                 }
 
                                 if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj))

@@ -942,7 +942,7 @@ namespace PrinoVex.Recovery.Email
 
                                 for (int iIndex = 0; iIndex < p_contItemObj.ByteArrPages.Count; iIndex++)
                                 {
-                                    if (!readPageMetaData(iIndex, ref p_contItemObj)) retVal = false;
+                                    if (!readPageMetaData(iIndex, ref p_contItemObj)) return false;
                                 }
 
                                 if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj)) retVal = false;

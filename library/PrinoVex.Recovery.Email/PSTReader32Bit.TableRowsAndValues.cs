@@ -245,10 +245,9 @@ namespace PrinoVex.Recovery.Email
                                     p_contItemObj.PDataPages = new ArrayList();
                                 for (int iS = 0; iS < p_contItemObj.ByteArrPages.Count; iS++)
                                 {
-                                    // A failed page does not stop the loop; the remaining pages
-                                    // are still read. bReturn is then set again by the
-                                    // mapping-record result.
-                                    if (!readPageMetaData(iS, ref p_contItemObj)) bReturn = false;
+                                    // A failed page ends the read with false, so the
+                                    // mapping-record result cannot hide it.
+                                    if (!readPageMetaData(iS, ref p_contItemObj)) return false;
                                 }
                                 if (!readMappingRecord(ref p_iMailItemType, ref p_contItemObj)) bReturn = false;
                                 else bReturn = true;
