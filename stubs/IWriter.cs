@@ -1,5 +1,5 @@
 // Stand-in for the host's writer contract (TORTEZA.Writer.IWriter and SysWriterCommon), which is not
-// in this repository: only the names that part 001's writer interfaces use.
+// in this repository: only the names that the writer interfaces of TORTEZA.Writer.IMailboxWriter use.
 namespace TORTEZA.Writer.IWriter
 {
     /// <summary>Base of every mailbox writer.</summary>
