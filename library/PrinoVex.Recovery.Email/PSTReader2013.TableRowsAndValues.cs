@@ -801,39 +801,6 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Reads a 4-byte float from the heap record; when the value comes from a sub-node or the
-        /// offset is out of range the result is "0".
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void getFloatSingleValue(ref MessageItem p_contItemObj, ref MessageItem.listdata p_data, ref string p_strValue)
-        {
-            try
-            {
-
-                float dataValue = 0;
-                p_strValue = string.Empty;
-
-                readRefValuefull( ref p_contItemObj ,ref p_data);
-                // Data is set only for sub-node values; the page bytes are read only when it is
-                // null.
-                if (p_data.Data == null)
-                {
-                    if (p_data.PageNo >= 0 && p_data.PageNo < p_contItemObj.ByteArrPages.Count)
-                        if (p_data.BeginOffset >= 0 && (p_data.BeginOffset + 4) < ((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]).Length)
-                            dataValue = BitConverter.ToSingle(((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]), (Int32)(p_data.BeginOffset));
-
-                }
-                p_strValue = dataValue.ToString();
-            }
-            catch (Exception ex)
-            {
-                m_objLogFile.Fatal(ex.Message);
-                m_objLogFile.Fatal(ex.StackTrace);
-            }
-
-        }
-
-        /// <summary>
         /// Reads an 8-byte double the same way; an unreadable value gives "0".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -75,41 +75,6 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// Method used to read the float value w.r.to the List item.
-        /// </summary>
-        /// <param name="p_contItemObj">Item object.</param>
-        /// <param name="p_data">List data structure.</param>
-        /// <param name="p_strValue">String value.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void getFloatSingleValue(ref MessageItem p_contItemObj, ref MessageItem.listdata p_data, ref string p_strValue)
-        {
-            try
-            {
-                float FileIndexItemValue = 0;
-                p_strValue = string.Empty;
-                readRefValuefull(ref p_contItemObj, ref p_data);
-                // A null Data means the value was not in the ListD map, so it is read from the
-                // page bytes at BeginOffset.
-                if (p_data.Data == null)
-                {
-                    if (p_data.PageNo >= 0 && p_data.PageNo < p_contItemObj.ByteArrPages.Count)
-                    {
-                        if (p_data.BeginOffset >= 0 && p_data.BeginOffset + 4 < ((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]).Length)
-                            FileIndexItemValue = BitConverter.ToSingle(((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]), (int)p_data.BeginOffset);
-                    }
-                }
-                // If the bounds checks fail, the value stays 0, so the caller gets the text for
-                // zero rather than an empty string.
-                p_strValue = FileIndexItemValue.ToString();
-            }
-            catch (Exception ex)
-            {
-                m_objLogFile.Fatal(ex.Message);
-                m_objLogFile.Fatal(ex.StackTrace);
-            }
-        }
-
-        /// <summary>
         /// Method used to read the double value w.r.to the List item.
         /// </summary>
         /// <param name="p_contItemObj">Item object.</param>

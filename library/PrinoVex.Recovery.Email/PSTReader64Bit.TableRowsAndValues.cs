@@ -687,40 +687,6 @@ namespace PrinoVex.Recovery.Email
         }
 
         /// <summary>
-        /// getFloatSingleValue
-        /// </summary>
-        /// <param name="p_contItemObj"></param>
-        /// <param name="p_data"></param>
-        /// <param name="p_strValue"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void getFloatSingleValue(ref MessageItem p_contItemObj, ref MessageItem.listdata p_data, ref string p_strValue)
-        {
-            Single p_val = 0;
-
-            try
-            {
-                p_strValue = string.Empty;
-
-                readRefValuefull(ref p_contItemObj, ref p_data);
-
-                // The value is read from the page only when Data is still null. A value that
-                // resolves to a list node leaves p_val at 0, so the text returned is "0".
-                if (p_data.Data == null
-                    && p_data.PageNo >= 0 && p_data.PageNo < p_contItemObj.ByteArrPages.Count
-                     && (p_data.BeginOffset) >= 0 && (p_data.BeginOffset + 4) < ((byte[])p_contItemObj.ByteArrPages[p_data.PageNo]).Length)
-                    p_val = BitConverter.ToSingle((byte[])p_contItemObj.ByteArrPages[p_data.PageNo], (int)p_data.BeginOffset);
-
-                p_strValue = p_val.ToString();
-            }
-            catch (Exception ex)
-            {
-                // log execption
-                m_objLogFile.Fatal(ex.Message);
-                m_objLogFile.Fatal(ex.StackTrace);
-            }
-        }
-
-        /// <summary>
         /// getFloatDoubleValue
         /// </summary>
         /// <param name="p_contItemObj"></param>
