@@ -43,15 +43,16 @@ namespace Tests
         readonly List<(uint bid, byte[] data)> m_blocks = new List<(uint, byte[])>();
         readonly List<uint[]> m_nodes = new List<uint[]>();
         uint m_bidNext = 4;
-        bool m_bNamelessAttachment;
+        bool m_bNamelessAttachment, m_bEmbeddedMessages;
 
         /// <summary>
         /// Writes the file and returns the file offset of each top-level node's data block, so that
-        /// a test can damage one. A nameless attachment has no extension or file name property.
+        /// a test can damage one. A nameless attachment has no extension or file name property;
+        /// embedded messages are two mail subnodes (type 0x04) of the second mail.
         /// </summary>
-        internal static Dictionary<uint, long> Write(string p_strPath, bool p_bNamelessAttachment = false)
+        internal static Dictionary<uint, long> Write(string p_strPath, bool p_bNamelessAttachment = false, bool p_bEmbeddedMessages = false)
         {
-            AnsiPstWriter objWriter = new AnsiPstWriter { m_bNamelessAttachment = p_bNamelessAttachment };
+            AnsiPstWriter objWriter = new AnsiPstWriter { m_bNamelessAttachment = p_bNamelessAttachment, m_bEmbeddedMessages = p_bEmbeddedMessages };
             objWriter.addContents();
             return objWriter.writeFile(p_strPath);
         }
@@ -88,9 +89,11 @@ namespace Tests
                 (0x0065001E, "alice@example.com"), (0x0C1A001E, "Alice Sender"), (0x0C1E001E, "SMTP"),
                 (0x0C1F001E, "alice@example.com"), (0x0E04001E, "Bob Receiver"), (0x0E060040, Received),
                 (0x1000001E, "Please find the minutes attached.")),
-                sub(recipients((1u, "Bob Receiver", "bob@example.com")), (0x671, tc(new uint[] { 0x0E200003,
+                sub(new (uint, byte[])[] { recipients((1u, "Bob Receiver", "bob@example.com")), (0x671, tc(new uint[] { 0x0E200003,
                     0x3704001E, 0x37050003, 0x370B0003 }, (0x8025, new object[] { AttachData.Length, "minutes.txt",
-                    1, -1 }))), (0x8025, attach)));
+                    1, -1 }))), (0x8025, attach) }.Concat(!m_bEmbeddedMessages ? new (uint, byte[])[0] : new[] {
+                    (0x104u, message("IPM.Note", 0x01, (0x0037001E, "First forwarded"))),
+                    (0x124u, message("IPM.Note", 0x01, (0x0037001E, "Second forwarded"))) }).ToArray()));
             node(NID_CONTACT, NID_CONTACTS, message("IPM.Contact", 0x01, (0x0037001E, "Carol Contact"),
                 (0x3001001E, "Carol Contact"), (0x3A06001E, "Carol"), (0x3A08001E, "+1 555 0100"),
                 (0x3A11001E, "Contact"), (0x3A16001E, "Example Ltd"), (0x8000001E, "carol@example.com"),

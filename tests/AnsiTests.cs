@@ -107,6 +107,26 @@ namespace Tests
         }
 
         [Fact]
+        public void EveryEmbeddedMessageIsAnAttachment()
+        {
+            string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");
+            AnsiPstWriter.Write(strPath, false, true);
+            try
+            {
+                Folder inbox = open(strPath).GetAllFolders().Single(f => f.FolderID == AnsiPstWriter.NID_INBOX);
+                (object[] mails, int failed) = items(inbox);
+                Assert.Equal(0, failed);
+                Mail second = mails.Cast<Mail>().Single(m => m.Subject == "Minutes attached");
+                Assert.Equal(new[] { "First forwarded", "Second forwarded" }, second.Attachments.Cast<Attachment>()
+                    .Where(a => a.EmbeddedMessage != null).Select(a => ((Mail)a.EmbeddedMessage).Subject).OrderBy(s => s));
+            }
+            finally
+            {
+                File.Delete(strPath);
+            }
+        }
+
+        [Fact]
         public void DamagedBlockIsSkippedAndTheOtherItemsRead()
         {
             string strPath = Path.Combine(Path.GetTempPath(), "ansi-" + Guid.NewGuid() + ".pst");

@@ -165,10 +165,10 @@ namespace PrinoVex.Recovery.Email
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
 
-                            // The key is the owning message's id, not the sub-node's id, so only the
-                            // first 0x04 sub-node under the same message is kept.
-                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
-                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, node);
+                            // The key is the sub-node's id, so every 0x04 sub-node under the same
+                            // message is kept.
+                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(node.Id))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(node.Id, node);
                         }
                         else if (iSubNodeType == 0x05)
                         {

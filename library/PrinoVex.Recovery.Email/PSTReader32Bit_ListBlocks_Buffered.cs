@@ -112,10 +112,10 @@ namespace PrinoVex.Recovery.Email
 
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
-                            // The dictionary is keyed by MessageID, so only the first 0x04 subnode
-                            // in the same message is kept.
-                            if (false == p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
-                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, tempDNode);
+                            // The dictionary is keyed by the subnode id, so every 0x04 subnode of
+                            // the message is kept.
+                            if (false == p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(tempDNode.Id))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(tempDNode.Id, tempDNode);
                         }
                         else if (iAssoc == 0x05 || iAssoc == 0x04)
                         {

@@ -439,11 +439,10 @@ namespace PrinoVex.Recovery.Email
                             DescLeafNode.ListID = attChildNode.ListID;
                             if (null == p_contTblObj.m_dictEmbeddedMessagesNodes)
                                 p_contTblObj.m_dictEmbeddedMessagesNodes = new Dictionary<long, BTreeDescLeafNode>();
-                            // Here the embedded node is keyed by the message's MessageID, not by
-                            // the subnode id as in GetAttachment and readListBlock, so only the first
-                            // 0x04 subnode of a message is kept.
-                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(p_contTblObj.MessageID))
-                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(p_contTblObj.MessageID, DescLeafNode);
+                            // The embedded node is keyed by its subnode id, as in GetAttachment and
+                            // readListBlock, so every 0x04 subnode of a message is kept.
+                            if (!p_contTblObj.m_dictEmbeddedMessagesNodes.ContainsKey(DescLeafNode.Id))
+                                p_contTblObj.m_dictEmbeddedMessagesNodes.Add(DescLeafNode.Id, DescLeafNode);
                         }
                         else if (0x5 == nid)
                         {
