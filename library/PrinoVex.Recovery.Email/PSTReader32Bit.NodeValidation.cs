@@ -1114,8 +1114,8 @@ namespace PrinoVex.Recovery.Email
                     threadParam thread1 = new threadParam();
                     // FileShare.Read lets both workers and the main reader open the file at the
                     // same time.
-                    objFileStream[0] = new FileStream(m_StrFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                     myThreadSignal[0] = new ManualResetEvent(false);
+                    objFileStream[0] = new FileStream(m_StrFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                     thread1.fstream = objFileStream[0];
                     thread1.doneEvent = myThreadSignal[0];
                     thread1.startPos = 0;
@@ -1125,16 +1125,16 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception ex)
                 {
-                    // If queuing fails, the event is set so WaitAll does not hang. If the
-                    // FileStream constructor throws, the event is still null at this point.
+                    // If opening the stream or queuing fails, the event is set so WaitAll does
+                    // not hang.
                     myThreadSignal[0].Set();
                 }
 
                 try
                 {
                     threadParam thread2 = new threadParam();
-                    objFileStream[1] = new FileStream(m_StrFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                     myThreadSignal[1] = new ManualResetEvent(false);
+                    objFileStream[1] = new FileStream(m_StrFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                     thread2.fstream = objFileStream[1];
                     thread2.doneEvent = myThreadSignal[1];
                     thread2.startPos = 0;
