@@ -97,8 +97,7 @@ namespace PrinoVex.Recovery.Email
         }
         internal AttachFoundParams(bool p_bRaiseEvents, Attachment p_objAttach, int p_iAttchIndexOrID)
         {
-            // p_bRaiseEvents is not used; events are always enabled by this constructor.
-            m_bRaiseEvents = true;
+            m_bRaiseEvents = p_bRaiseEvents;
             m_attach = p_objAttach;
             m_iAttchIndexOrID = p_iAttchIndexOrID;
             m_objDestEmail = null;
